@@ -1,0 +1,37 @@
+using System;
+using System.Reflection;
+using System.Resources;
+using System.Globalization;
+
+namespace Brivono.RCPlus.Themes
+{
+	public class ResourceHelper
+	{
+		private readonly ResourceManager resourceMan;
+
+		private readonly CultureInfo resourceCulture;
+
+        public ResourceHelper(string typeName)
+        {
+            const string name = "Brivono.RCPlus.Themes.Galrilor";
+
+            // An unknown typeName makes GetType return null, and the next line then throws.
+            Type type = Assembly.Load(name).GetType(name + "." + typeName);
+
+            resourceMan = new global::System.Resources.ResourceManager(type.FullName, type.Assembly);
+        }
+
+        public ResourceManager Manager
+        {
+            get { return resourceMan; }
+        }
+
+        /// <summary>
+        /// Stays null, so lookups use the current UI culture.
+        /// </summary>
+        public CultureInfo Culture
+        {
+            get { return resourceCulture; }
+        }
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+using Brivono.RCPlus.Protocals.Messaging;
+
+namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
+{
+    public class ReadAudioConfigResponseMessage : ResponseMessage
+    {
+        public ReadAudioConfigResponseMessage()
+            : base(MessageIds._200read_audio_config_response)
+        {
+        }
+
+        /// <summary>
+        /// Copies a fixed 512 bytes. A shorter buffer throws ArgumentException from Array.Copy,
+        /// which this catch does not handle.
+        /// </summary>
+        public override int ReadBody(byte[] buffer, int offset, int length)
+        {
+            base.Data = null;
+            try
+            {
+                byte[] array = new byte[512];
+                Array.Copy(buffer, offset, array, 0, array.Length);
+                offset += 512;
+                base.Data = array;
+            }
+            catch (NotSupportedException)
+            {
+                base.Data = null;
+            }
+            return offset;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using Brivono.RCPlus.Protocals.Messaging;
+
+namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
+{
+    public class ReadSystemConfigResponseMessage : ResponseMessage
+    {
+        public ReadSystemConfigResponseMessage()
+            : base(MessageIds._198read_system_config_response)
+        {
+        }
+
+        /// <summary>
+        /// Always reports 512 bytes consumed, including when Data is null.
+        /// </summary>
+        public override int ReadBody(byte[] buffer, int offset, int length)
+        {
+            try
+            {
+                byte[] array = new byte[512];
+                Array.Copy(buffer, offset, array, 0, array.Length);
+                base.Data = array;
+            }
+            catch (NotSupportedException)
+            {
+                base.Data = null;
+            }
+            return offset + 512;
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Brivono.RCPlus.Core;
+using System.Web;
+
+namespace Brivono.RCPlus.UI
+{
+    //-----------------------------------------------------------------------
+    public class MemberChangePasswordRequest : BrowserRequest
+    {
+        //-------------------------------------------------------------------
+        public MemberChangePasswordRequest()
+        {
+        }
+
+        //-------------------------------------------------------------------
+        private object ProcessHtml(WebBrowser browser)
+        {
+            return CustomResponse.Parse(browser);
+        }
+
+        //-------------------------------------------------------------------
+        public byte[] Request(string email, string password, string newPassword)
+        {
+            Dictionary<string, string> dicPostData = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            dicPostData.Add("info[email]", email);
+            dicPostData.Add("info[password]", password);
+            dicPostData.Add("info[newpassword]", newPassword);
+            dicPostData.Add("info[renewpassword]", newPassword);
+            dicPostData.Add("dosubmit", "Submit");
+
+            object response = base.Request(ProcessHtml, WebsiteUrls.Default.ApiUrl_MemberChangePassword, dicPostData, PostlHeaders) as CustomResponse;
+            if (response == null)
+            {
+                throw new Exception("Response error. Please retry later.");
+            }
+
+            if (response is CustomResponse)
+            {
+                CustomResponse response0 = response as CustomResponse;
+                if (response0.Code != ResponseCode.SUCCESS)
+                {
+                    throw new RequestException(response0.Code, response0.Message, response0.RedirectUri);
+                }
+            }
+            else if (response is PhpcmsResponse)
+            {
+                PhpcmsResponse response0 = response as PhpcmsResponse;
+                if (response0.Message.Contains("操作成功") || response0.Message.Contains("The operation completed successfully"))
+                {
+                    return null;
+                }
+                else
+                {
+                    throw new Exception("Response error. Please retry later.");
+                }
+            }
+
+            return null;
+
+        }
+
+        //-------------------------------------------------------------------
+        private object GetHtml(WebBrowser browser)
+        {
+            return browser.DocumentText;
+        }
+
+        //-------------------------------------------------------------------
+        public bool UserNameIsValid(string userName)
+        {
+            string result = base.Request(GetHtml, WebsiteUrls.Default.GetCheckUserNameUrl(userName), null, PostlHeaders) as string;
+            return result == "1";
+        }
+
+        //-------------------------------------------------------------------
+        public bool EmailIsValid(string email)
+        {
+            string result = base.Request(GetHtml, WebsiteUrls.Default.GetCheckEmailUrl(email), null, PostlHeaders) as string;
+            return result == "1";
+        }
+
+        //-------------------------------------------------------------------
+        public bool DisplayNameIsValid(string nickname)
+        {
+            string result = base.Request(GetHtml, WebsiteUrls.Default.GetCheckNickNameUrl(nickname), null, PostlHeaders) as string;
+            return result == "1";
+        }
+    }
+}
