@@ -595,8 +595,7 @@ namespace Brivono.RCPlus.Win
             else if (args.Url is SystemNavigateUrl)
             {
                 var sysUrl = args.Url as SystemNavigateUrl;
-                // A system module other than home, settings or error leaves detailsPanel null, and
-                // the lines below then throw.
+                // A system module other than home or settings shows the error page.
                 switch (sysUrl.Module)
                 {
                     case "home":
@@ -605,12 +604,12 @@ namespace Brivono.RCPlus.Win
                     case "settings":
                         detailsPanel = this.GetSettingsPanel();
                         break;
-                    case "error":
+                    default:
                         detailsPanel = this.moduleError;
                         break;
                 }
             }
-            else if (args.Url is WebNavigateUrl)
+            else
             {
                 detailsPanel = this.GetSoundListPanel();
             }

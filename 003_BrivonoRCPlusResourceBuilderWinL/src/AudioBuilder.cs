@@ -52,9 +52,12 @@ namespace Brivono.RCPlus.ResourceBuilder.WinLite
                 {
                     // Output is capped at 3 MB, which at 88,200 bytes per second is about 35.7
                     // seconds of audio.
-                    var audioBytes = new byte[Math.Min(stream.Length, 3 * 1024 * 1024)]; // 3 MB to avoid too long sound clip.
+                    var audioBytes = new byte[3 * 1024 * 1024]; // 3 MB to avoid too long sound clip.
                     stream.Position = 0;
-                    stream.Read(audioBytes, 0, audioBytes.Length);
+                    int count = 0, read;
+                    while (count < audioBytes.Length && (read = stream.Read(audioBytes, count, audioBytes.Length - count)) > 0)
+                        count += read;
+                    Array.Resize(ref audioBytes, count);
 
                     File.WriteAllBytes(outputRawFile, audioBytes);
                 }
@@ -143,9 +146,8 @@ namespace Brivono.RCPlus.ResourceBuilder.WinLite
             doc.ItemGroupCompiles.Add(new CompileItem(doc.BasePath, soundTempFile, @"tracks\custom"));
 
             var srcFile = doc.BuildResourceSimple();
-            // File.Copy without overwrite throws if the output file already exists, and the temp
-            // folder is then left behind.
-            File.Copy(srcFile, outputFile);
+            // An existing output file is replaced.
+            File.Copy(srcFile, outputFile, true);
 
             try
             {

@@ -75,9 +75,9 @@ namespace Brivono.RCPlus.ResourceBuilder.WinLite
                 return 5;
             }
 
-            var guid = Guid.NewGuid();
+            var guid = ResourcePackage.FromZip(outputFile).Id;
             var time = DateTime.Now;
-            // Success prints a new random id and the local time in sortable format, which other
+            // Success prints the package id and the local time in sortable format, which other
             // tools can parse.
             Console.WriteLine("OK: " + guid.ToString("N").ToLower() + " " + time.ToString("s"));
             return 0;

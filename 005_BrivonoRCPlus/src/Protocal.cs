@@ -53,6 +53,9 @@ namespace Brivono.RCPlus
                                    {MessageIds.ErrorMessage, typeof(ErrorMessage)},
                                    {MessageIds.ReadSystemInfoResp, typeof(ReadSystemInfoResponseMessage)},
                                    {MessageIds.GetWorkingProgramResp, typeof(GetWorkingProgramResponseMessage)},
+                                   {MessageIds.SetBaudRateResp, typeof(SetBaudRateResponseMessage)},
+                                   {MessageIds.MultiReadResp, typeof(MultiReadResponseMessage)},
+                                   {MessageIds.MultiWriteResp, typeof(MultiWriteResponseMessage)},
                                };
 
             this.baseProtocal = new BaseProtocal(dicTypes);

@@ -11,5 +11,14 @@ namespace Brivono.RCPlus
         Normal = 0,
         LargeRead = 1,
         LargeWrite = 2,
+        /// <summary>
+        /// Names the generation-1 actions use: a read goes as a large read, a write as a large
+        /// write, the rest as a normal request.
+        /// </summary>
+        Read = LargeRead,
+        Write = LargeWrite,
+        Bench = Normal,
+        Option0 = Normal,
+        Option2 = LargeWrite,
     }
 }

@@ -1,5 +1,4 @@
 using Common.Logging;
-using Brivono.RCPlus.Messages;
 using Brivono.Utils;
 using System;
 using System.Collections.Generic;
@@ -70,10 +69,10 @@ namespace Brivono.RCPlus
         {
             get
             {
-                // A missing key is parsed as "". Any result of None falls back to BMW, so this
-                // getter never returns None.
+                // A missing key is parsed as "". A result of None means no particular kind:
+                // Undefined, which suits every device.
                 var prod = VehicleTypeData.Parse(Metadata.ContainsKey("product") ? Metadata["product"] : "");
-                if (prod == VehicleTypes.None) prod = VehicleTypes.BMW;
+                if (prod == VehicleTypes.None) prod = VehicleTypes.Undefined;
                 return prod;
             }
             set

@@ -394,8 +394,8 @@ namespace Brivono.RCPlus
             int? revision = null;
             try
             {
-                DeviceInformationData data = DeviceInformationData.LoadData(modelName);
-                revision = data.Package.Revision;
+                DeviceInformationData information = DeviceInformationData.LoadData(modelName);
+                revision = information.Package.Revision;
             }
             catch (Exception ex)
             {
@@ -456,8 +456,9 @@ namespace Brivono.RCPlus
                 eventReceived.Set();
             };
             wc.DownloadDataAsync(address);
-            if (!eventReceived.WaitOne())
+            if (!eventReceived.WaitOne(120000))
             {
+                wc.CancelAsync();
                 throw new TimeoutException();
             }
             if (error != null)
@@ -472,10 +473,12 @@ namespace Brivono.RCPlus
             {
                 throw new Exception("Failed to download factory image. Please try again.");
             }
+            Package downloaded = Package.FromZip(data);
+            
             try
             {
                 File.WriteAllBytes(factoryFile, data);
-                string decompressDir = Path.Combine(path, string.Format("{0}.{1}", modelName, revision.Value));
+                string decompressDir = Path.Combine(path, string.Format("{0}.{1}", modelName, downloaded.Revision));
                 using (ICSharpCode.SharpZipLib.Zip.ZipInputStream stream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(new MemoryStream(data)))
                 {
                     if (!Directory.Exists(decompressDir))
@@ -489,10 +492,10 @@ namespace Brivono.RCPlus
             {
                 log.Error("Failed to save model file " + factoryFile, ex);
             }
-            return Package.FromZip(data);
+            return downloaded;
         }
 
-        public static void RebootDevice(IBackgroundWorker bw, DevicePort port, DeviceModel model, Brivono.RCPlus.Devices.EssVersion1.Protocal oldProtocal, Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions oldProtocal2, out Brivono.RCPlus.Devices.EssVersion1.Protocal protocal, out Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions protocal2, bool toBootloader)
+        public static void RebootDevice(IBackgroundWorker bw, DevicePort port, DeviceModel model, Brivono.RCPlus.Protocal oldProtocal, Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions oldProtocal2, out Brivono.RCPlus.Protocal protocal, out Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions protocal2, bool toBootloader)
         {
             protocal = oldProtocal;
             protocal2 = oldProtocal2;
@@ -526,7 +529,7 @@ namespace Brivono.RCPlus
                     {
                         try
                         {
-                            protocal = new Brivono.RCPlus.Devices.EssVersion1.Protocal(port.EndPoint);
+                            protocal = new Brivono.RCPlus.Protocal(port.EndPoint);
                         }
                         catch (Exception ex)
                         {
@@ -556,7 +559,7 @@ namespace Brivono.RCPlus
                     bw.ReportProgress(i * 5, string.Format("Wait for reboot to {0} ({1}s)...", stateTarget, 20 - i));
                     System.Threading.Thread.Sleep(1000);
                 }
-                protocal = new Brivono.RCPlus.Devices.EssVersion1.Protocal(port.EndPoint);
+                protocal = new Brivono.RCPlus.Protocal(port.EndPoint);
             }
             SoundDevice.UpdateProtocal(model.DeviceType, protocal);
             protocal2 = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
@@ -573,12 +576,12 @@ namespace Brivono.RCPlus
             {
                 return;
             }
-            Brivono.RCPlus.Devices.EssVersion1.Protocal protocal = null;
+            Brivono.RCPlus.Protocal protocal = null;
             Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions protocal2 = null;
             try
             {
                 System.Threading.Thread.Sleep(1000);
-                protocal = new Brivono.RCPlus.Devices.EssVersion1.Protocal(port.EndPoint);
+                protocal = new Brivono.RCPlus.Protocal(port.EndPoint);
                 SoundDevice.UpdateProtocal(model.DeviceType, protocal);
                 protocal2 = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
                 protocal.IsSupportedMultiRW = protocal.CheckSupportedMultiRW();
@@ -599,8 +602,12 @@ namespace Brivono.RCPlus
                     {
                     }
                 }
-                bw.ReportProgress(0, "SR.FirmwareWriting");
+                bw.ReportProgress(0, "正在刷写固件");
                 RebootDevice(bw, port, model, protocal, protocal2, out protocal, out protocal2, true);
+                if (bw.CancellationPending)
+                {
+                    return;
+                }
                 protocal2.WriteFirmwareFileToDevice(bw, firmwareData);
                 protocal.Dispose();
                 protocal = null;
@@ -618,7 +625,7 @@ namespace Brivono.RCPlus
                     bw.ReportProgress(10 + 9 * i, string.Format("write finished. wait {0}s...", 10 - i));
                     System.Threading.Thread.Sleep(1000);
                 }
-                bw.ReportProgress(100, "SR.FirmwareUpgradeFinished");
+                bw.ReportProgress(100, "固件升级成功, 设备即将重启");
             }
             finally
             {
@@ -680,9 +687,9 @@ namespace Brivono.RCPlus
             }
         }
 
-        public Dictionary<int, Dictionary<Guid, ResourceInstallItem>> LoadAudios(string basePath)
+        public Dictionary<byte, Dictionary<Guid, ResourceInstallItem>> LoadAudios(string basePath)
         {
-            Dictionary<int, Dictionary<Guid, ResourceInstallItem>> packages = new Dictionary<int, Dictionary<Guid, ResourceInstallItem>>();
+            Dictionary<byte, Dictionary<Guid, ResourceInstallItem>> packages = new Dictionary<byte, Dictionary<Guid, ResourceInstallItem>>();
             foreach (KeyValuePair<byte, VehicleData> kv in Vehicles)
             {
                 byte vehicleId = kv.Key;
@@ -694,7 +701,7 @@ namespace Brivono.RCPlus
                     {
                         try
                         {
-                            ResourcePackage package = Packaging.ResourcePackage.FromZip(filePath);
+                            ResourcePackage package = ResourcePackage.FromZip(filePath);
                             if (!packages.ContainsKey(vehicleId))
                             {
                                 packages.Add(vehicleId, new Dictionary<Guid, ResourceInstallItem>());
@@ -731,7 +738,7 @@ namespace Brivono.RCPlus
                     {
                         try
                         {
-                            ResourcePackage package = Packaging.ResourcePackage.FromZip(dataAttachment);
+                            ResourcePackage package = ResourcePackage.FromZip(dataAttachment);
                             if (!packages.ContainsKey(vehicleId))
                             {
                                 packages.Add(vehicleId, new Dictionary<Guid, ResourceInstallItem>());
@@ -818,6 +825,8 @@ namespace Brivono.RCPlus
                                 type = AudioType.Custom;
                                 break;
                             case SoundComponentType.Brake:
+                                type = AudioType.Break;
+                                break;
                             case SoundComponentType.RevFull:
                             case SoundComponentType.Idle1:
                             case SoundComponentType.Idle2:
@@ -866,7 +875,7 @@ namespace Brivono.RCPlus
             return packagesNew;
         }
 
-        public static void WriteConfigData(Brivono.RCPlus.Devices.EssVersion1.Protocal protocal, Guid deviceISN, ProtocalVersion deviceType, byte vehicleId, string prefix = "")
+        public static void WriteConfigData(Brivono.RCPlus.Protocal protocal, Guid deviceISN, ProtocalVersion deviceType, byte vehicleId, string prefix = "")
         {
             try
             {
@@ -907,7 +916,7 @@ namespace Brivono.RCPlus
             {
                 if (GlobalSettings.Default.DebugMode)
                 {
-                    WriteConfigData(device.Protocal as Brivono.RCPlus.Devices.EssVersion1.Protocal, device.Information.ISN, device.DeviceType, i, "-format-before");
+                    WriteConfigData(device.Protocal as Brivono.RCPlus.Protocal, device.Information.ISN, device.DeviceType, i, "-format-before");
                 }
 
                 if (audioDatas.ContainsKey(i))
@@ -941,7 +950,7 @@ namespace Brivono.RCPlus
             {
                 for (byte i = 0; i < vehicleCount; i++)
                 {
-                    WriteConfigData(device.Protocal as Brivono.RCPlus.Devices.EssVersion1.Protocal, device.Information.ISN, device.DeviceType, i, "-format-after");
+                    WriteConfigData(device.Protocal as Brivono.RCPlus.Protocal, device.Information.ISN, device.DeviceType, i, "-format-after");
                 }
             }
             if (packages == null || packages.Count < 1)
@@ -1065,7 +1074,7 @@ namespace Brivono.RCPlus
             }
             else if (device.Information.Model.DeviceType == ProtocalVersion.Version3)
             {
-                Brivono.RCPlus.Devices.EssVersion3.DeviceConfig config = device.Config as Brivono.RCPlus.Devices.EssVersion3.DeviceConfig;
+                Brivono.RCPlus.Devices.EssVersion2.DeviceConfig config = device.Config as Brivono.RCPlus.Devices.EssVersion2.DeviceConfig;
                 if (configData.BatteryHighVoltageLimit.HasValue)
                 {
                     if (configData.BatteryHighVoltageLimit.GetValueOrDefault() < 0F)
@@ -1111,7 +1120,7 @@ namespace Brivono.RCPlus
                 }
                 else if (device.Information.Model.DeviceType == ProtocalVersion.Version3)
                 {
-                    Brivono.RCPlus.Devices.EssVersion3.AudioConfig config = vehicle.Config as Brivono.RCPlus.Devices.EssVersion3.AudioConfig;
+                    Brivono.RCPlus.Devices.EssVersion2.AudioConfig config = vehicle.Config as Brivono.RCPlus.Devices.EssVersion2.AudioConfig;
                     GearboxConfig gbc = config.Gearbox;
                     gbc.ShiftFinishSpeedPercent = configData.GearboxAfterSpeedPercent;
                     gbc.ShiftUpDelay = configData.GearboxUpSpeedDelay;

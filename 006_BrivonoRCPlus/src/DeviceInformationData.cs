@@ -13,7 +13,7 @@ namespace Brivono.RCPlus
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private static readonly Image deviceDefaultImage = Properties.Resources.nav_engine_24;//Default Device image.
+        private static readonly Image deviceDefaultImage = Brivono.RCPlus.Themes.Resources.nav_engine_24;//Default Device image.
 
         private readonly Package package;
         private readonly DeviceFactoryData factoryData;
@@ -90,6 +90,7 @@ namespace Brivono.RCPlus
             if (dicCache.ContainsKey(modelName))
             { return dicCache[modelName]; }
 
+            MessageFactory.Default.AddPayloadType(typeof(DeviceFactoryData));
             DeviceInformationData data = LoadFromFile(modelName);
             if (data == null)
             {
@@ -130,7 +131,10 @@ namespace Brivono.RCPlus
                         strFile = file;
                     }
                 }
-                strFile = Path.Combine(strFolder, modelName + ".zip");
+                if (strFile == null)
+                {
+                    strFile = Path.Combine(strFolder, modelName + ".zip");
+                }
             }
             catch (Exception ex)
             {

@@ -204,7 +204,7 @@ namespace Brivono.RCPlus
                     int revision;
                     DateTime timestamp;
                     ResourcePackage.ParseZipComment(this.downloadTempFileName, out packageId, out title, out revision, out timestamp);
-                    DownloadManager.Default.AddPackageFile(this.PackageId, this.downloadTempFileName, true);
+                    this.owner.Packages[this.PackageId] = DownloadManager.Default.AddPackageFile(this.PackageId, this.downloadTempFileName, true);
                     if (LocalUserManager.Default.CurrentUser != null && !LocalUserManager.Default.CurrentUser.Resources.Contains(this.PackageId))
                     {
                         LocalUserManager.Default.CurrentUser.Resources.Add(this.PackageId);

@@ -255,18 +255,13 @@ namespace Brivono.RCPlus
 
         public ResourcePackage AddPackageFile(Guid packageId, string fileName, bool moveIt)
         {
-            string temp = this.GetPackageCachePath(packageId);
-            if (!Directory.Exists(temp))
+            // Extracted beside the downloads first; the installed cache is replaced only once the file is valid.
+            string temp = Path.Combine(GlobalSettings.Default.DownloadTempPath, packageId.ToString("N").ToLower());
+            if (Directory.Exists(temp))
             {
-                Directory.CreateDirectory(temp);
+                Directory.Delete(temp, true);
             }
-            else
-            {
-                foreach (string file in Directory.GetFiles(temp))
-                {
-                    File.Delete(file);
-                }
-            }
+            Directory.CreateDirectory(temp);
             try
             {
                 ResourcePackage.Extract(fileName, temp);
@@ -283,12 +278,14 @@ namespace Brivono.RCPlus
             FileInfo info = new FileInfo(fileName);
             
             ResourcePackage package = null;
+            LocalPackageStore store = null;
             try
             {
                 XmlDocument doc = new XmlDocument();
                 doc.Load(metaData);
                 var hash = CommonMethods.ComputeHash(File.ReadAllBytes(fileName));
-                package = ResourcePackage.FromXml(new LocalPackageStore(temp, (int)info.Length, hash, info.LastWriteTime), doc);
+                store = new LocalPackageStore(temp, (int)info.Length, hash, info.LastWriteTime);
+                package = ResourcePackage.FromXml(store, doc);
             }
             catch (Exception ex)
             {
@@ -319,6 +316,13 @@ namespace Brivono.RCPlus
                     throw new Exception("添加到本地数据库时出错。", ex);
                 }
             }
+            string cachePath = this.GetPackageCachePath(packageId);
+            if (Directory.Exists(cachePath))
+            {
+                Directory.Delete(cachePath, true);
+            }
+            Directory.Move(temp, cachePath);
+            store.BasePath = cachePath;
 
             return package;
         }
@@ -345,7 +349,7 @@ namespace Brivono.RCPlus
             packagesLoaded = true;
         }
 
-        IDictionary<Guid, ResourcePackage> Packages
+        internal IDictionary<Guid, ResourcePackage> Packages
         {
             get
             {
@@ -407,7 +411,6 @@ namespace Brivono.RCPlus
                     }
                     catch (Exception ex)
                     {
-                        RemovePackage(id);
                         throw ex;
                     }
                     //加入默认账户的收藏
@@ -468,6 +471,7 @@ namespace Brivono.RCPlus
             {
                 NewJob(this, new DownloadJobEventArgs(job));
             }
+            job.Start();
 
             return job;
         }

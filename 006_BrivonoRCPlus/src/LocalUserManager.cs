@@ -58,7 +58,7 @@ namespace Brivono.RCPlus
             }
             catch (System.Exception)
             {
-                this.CurrentUser = new UserData(0);
+                this.CurrentUser = new UserData(userId);
             }
         }
 

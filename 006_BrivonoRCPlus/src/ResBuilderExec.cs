@@ -66,11 +66,12 @@ namespace Brivono.RCPlus
                     if (output1.StartsWith("ERROR"))
                     {
                         isOk = false;
-                        throw new ResBuilderExecException(output1.Substring(5).Trim());
+                        throw new ResBuilderExecException(output1.Substring(5).TrimStart(':').Trim());
                     }
                     else if (output1.StartsWith("OK"))
                     {
                         isOk = true;
+                        info = output1.Substring(2).TrimStart(':').Trim();
                         break;
                     }
                     else
@@ -98,7 +99,7 @@ namespace Brivono.RCPlus
                 if (p != null) p.Dispose();
             }
         }
-        private static readonly string exeLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".\\ResBuildLite.exe");
+        private static readonly string exeLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ResBuildLite.exe");
 
         private ResBuilderExec()
         {

@@ -189,7 +189,7 @@ namespace Brivono.RCPlus
             // Every missing element falls back to a default: -1 for ids, "" for text, false for
             // flags and midnight 1 January 1970 for dates, so DateRegistered and the other dates
             // are never null after loading.
-            UserData userData = new UserData(XmlHelper.GetValueByInnerTextInt32(eleRoot, "m:userId", nsm, -1));
+            UserData userData = new UserData(XmlHelper.GetValueByInnerTextInt64(eleRoot, "m:userId", nsm, -1));
             userData.UserName = XmlHelper.GetValueByInnerText(eleRoot, "m:userName", nsm, "");
             DateTime dtBase = new DateTime(1970, 1, 1);
             userData.DisplayName = XmlHelper.GetValueByInnerText(eleRoot, "m:displayName", nsm, "");

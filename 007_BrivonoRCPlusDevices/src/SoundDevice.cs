@@ -211,8 +211,8 @@ namespace Brivono.RCPlus.Devices
             AudioType[] supportedTypes = null;
             switch (model.Series)
             {
-                case DeviceType.Series1:
-                case DeviceType.Series2:
+                case RCPlus.DeviceType.Series1:
+                case RCPlus.DeviceType.Series2:
                     supportedTypes = new AudioType[]
                     {
                         AudioType.WsaeF,
@@ -221,7 +221,7 @@ namespace Brivono.RCPlus.Devices
                         AudioType.Ring
                     };
                     break;
-                case DeviceType.Series3:
+                case RCPlus.DeviceType.Series3:
                     if (model.VehicleType == VehicleTypes.Car)
                     {
                         supportedTypes = new AudioType[]
@@ -242,7 +242,7 @@ namespace Brivono.RCPlus.Devices
                         };
                     }
                     break;
-                case DeviceType.Motorcycle:
+                case RCPlus.DeviceType.Motorcycle:
                     if (model.VehicleType == VehicleTypes.Car)
                     {
                         supportedTypes = new AudioType[]
@@ -344,6 +344,7 @@ namespace Brivono.RCPlus.Devices
                 else
                 {
                     vehicles = new Vehicle[flashInfo.VehicleCount];
+                    information.VehicleCount = flashInfo.VehicleCount;
                     // The loop counter is a byte. The array index is the vehicle id, so
                     // vehicles[n] always holds the vehicle with id n.
                     for (byte vehicleId = 0; vehicleId < flashInfo.VehicleCount; vehicleId++)
@@ -490,8 +491,8 @@ namespace Brivono.RCPlus.Devices
         /// </summary>
         public void SaveSettings()
         {
-            // 1 保存系统配置
-            protocal2.WriteConfig(information.ConfigVersion, config);
+            // 1 保存系统配置 (through the generation's own writer; V2/V3 replies are not V1 messages)
+            SaveConfig();
         }
 
         public AudioType[] GetSupportedTracks()
@@ -514,6 +515,7 @@ namespace Brivono.RCPlus.Devices
             foreach (Vehicle vehicle in vehicles)
             {
                 vehicle.ReloadConfig();
+                vehicle.SoundComponents = GetAudioInfos(vehicle.Id);
             }
 
             // Raised once after all vehicles are reloaded, not once per vehicle. If any reload
@@ -742,17 +744,17 @@ namespace Brivono.RCPlus.Devices
             }
         }
 
-        void bw_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        void bw_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             if (WriteAudioProgressChanged != null)
             {
                 // The device entry and a timestamp are attached, so subscribers know which device
                 // reported the progress.
-                WriteAudioProgressChanged(this, new ProgressChangedEventArgs(information, e.ProgressPercentage, e.UserState as string, DateTime.Now));
+                WriteAudioProgressChanged(this, new Communication.ProgressChangedEventArgs(information, e.ProgressPercentage, e.UserState as string, DateTime.Now));
             }
         }
 
-        public event EventHandler<ProgressChangedEventArgs> WriteAudioProgressChanged;
+        public event EventHandler<Communication.ProgressChangedEventArgs> WriteAudioProgressChanged;
 
         public event EventHandler<CompletedEventArgs> WriteAudioCompleted;
 

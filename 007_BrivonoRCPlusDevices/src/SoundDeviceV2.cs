@@ -3,6 +3,7 @@ using System.Threading;
 using Brivono.RCPlus.Crc;
 using Brivono.RCPlus.Devices.EssVersion2;
 using Common.Logging;
+using Brivono.RCPlus.Protocals.Messaging;
 using Brivono.RCPlus.Devices.EssVersion2.Messaging;
 
 // ReSharper disable once CheckNamespace

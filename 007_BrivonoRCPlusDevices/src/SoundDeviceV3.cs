@@ -1,6 +1,7 @@
 using System.Reflection;
 using System.Threading;
 using Common.Logging;
+using Brivono.RCPlus.Protocals.Messaging;
 using Brivono.RCPlus.Devices.EssVersion2;
 using Brivono.RCPlus.Devices.EssVersion2.Messaging;
 

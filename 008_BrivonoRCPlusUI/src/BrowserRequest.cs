@@ -76,6 +76,8 @@ namespace Brivono.RCPlus.UI
         protected object Request(BrowserCallBack callback, Uri url, IDictionary<string, string> post, string additionalHeaders, int timeout = 10000)
         {
             this.callback = callback;
+            this.requestResult = null;
+            this.error = null;
 
             byte[] postData;
 
@@ -94,9 +96,9 @@ namespace Brivono.RCPlus.UI
                     {
                         postBuilder.Append("&");
                     }
-                    // Keys and values are joined as given; for example, {a:1, b:2} gives
-                    // "a=1&b=2".
-                    postBuilder.AppendFormat("{0}={1}", pair.Key, pair.Value);
+                    // Keys are joined as given and values URL-encoded; for example,
+                    // {a:1, b:"x&y"} gives "a=1&b=x%26y".
+                    postBuilder.AppendFormat("{0}={1}", pair.Key, System.Web.HttpUtility.UrlEncode(pair.Value));
                 }
                 postData = Encoding.UTF8.GetBytes(postBuilder.ToString());
             }

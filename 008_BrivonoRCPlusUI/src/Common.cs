@@ -9,7 +9,7 @@ namespace Brivono.RCPlus.UI
     /// <summary>
     /// One entry of the site's navigation menu.
     /// </summary>
-    public class CategoryItem
+    public class CategoryItem : WebsiteCategory
     {
         public int Id { get; private set; }
         public string Name { get; private set; }

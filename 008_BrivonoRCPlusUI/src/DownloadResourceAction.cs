@@ -1,4 +1,3 @@
-using Brivono.RCPlus.UI.ResourceProvider;
 using System;
 using System.Reflection;
 

@@ -1,5 +1,3 @@
-using Brivono.RCPlus.Data;
-using Brivono.RCPlus.UI.Services.Membership.Models;
 using System.Web;
 
 namespace Brivono.RCPlus.UI

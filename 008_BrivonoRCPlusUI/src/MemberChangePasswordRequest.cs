@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Brivono.RCPlus.Core;
 using System.Web;
 
 namespace Brivono.RCPlus.UI
@@ -17,7 +16,14 @@ namespace Brivono.RCPlus.UI
         //-------------------------------------------------------------------
         private object ProcessHtml(WebBrowser browser)
         {
-            return CustomResponse.Parse(browser);
+            try
+            {
+                return CustomResponse.Parse(browser);
+            }
+            catch (Exception)
+            {
+                return PhpcmsResponse.Parse(browser);
+            }
         }
 
         //-------------------------------------------------------------------
@@ -30,7 +36,7 @@ namespace Brivono.RCPlus.UI
             dicPostData.Add("info[renewpassword]", newPassword);
             dicPostData.Add("dosubmit", "Submit");
 
-            object response = base.Request(ProcessHtml, WebsiteUrls.Default.ApiUrl_MemberChangePassword, dicPostData, PostlHeaders) as CustomResponse;
+            object response = base.Request(ProcessHtml, WebsiteUrls.Default.ApiUrl_MemberChangePassword, dicPostData, PostlHeaders);
             if (response == null)
             {
                 throw new Exception("Response error. Please retry later.");

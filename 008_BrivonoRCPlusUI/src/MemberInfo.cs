@@ -135,13 +135,22 @@ namespace Brivono.RCPlus.UI
                 IpLastLogon = elemData.GetValueByInnerText("IpLastLogon", null, ""),
                 IsVIP = elemData.GetValueByInnerTextBoolean("IsVIP", null, false),
                 DateExpiration = elemData.GetValueByInnerTextDateTime("DateExpiration", null, defaultTimeValue),
-                AmountRMB = elemData.GetValueByInnerTextInt32("AmountRMB", null, 0),
-                AmountUSD = elemData.GetValueByInnerTextInt32("AmountUSD", null, 0),
-                AmountEUR = elemData.GetValueByInnerTextInt32("AmountEUR", null, 0),
+                AmountRMB = GetAmount(elemData, "AmountRMB"),
+                AmountUSD = GetAmount(elemData, "AmountUSD"),
+                AmountEUR = GetAmount(elemData, "AmountEUR"),
                 Points = elemData.GetValueByInnerTextInt32("Points", null, 0),
                 Email = elemData.GetValueByInnerText("Email", null, ""),
             };
             return memberInformation;
+        }
+
+        /// <summary>
+        /// Amounts may carry decimals ("12.50"); missing or bad values give 0.
+        /// </summary>
+        private static float GetAmount(XmlElement elemData, string name)
+        {
+            float value;
+            return float.TryParse(elemData.GetValueByInnerText(name, null, ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0f;
         }
 
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Brivono.RCPlus.Core;
 using System.Web;
 
 namespace Brivono.RCPlus.UI

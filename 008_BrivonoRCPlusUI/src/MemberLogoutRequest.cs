@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Brivono.RCPlus.Core;
 using System.Web;
 
 namespace Brivono.RCPlus.UI

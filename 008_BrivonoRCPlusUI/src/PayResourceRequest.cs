@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Collections;
 using System.Xml;
-using Brivono.RCPlus.Core;
 using Brivono.Utils;
 using System.Web;
 
@@ -91,7 +90,7 @@ namespace Brivono.RCPlus.UI
 
                 PayResourceRecord record = new PayResourceRecord();
                 record.SpendId = spendId;
-                record.creat_at = new DateTime(1970, 1, 1).AddMilliseconds(creatAtMS);
+                record.creat_at = new DateTime(1970, 1, 1).AddSeconds(creatAtMS);
                 record.type = type;
                 record.value = value;
                 record.logo = logo;

@@ -44,6 +44,7 @@ namespace Brivono.RCPlus.UI {
   /// </summary>
   public enum ResponseCode : uint {
     SUCCESS = 0,
+    ERROR_SUCCESS = 0,
     FAILED = 2,
     SUCCESS_NEED_REGISTER = 3,
     ERROR_BAD_RESPONSE = 4,
@@ -63,6 +64,7 @@ namespace mshtml {
   /// they are; TypeIdentifier lets this partial declaration stand in for the full interop type.
   /// </summary>
   [ComImport, Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B")]
+  [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
   [TypeIdentifier]
   public interface IHTMLElement {
     // Properties
@@ -79,6 +81,13 @@ namespace mshtml {
   }
 
   #endregion IHTMLElement
+
+  /// <summary>
+  /// Cast target only (ImageRequest); no member is called through it.
+  /// </summary>
+  [ComImport, Guid("3050F240-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+  public interface IHTMLImgElement {
+  }
 }
 
 #endregion Custom

@@ -1,6 +1,5 @@
 #region user
 using Common.Logging;
-using Brivono.RCPlus.Core;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -72,6 +72,7 @@ namespace Brivono.RCPlus.Win.Forms
                 // that IdString.
                 System.IO.File.Copy(fileName, System.IO.Path.Combine(GlobalSettings.Default.AutomaticallyAddPath, pkg.Resource.IdString + ".rcx"), true);
             }
+            DownloadManager.Default.ReloadPackages();
 
             bw.ReportProgress(100, Brivono.RCPlus.UI.SR.ResourceImport_Finished);
         }

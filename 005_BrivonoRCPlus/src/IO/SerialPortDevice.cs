@@ -467,8 +467,8 @@ namespace Brivono.RCPlus.IO
         }
 
         /// <summary>
-        /// Returns the first frame parsed from the data read; the requestMessageId argument is not
-        /// used to pick it.
+        /// Returns the last reply to the request parsed from the data read (id = request id | 0x80,
+        /// or an error reply).
         /// </summary>
         private int ReadResponse(byte requestMessageId, out byte[] contentBuffer, int timeout)
         {
@@ -506,11 +506,11 @@ namespace Brivono.RCPlus.IO
 
                 while (parser.Frames.Count > 0)
                 {
-                    frame = parser.Frames.Dequeue();
-                    // A frame whose first byte equals the request id is dropped and waiting
-                    // continues.
-                    if (frame.Content[0] == requestMessageId)
-                        frame = null;
+                    var received = parser.Frames.Dequeue();
+                    // Echoes of the request, empty frames and late replies to earlier requests are
+                    // dropped and waiting continues.
+                    if (received.Content.Length > 0 && (received.Content[0] == (byte)(requestMessageId | 0x80) || received.Content[0] == (byte)MessageIds.ERROR_CMD))
+                        frame = received;
                 }
 
                 if (frame != null)
@@ -557,6 +557,8 @@ namespace Brivono.RCPlus.IO
                     {
                         try
                         {
+                            // Bytes left from an earlier request are dropped before the frame goes out.
+                            drive.DiscardInBuffer();
                             drive.Write(this.writeBuffer, 0, length);
                             receivedCount = ReadResponse(requestMessageId, out received, RequestTimeout);
 

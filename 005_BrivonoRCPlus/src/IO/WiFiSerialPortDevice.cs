@@ -1,4 +1,4 @@
-using Brivono.RCPlus.Protocals;
+using Brivono.RCPlus.Protocals.Messaging;
 
 namespace Brivono.RCPlus.IO
 {

@@ -136,18 +136,17 @@ namespace Brivono.RCPlus.Devices.EssVersion1
         {
             int oldOffset = offset;
 
-            // The fresh zeroed block is copied over the whole 0x200 target area first, so any byte
-            // not written below goes out as zero. RawData read earlier is discarded.
+            // Bytes not written below keep what the buffer holds: on a save that is the block just
+            // read from the device. RawData read earlier is discarded.
             this.RawData = new byte[0x200];
-            Array.Copy(this.RawData, 0, buffer, offset, this.RawData.Length);
 
             //"定位"
 
             #region LowSpeed, HighSpeed, ReversedLowSpeed, ReversedHighSpeed
             offset = oldOffset;
 
-            // The four speed fields are skipped and written as zeros; they are only read, never
-            // written.
+            // The four speed fields are skipped and keep the buffer's bytes; they are only read,
+            // never written.
             offset += 8;
             #endregion
 
@@ -171,7 +170,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
             #endregion
 
             #region TorqueParamterIndex, TorqueParamterArray
-            // Torque parameters are not written, so bytes 132 to 171 stay zero.
+            // Torque parameters are not written, so bytes 132 to 171 keep the buffer's bytes.
             offset = oldOffset + 132;
             #endregion
 

@@ -342,9 +342,8 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             ThrottleResponseSpeedFactor = buffer[offset++] == 1 ? (byte?)buffer[offset++] : null;
             // A stored factor of 255 is treated as the default of 100.
             if (ThrottleResponseSpeedFactor == 255) ThrottleResponseSpeedFactor = 100;
-            // The offset sits at 0xE6 whether or not the factor flag was set, because the pair at
-            // 0xE4 always advances to that point only when the flag is 1. Otherwise it stays at
-            // 0xE5, so the word is read from where the offset ends up.
+            // The word ToBytes writes at 0xE6, whether or not the factor flag was set.
+            offset = position + 0x00e6;
             ThrottleResponseSpeed = (formatter.GetUInt16(buffer, offset) / 10000f);
             offset += 2;
             offset = position + 0x00e8;

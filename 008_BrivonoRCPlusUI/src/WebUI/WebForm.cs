@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 using Common.Logging;
-using Brivono.RCPlus.Core;
 
 namespace Brivono.RCPlus.UI.WebUI
 {
@@ -90,7 +89,7 @@ namespace Brivono.RCPlus.UI.WebUI
 
                 try
                 {
-                    SessionManager.Default.LoadUserData(new MemberInfo(long.Parse(userid), username, nickname, false, int.Parse(groupid), groupname, int.Parse(modelid), modelname, regdate, lastdate, regip, lastip, vip == "1", overduedate, float.Parse(amount_rmb), float.Parse(amount_usd), float.Parse(amount_eur), int.Parse(point), email));
+                    SessionManager.Default.LoadUserData(new MemberInfo(long.Parse(userid), username, nickname, false, int.Parse(groupid), groupname, int.Parse(modelid), modelname, regdate, lastdate, regip, lastip, vip == "1", overduedate, float.Parse(amount_rmb, System.Globalization.CultureInfo.InvariantCulture), float.Parse(amount_usd, System.Globalization.CultureInfo.InvariantCulture), float.Parse(amount_eur, System.Globalization.CultureInfo.InvariantCulture), int.Parse(point), email));
                 }
                 catch (Exception ex)
                 {

@@ -168,10 +168,10 @@ namespace Brivono.RCPlus.Protocals.Messaging
 
                     #region [Compatible MultiWriteResponseMessage]
                     {
-                        // Each write reply wraps a complete inner response packet, which is parsed
-                        // with this instance's type table.
+                        // A block reply is empty until the last block; that one wraps the complete
+                        // inner response packet, which is parsed with this instance's type table.
                         var commResp = (responseRawData as MultiWriteResponseMessage).Response;
-                        response = this.FromBuffer(commResp, commResp.Length);
+                        response = (commResp == null || commResp.Length == 0) ? null : this.FromBuffer(commResp, commResp.Length);
                     }
                     #endregion
 

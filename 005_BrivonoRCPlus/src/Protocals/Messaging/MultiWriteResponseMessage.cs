@@ -30,7 +30,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
         public override int ReadBody(byte[] buffer, int offset, int length)
         {
             this.Response = null;
-            // An empty body leaves Response null. MultiWrite then hands that null to FromBuffer.
+            // An empty body leaves Response null; MultiWrite then sends the next block.
             if (length > 0)
             {
                 byte[] message = new byte[length];

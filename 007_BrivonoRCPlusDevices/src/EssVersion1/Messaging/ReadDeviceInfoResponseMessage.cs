@@ -17,7 +17,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         public ReadDeviceInfoResponseMessage()
-            : base(MessageIds.ReadDeviceInfo)
+            : base(MessageIds.ReadDeviceInfoResponse)
         {
         }
 

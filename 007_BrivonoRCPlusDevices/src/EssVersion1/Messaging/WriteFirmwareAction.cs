@@ -32,7 +32,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 request = new WriteFirmwareStartRequestMessage((uint)firmware.Length);
                 // The device gets 20 s to answer the start request, which is longer than the
                 // per-packet timeout. Any response of an unexpected type aborts the upload.
-                ResponseMessage response = context.Request(RequestType.Option0, request, 20000);
+                AbstractResponseMessage response = context.Request(RequestType.Option0, request, 20000);
                 if ((response as WriteFirmwareStartResponseMessage) == null)
                 {
                     throw new Exception("Response Error.");
