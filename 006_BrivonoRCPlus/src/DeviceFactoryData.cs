@@ -474,7 +474,7 @@ namespace Brivono.RCPlus
                 throw new Exception("Failed to download factory image. Please try again.");
             }
             Package downloaded = Package.FromZip(data);
-            
+            factoryFile = Path.Combine(path, string.Format("{0}.{1}.zip", modelName, downloaded.Revision));
             try
             {
                 File.WriteAllBytes(factoryFile, data);

@@ -308,7 +308,10 @@ namespace Brivono.RCPlus {
 				var elemButton = doc.CreateElement("button", NamespaceURI) as XmlElement;
 				elemButton.SetAttribute("name", button.Name);
 				elemButton.SetAttribute("image", button.ImageKey);
-				elemButton.SetAttribute("bounds", new RectangleD(button.Bounds).ToString());
+				elemButton.SetAttribute("imageSelected", button.CheckedImageKey);
+				var bounds = button.Bounds;
+				bounds.Offset(this.BackgroundOffset.X, this.BackgroundOffset.Y);
+				elemButton.SetAttribute("bounds", new RectangleD(bounds).ToString());
 				elemButtons.AppendChild(elemButton);
 			} // end foreach
 			// save images
