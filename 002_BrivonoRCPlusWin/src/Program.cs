@@ -25,6 +25,7 @@ namespace Brivono.RCPlus.Win
                 return;
             }
 
+            ServerSwitch.SelectServer();
             var form = new MainForm();
             RCPlusSubject.MainForm = form;
             Application.Run(form);

@@ -43,7 +43,7 @@ namespace Brivono.RCPlus
 
         /// <summary>
         /// Finds the product row by product id, else by the model key the module reports (device
-        /// info); the kind of model the module reports replaces the row's. An unknown product
+        /// info); the model key and kind of model the module reports replace the row's. An unknown product
         /// throws NotSupportedException.
         /// </summary>
         public static DeviceModel Create(FirmwareId productId, uint regionId, string modelFriendlyName, uint? modelId,
@@ -55,7 +55,7 @@ namespace Brivono.RCPlus
             {
                 throw new NotSupportedException(string.Format("Unknown product 0x{0:X4} ({1}).", (ushort)productId, modelName));
             }
-            return new DeviceModel(row.ProductId, row.ModelName, row.DeviceType, row.Series,
+            return new DeviceModel(row.ProductId, string.IsNullOrEmpty(modelName) ? row.ModelName : modelName, row.DeviceType, row.Series,
                 vehicleType.HasValue && vehicleType.Value != VehicleTypes.None ? vehicleType.Value : row.VehicleType);
         }
 
