@@ -20,7 +20,7 @@ namespace Brivono.RCPlus.ResourceBuilder.WinLite.Properties
         }
 
         /// <summary>
-        /// The package icon (blank placeholder, 256×256).
+        /// The package icon (the blank placeholder art/placeholder.png).
         /// </summary>
         internal static global::System.Drawing.Bitmap music_256
         {
