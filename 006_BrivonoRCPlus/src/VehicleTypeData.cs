@@ -61,9 +61,11 @@ namespace Brivono.RCPlus
             var result = new List<string>();
             foreach (VehicleTypes flag in Enum.GetValues(typeof(VehicleTypes)))
             {
-                if (flag != VehicleTypes.None && (value & flag) == flag && !result.Contains(flag.ToString()))
+                // GetName, not ToString: Mono writes the zero-valued names into a flag's text.
+                string name = Enum.GetName(typeof(VehicleTypes), flag);
+                if (flag != VehicleTypes.None && (value & flag) == flag && !result.Contains(name))
                 {
-                    result.Add(flag.ToString());
+                    result.Add(name);
                 }
             }
             return result.ToArray();
