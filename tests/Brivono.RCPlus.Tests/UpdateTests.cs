@@ -1,0 +1,490 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Brivono.RCPlus.Devices;
+using Brivono.RCPlus.Packaging;
+using Brivono.RCPlus.Services;
+using ICSharpCode.SharpZipLib.Zip;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Brivono.RCPlus.Tests
+{
+    /// <summary>
+    /// Update services and model data (006): firmware/config/device-event services, the sound
+    /// list, factory and information data of a model, product skins.
+    /// </summary>
+    [Collection("StandInWebServer")]
+    public class UpdateTests
+    {
+        private const string FirmwareUrl = "http://update.example/rcplus/firmware/";
+        private readonly StandInWebServer server;
+
+        static UpdateTests()
+        {
+            if (Environment.GetEnvironmentVariable(GlobalSettings.DataPathVariable) == null)
+            {
+                Environment.SetEnvironmentVariable(GlobalSettings.DataPathVariable, Path.Combine(Path.GetTempPath(), "rcplus-data-" + Guid.NewGuid().ToString("N")));
+            }
+        }
+
+        public UpdateTests(StandInWebServer server)
+        {
+            this.server = server;
+        }
+
+        private static string History(params string[] items)
+        {
+            return "<histories version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\">" + string.Concat(items) + "</histories>";
+        }
+
+        private static string Item(string version, string stage = "Release", string log = "BugFixed", string timestamp = "2021-02-03T04:05:06")
+        {
+            return "<historyItem><version>" + version + "</version><stage>" + stage + "</stage><description>d " + version +
+                "</description><fileName>fw-" + version + ".bin</fileName><timestamp>" + timestamp +
+                "</timestamp><changeLogs><log type=\"" + log + "\">change</log></changeLogs></historyItem>";
+        }
+
+        private static byte[] Png(int width = 2)
+        {
+            using (var bmp = new Bitmap(width, 2))
+            using (var ms = new MemoryStream())
+            {
+                bmp.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
+            }
+        }
+
+        private static byte[] Zip(IDictionary<string, byte[]> entries)
+        {
+            var ms = new MemoryStream();
+            using (var zip = new ZipOutputStream(ms))
+            {
+                foreach (var kv in entries)
+                {
+                    zip.PutNextEntry(new ZipEntry(kv.Key));
+                    zip.Write(kv.Value, 0, kv.Value.Length);
+                }
+            }
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void FirmwareConfigAndVersionCheckServices()
+        {
+            string baseUrl = FirmwareUrl + "0003/";
+            File.WriteAllText(server.PathOf(baseUrl + "history.xml"), History(Item("1.10.0.0", "Beta"), Item("1.2.0.0")));
+            File.WriteAllBytes(server.PathOf(baseUrl + "fw-1.10.0.0.bin"), new byte[] { 1, 2, 3 });
+            var boxId = Guid.NewGuid();
+            File.WriteAllText(server.PathOf("http://update.example/rcplus/config/soundboxs.xml"),
+                "<soundboxs version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><soundbox id=\"" + boxId +
+                "\"><manufacturer>Acme</manufacturer><model>B1</model><leftChannel>0.5</leftChannel><description>x</description></soundbox></soundboxs>");
+
+            var versions = FirmwareService.Default.GetVersions(FirmwareId.EssOneX);
+            Assert.Equal(new[] { new Version(1, 2, 0, 0), new Version(1, 10, 0, 0) }, versions.Keys);
+            var latest = FirmwareService.Default.GetLastedVersion(FirmwareId.EssOneX);
+            Assert.Equal(new Version(1, 10, 0, 0), latest.Version);
+            Assert.Equal(VersionStage.Beta, latest.Stage);
+            Assert.Equal("d 1.10.0.0", latest.Description);
+            Assert.Equal(new DateTime(2021, 2, 3, 4, 5, 6), latest.Timestamp);
+            Assert.Equal(ChangeType.BugFixed, latest.Logs.Single().Type);
+            Assert.Equal(new byte[] { 1, 2, 3 }, FirmwareService.Default.GetFirmware(FirmwareId.EssOneX, latest));
+            Assert.Equal(2, VersionHistory.FromUrl(new Uri(baseUrl)).Count);
+
+            var box = ConfigService.Default.GetSoundBoxs()[boxId];
+            Assert.Equal("Acme B1", box.ToString());
+            Assert.Equal(0.5f, box.LeftChannel);
+            Assert.Equal(0.5f, box.RightChannel);
+
+            var services = new RcxServices(new Uri("http://api.example/rcplus/"));
+            Assert.Equal(2, services.GetVersions(FirmwareId.EssOneX).Count);
+            var isn = Guid.NewGuid();
+            var device = new DeviceEntry(DeviceModel.Create(FirmwareId.EssOneX, 7, null, null, null, null, null), null, isn, 7,
+                new Version(1, 0), new Version(1, 0), true, new Version(1, 0), DeviceConfigVersion.Version1, 100, "SN-1", "Acme", null);
+            FirmwareVersionsEventArgs result = null;
+            var done = new ManualResetEvent(false);
+            services.GetVersionsCompleted += (s, e) => { result = e; done.Set(); };
+            services.GetVersionsAsync(device);
+            Assert.True(done.WaitOne(30000));
+            Assert.Null(result.Error);
+            Assert.Equal(latest.Version, result.Data.Last().Key);
+
+            var put = File.ReadAllLines(Path.Combine(server.Root, "requests.log")).Select(JObject.Parse)
+                .Single(r => (string)r["path"] == "/rcplus/devices/" + isn.ToString("N") + "/events");
+            Assert.Equal("PUT", (string)put["method"]);
+            Assert.Equal("api.example", (string)put["host"]);
+            var evt = JObject.Parse((string)put["body"]);
+            Assert.Equal("VersionCheck", (string)evt["type"]);
+            Assert.Equal("SN-1", (string)evt["serialNumber"]);
+            Assert.Equal(7, (int)evt["regionId"]);
+            Assert.Equal(Environment.MachineName, (string)evt["machineName"]);
+        }
+
+        [Fact]
+        public void SoundListFromFileAndWeb()
+        {
+            var itemId = Guid.NewGuid();
+            var packageId = Guid.NewGuid();
+            var doc = new SoundListDocument
+            {
+                Categories = new[] { new SoundCategory { Id = "cars", Name = "Cars", FriendlyNameCN = "汽车", Items = new[] { new SoundItem { Id = itemId, Name = "V8" } } } },
+                Items = new[] { new SoundItemDetails { Id = itemId, Name = "V8", Description = "低音", Publisher = "Brivono" } },
+            };
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
+            doc.SaveToJsonFile(file, packageId, "list", "desc", "pub", 5, new DateTime(2022, 1, 2, 3, 4, 5));
+            File.Copy(file, server.PathOf("http://update.vendor.example/rcplus/sound/list.json"), true);
+
+            Guid id;
+            string name, desc, publisher;
+            int revision;
+            DateTime timestamp;
+            foreach (var loaded in new[]
+            {
+                SoundListDocument.FromJsonFile(file, out id, out name, out desc, out publisher, out revision, out timestamp),
+                SoundListDocument.FromWeb(out id, out name, out desc, out publisher, out revision, out timestamp),
+            })
+            {
+                Assert.Equal(packageId, id);
+                Assert.Equal("list", name);
+                Assert.Equal(5, revision);
+                Assert.Equal(new DateTime(2022, 1, 2, 3, 4, 5), timestamp);
+                Assert.Equal("汽车", loaded.Categories.Single().FriendlyNameCN);
+                Assert.Equal("V8", loaded.Categories.Single().DicItems[itemId].Name);
+                Assert.Equal("低音", loaded.DicItems[itemId].Description);
+            }
+        }
+
+        /// <summary>Skin zip made by ProductSkin.WriteXml: background at offset (5,6), one button.</summary>
+        private static byte[] SkinZip()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var skin = new ProductSkin();
+            skin.AddImage("bg.png", new Bitmap(8, 8));
+            skin.AddImage("b1.png", new Bitmap(3, 3));
+            skin.AddImage("b1s.png", new Bitmap(4, 4));
+            skin.SetBackground("bg.png", new Point2(5, 6));
+            skin.AddButton("b1", "b1.png", "b1s.png", new Rectangle(10, 20, 30, 40));
+            skin.WriteXml(Path.Combine(dir, "layout.xml"));
+            return Zip(Directory.GetFiles(dir).ToDictionary(Path.GetFileName, File.ReadAllBytes));
+        }
+
+        private static string FactoryJson(int revision, string icon24)
+        {
+            var data = new DeviceFactoryData
+            {
+                Model = new DeviceFactoryData.ModelData { Id = 0x10, Name = "sim", FriendlyName = "Sim" },
+                VehicleType = VehicleTypes.Car,
+                Icon = "icon.png",
+                Icon24 = icon24,
+                SkinFile = "skin.zip",
+            };
+            data.Vehicles.Add(0, new DeviceFactoryData.VehicleData { ConfigRawFile = "v0.bin" });
+            var msg = MessageFactory.Default.CreateMessage(Guid.NewGuid(), data, null, "model", "", "pub", revision, DateTime.Now);
+            return MessageFactory.Default.FormatMessage(msg, Newtonsoft.Json.Formatting.None);
+        }
+
+        private string ServeFactoryZip(string model, int revision)
+        {
+            string file = server.PathOf("http://update.example/rcplus/model/" + model + ".zip");
+            File.WriteAllBytes(file, Zip(new Dictionary<string, byte[]>
+            {
+                { "package.json", System.Text.Encoding.UTF8.GetBytes(FactoryJson(revision, null)) },
+                { "v0.bin", new byte[] { 4, 5 } },
+            }));
+            return file;
+        }
+
+        [Fact]
+        public void ModelInformationFactoryDataAndSkin()
+        {
+            string model = "sim." + Guid.NewGuid().ToString("N");
+            string root = "http://update.rcplus.example/rcplus/model/" + model + "/";
+            File.WriteAllText(server.PathOf(root + "package.json"), FactoryJson(3, "icon24.png"));
+            File.WriteAllBytes(server.PathOf(root + "icon.png"), Png(5));
+            File.WriteAllBytes(server.PathOf(root + "skin.zip"), SkinZip());
+
+            var info = DeviceInformationData.LoadData(model);
+            Assert.Equal(3, info.Package.Revision);
+            Assert.Equal(0x10u, info.FactoryData.Model.Id);
+            Assert.Equal(new Size(5, 2), info.GetIcon().Size);
+            // No icon24 on the server: the default image.
+            Assert.NotNull(DeviceInformationData.GetModelIcon24(model));
+            using (var skin = info.GetSkin())
+            {
+                Assert.Equal("bg.png", skin.Background);
+                Assert.Equal(new Size(8, 8), skin.BackgroundImage.Size);
+                var button = skin.Buttons.Single();
+                // Written and read back at the same place, relative to the background.
+                Assert.Equal(new Rectangle(10, 20, 30, 40), button.Bounds);
+                Assert.Equal(new Size(3, 3), button.Image.Size);
+                Assert.Equal(new Size(4, 4), button.ImageChecked.Size);
+            }
+
+            string served = ServeFactoryZip(model, 3);
+            var bw = new BackgroundWorker { WorkerReportsProgress = true };
+            var package = DeviceFactoryData.Load(model, bw);
+            Assert.Equal(3, package.Revision);
+            File.Delete(served);
+            // Second load comes from the cache.
+            package = DeviceFactoryData.Load(model, bw);
+            var factory = (DeviceFactoryData)package.Payload;
+            Assert.Equal(new byte[] { 4, 5 }, factory.LoadVehicleConfigRaw(package)[0]);
+        }
+
+        [Fact]
+        public void FactoryDataOfUnknownRevisionIsCachedUnderItsOwn()
+        {
+            // No information package on the server: the revision is not known before downloading.
+            string model = "sim." + Guid.NewGuid().ToString("N");
+            string served = ServeFactoryZip(model, 8);
+            var bw = new BackgroundWorker { WorkerReportsProgress = true };
+            Assert.Equal(8, DeviceFactoryData.Load(model, bw).Revision);
+            File.Delete(served);
+            Assert.Equal(8, DeviceFactoryData.Load(model, bw).Revision);
+        }
+
+        [Fact]
+        public void VersionHistoryRules()
+        {
+            var versions = VersionHistory.FromXmlString(History(Item("2.0.0.0", "bogus", "Unknown", "never"), Item("1.10.0.0"), Item("1.9.0.0")));
+            Assert.Equal(new[] { "1.9.0.0", "1.10.0.0", "2.0.0.0" }, versions.Values.Select(v => v.VersionString));
+            var odd = versions[new Version(2, 0, 0, 0)];
+            Assert.Equal(VersionStage.Release, odd.Stage);
+            Assert.Equal(ChangeType.NoData, odd.Logs[0].Type);
+            Assert.Equal(new DateTime(1970, 1, 1), odd.Timestamp);
+            Assert.Throws<FormatException>(() => VersionHistory.FromXmlString(History().Replace("1.0", "2.0")));
+            Assert.Throws<Exception>(() => VersionHistory.FromXmlString("<other/>"));
+
+            // JSON round trip: enums by name, versions ordered, a repeated version keeps the last.
+            var doc = new VersionDocument();
+            doc.AddRange(versions.Values.Reverse());
+            doc.Add(new VersionHistory(new Version(1, 9, 0, 0), VersionStage.Alpha, "again", "f", DateTime.Now));
+            var packageId = Guid.NewGuid();
+            string json = doc.ToJsonString(packageId, "n", "d", "p", 2, DateTime.Now);
+            Assert.Contains("\"BugFixed\"", json);
+            Assert.Contains("\"Alpha\"", json);
+            Guid id;
+            string name, desc, publisher;
+            int revision;
+            DateTime timestamp;
+            var back = VersionDocument.FromJsonString(json, out id, out name, out desc, out publisher, out revision, out timestamp);
+            Assert.Equal(packageId, id);
+            Assert.Equal(new[] { "1.9.0.0", "1.10.0.0", "2.0.0.0" }, back.Values.Select(v => v.VersionString));
+            Assert.Equal(VersionStage.Alpha, back[new Version(1, 9, 0, 0)].Stage);
+            Assert.Equal(ChangeType.BugFixed, back[new Version(1, 10, 0, 0)].Logs[0].Type);
+        }
+
+        [Fact]
+        public void LocalizedHistoryIsPreferred()
+        {
+            string baseUrl = FirmwareUrl + "0004/";
+            File.WriteAllText(server.PathOf(baseUrl + "history.xml"), History(Item("1.0.0.0")));
+            File.WriteAllText(server.PathOf(baseUrl + "history.zh-CN.xml"), History(Item("1.0.0.0"), Item("1.1.0.0")));
+            Assert.Equal(2, FirmwareService.Default.GetVersions(FirmwareId.EssPro2, new CultureInfo("zh-CN")).Count);
+            Assert.Single(FirmwareService.Default.GetVersions(FirmwareId.EssPro2, new CultureInfo("fr-FR")));
+            var error = Assert.Throws<Exception>(() => FirmwareService.Default.GetVersions(FirmwareId.EssOne));
+            Assert.Contains("NotFound", error.Message);
+        }
+
+        /// <summary>Connects a module as DeviceManager connects a serial port.</summary>
+        private static SoundDevice Connect(SimulatedModule module)
+        {
+            var protocal = new Protocal(module.EndPoint);
+            return (SoundDevice)SoundDevice.Create(protocal, protocal.GetSystemInfo());
+        }
+
+        private static IBackgroundWorker Worker()
+        {
+            return new SimpleBackgroundWorker(new BackgroundWorker { WorkerReportsProgress = true });
+        }
+
+        /// <summary>A sound package with engine, brake and custom tracks; settings set the turbo volume.</summary>
+        private static byte[] Rcx(Guid id, string name, bool licence)
+        {
+            var sound = new SoundData(id, name);
+            foreach (var type in new[] { SoundComponentType.EngineLoop, SoundComponentType.Brake, SoundComponentType.Custom })
+            {
+                sound.Tracks[type] = new SoundComponent(Enumerable.Range(0, 700).Select(i => (byte)(i + (int)type)).ToArray());
+            }
+            var ms = new MemoryStream();
+            sound.ToStream(ms);
+            var resource = new AudioResource(id, name, "pub", 1, DateTime.Now, "");
+            resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
+            resource.UpdateContent(AudioResource.KEY_SETTINGS, "application/octet-stream", new byte[] { 1, 0, (byte)SoundConfigKeys.TurboVolume, 2, 60 });
+            if (licence) resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 7, 7, 7 });
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rcx");
+            new ResourcePackage(new LocalPackageStore(Path.GetTempPath(), 0, null, DateTime.Now), resource).WriteToZip(file);
+            return File.ReadAllBytes(file);
+        }
+
+        /// <summary>Serves a factory package holding the sound and the settings, loads it as the program does.</summary>
+        private Package LoadFactory(byte[] rcx, out string extracted, DeviceFactoryData.ConfigData config = null, Dictionary<string, string> settings = null)
+        {
+            var data = new DeviceFactoryData { Config = config };
+            data.Vehicles.Add(0, new DeviceFactoryData.VehicleData { SoundFiles = new List<string> { "sound.rcx" }, Configuration = settings });
+            var msg = MessageFactory.Default.CreateMessage(Guid.NewGuid(), data, null, "factory", "", "pub", 1, DateTime.Now);
+            string model = "sim." + Guid.NewGuid().ToString("N");
+            extracted = Path.Combine(GlobalSettings.Default.RCPlusFiles, "Models", model + ".1");
+            File.WriteAllBytes(server.PathOf("http://update.example/rcplus/model/" + model + ".zip"), Zip(new Dictionary<string, byte[]>
+            {
+                { "package.json", System.Text.Encoding.UTF8.GetBytes(MessageFactory.Default.FormatMessage(msg, Newtonsoft.Json.Formatting.None)) },
+                { "sound.rcx", rcx },
+            }));
+            return DeviceFactoryData.Load(model, new BackgroundWorker { WorkerReportsProgress = true });
+        }
+
+        [Theory]
+        [InlineData("pro")]
+        [InlineData("onex")]
+        [InlineData("pro2")]
+        public void WriteFactorySoundToModule(string model)
+        {
+            var id = Guid.NewGuid();
+            string extracted;
+            var package = LoadFactory(Rcx(id, "V8 引擎", true), out extracted);
+            var factory = (DeviceFactoryData)package.Payload;
+            var audios = factory.LoadAudios(package);
+            Assert.Equal(new[] { id }, factory.LoadAudios(extracted)[0].Keys);
+            using (var module = new SimulatedModule(model, "--accept-licence"))
+            using (var device = Connect(module))
+            {
+                Assert.Single(DeviceFactoryData.GetNewPackages(device, 0, audios[0]));
+
+                DeviceFactoryData.WriteAudio(Worker(), device, audios, false, false);
+
+                device.ReloadAllVehicles();
+                var slots = device.Vehicles[0].SoundComponents;
+                Assert.Equal(3, slots.Count(c => c.Id == id && c.Name == "V8 引擎"));
+                // What the module now holds is what the package would write: nothing new.
+                Assert.Empty(DeviceFactoryData.GetNewPackages(device, 0, audios[0]));
+                var config = device.Vehicles[0].Config as Devices.EssVersion2.AudioConfig;
+                Assert.True(model == "pro" || config.TurboVolume == 60);
+            }
+        }
+
+        [Fact]
+        public void LicenceFromSettingsMissingOrRefused()
+        {
+            var id = Guid.NewGuid();
+            var package = LoadFactory(Rcx(id, "No licence", false), out _);
+            var audios = ((DeviceFactoryData)package.Payload).LoadAudios(package);
+            using (var module = new SimulatedModule("onex"))
+            using (var device = Connect(module))
+            {
+                Assert.Equal("License data is missing.", Assert.Throws<Exception>(() => DeviceFactoryData.WriteAudio(Worker(), device, audios, false, true)).Message);
+
+                string licence = GlobalSettings.Default.GetLicenseFile(device.Id, id);
+                Directory.CreateDirectory(Path.GetDirectoryName(licence));
+                File.WriteAllBytes(licence, new byte[] { 1, 2, 3 });
+                // The module refuses every licence unless started with its test switch.
+                Assert.Equal(ErrorCodeEnum.APIIsNotLicensed, Assert.Throws<DeviceLicenseException>(() => DeviceFactoryData.WriteAudio(Worker(), device, audios, false, true)).ErrorCode);
+            }
+            using (var module = new SimulatedModule("onex", "--accept-licence"))
+            using (var device = Connect(module))
+            {
+                string licence = GlobalSettings.Default.GetLicenseFile(device.Id, id);
+                Directory.CreateDirectory(Path.GetDirectoryName(licence));
+                File.WriteAllBytes(licence, new byte[] { 1, 2, 3 });
+                DeviceFactoryData.WriteAudio(Worker(), device, audios, false, true);
+                device.ReloadAllVehicles();
+                Assert.Contains(device.Vehicles[0].SoundComponents, c => c.Id == id);
+            }
+        }
+
+        [Theory]
+        [InlineData("pro")]
+        [InlineData("onex")]
+        [InlineData("pro2")]
+        public void WriteFactoryConfigToModule(string model)
+        {
+            var config = new DeviceFactoryData.ConfigData
+            {
+                GearboxAfterSpeedPercent = 70,
+                GearboxUpSpeedDelay = 300,
+                OverloadDelay = 1200,
+                BatteryHighVoltageLimit = 8.4f,
+                ThrottleMaximum = 1900,
+                ThrottleNeutralPoint = 1500,
+                ThrottleMinimum = 1100,
+            };
+            var package = LoadFactory(Rcx(Guid.NewGuid(), "cfg", true), out _, config, new Dictionary<string, string> { { "TurboVolume", "60" }, { "Brake_VolumePercentage", "40" } });
+            using (var module = new SimulatedModule(model))
+            {
+                using (var device = Connect(module))
+                {
+                    DeviceFactoryData.WriteConfig(device, (DeviceFactoryData)package.Payload);
+                }
+                // Read back from the module over a new connection.
+                using (var device = Connect(module))
+                {
+                    var audio = device.Vehicles[0].Config;
+                    if (model == "pro")
+                    {
+                        var v1 = (Devices.EssVersion1.AudioConfig)audio;
+                        Assert.Equal(300, v1.GearboxConfig.ShiftUpDelay);
+                        Assert.Equal(70, v1.GearboxConfig.ShiftFinishSpeedPercent);
+                        Assert.Equal(1200, v1.OverloadDelay);
+                        return;
+                    }
+                    var v2 = (Devices.EssVersion2.AudioConfig)audio;
+                    Assert.Equal(300, v2.Gearbox.ShiftUpDelay);
+                    Assert.Equal(70, v2.Gearbox.ShiftFinishSpeedPercent);
+                    Assert.Equal(1200, v2.OverloadDelay);
+                    Assert.Equal(60, (int)v2.TurboVolume);
+                    Assert.Equal(40, (int)v2.BrakeVolume);
+                    var system = (Devices.EssVersion2.DeviceConfig)device.Config;
+                    Assert.Equal(1900, system.ThrottleMaximum);
+                    Assert.Equal(1100, system.ThrottleMinimum);
+                    Assert.Equal(8.4f, system.BatteryHighVoltageLimit.Value, 2);
+                }
+            }
+        }
+
+        /// <summary>
+        /// UpdateFirmware first isolates the port in DeviceManager, which enumerates USB disks by
+        /// WMI (absent under Mono); the firmware write that follows is run here directly.
+        /// </summary>
+        [Fact]
+        public void WriteFirmwareToModule()
+        {
+            var writeFirmware = typeof(DeviceFactoryData).GetMethod("WriteFirmware", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            using (var module = new SimulatedModule("onex"))
+            {
+                DeviceModel model;
+                Version version;
+                using (var device = Connect(module))
+                {
+                    model = device.Information.Model;
+                    version = device.Information.FirmwareVersion;
+                }
+                var port = new DevicePort(module.EndPoint);
+                var messages = new List<string>();
+                var bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+                bw.ProgressChanged += (s, e) => messages.Add((string)e.UserState);
+                // Cancelled while the module restarts into its bootloader: nothing more is done.
+                ProgressChangedEventHandler cancel = (s, e) => { if (((string)e.UserState).StartsWith("Wait for reboot")) bw.CancelAsync(); };
+                bw.ProgressChanged += cancel;
+                writeFirmware.Invoke(null, new object[] { new SimpleBackgroundWorker(bw), port, model, new byte[3000], version, true });
+                Assert.Equal("正在刷写固件", messages[0]);
+                Assert.DoesNotContain(messages, m => m.StartsWith("write finished"));
+
+                bw = new BackgroundWorker { WorkerReportsProgress = true };
+                bw.ProgressChanged += (s, e) => messages.Add((string)e.UserState);
+                writeFirmware.Invoke(null, new object[] { new SimpleBackgroundWorker(bw), port, model, new byte[3000], version, true });
+                Assert.Equal("固件升级成功, 设备即将重启", messages.Last());
+                using (var device = Connect(module))
+                {
+                    Assert.True(device.Information.FirmwareIsValid);
+                }
+            }
+        }
+    }
+}
