@@ -310,7 +310,13 @@ namespace Brivono.RCPlus
                             result = new DevicePort(soundDevice.EndPoint);
                         }
                     }
-
+                }
+                catch (Exception ex)
+                {
+                    log.Error("Failed to enumerate devices.", ex);
+                }
+                try
+                {
                     string[] ports = SerialPort.GetPortNames();
                     foreach (string p in ports)
                     {

@@ -112,6 +112,8 @@ namespace Brivono.RCPlus.Win.Forms
 
             // Import package files
             Import(fileName);
+            // Devices connected before this form opened raise no DeviceAdded here.
+            UpdateDeviceList(client.GetDevices());
 
             // Check for already-connected Smart RCP over USB or serial
             client.CheckUsbDevice(10);
@@ -231,7 +233,8 @@ namespace Brivono.RCPlus.Win.Forms
                 FileStream str = File.Create(outFilePath);
 
                 long size = entry.Size;
-                byte[] buf = new byte[size];
+                // A block at a time: entries with data descriptors have no size here (-1).
+                byte[] buf = new byte[4096];
 
                 // Write blocks
                 while (true)
