@@ -152,10 +152,11 @@ namespace Brivono.RCPlus.Devices.EssVersion1
 
             #region ThrottleMaxReversed, ThrottleMax, ThrottleZero
             // A fraction of 20 ms becomes timer counts at 60000 per 20 ms, e.g. ThrottleMax 1.5
-            // gives 4500. FromBytes applies the inverse.
-            UInt16 throttleMaxReversed = (UInt16)(ThrottleMaxReversed * 60000 / 20);
-            UInt16 throttleMax = (UInt16)(ThrottleMax * 60000 / 20);
-            UInt16 throttleZero = (UInt16)(ThrottleZero * 60000 / 20);
+            // gives 4500, rounded so that a value read back is written back unchanged. FromBytes
+            // applies the inverse.
+            UInt16 throttleMaxReversed = (UInt16)Math.Round(ThrottleMaxReversed * 60000 / 20);
+            UInt16 throttleMax = (UInt16)Math.Round(ThrottleMax * 60000 / 20);
+            UInt16 throttleZero = (UInt16)Math.Round(ThrottleZero * 60000 / 20);
 
             offset += formatter.FormatUInt16(buffer, offset, throttleMaxReversed);
             offset += formatter.FormatUInt16(buffer, offset, throttleMax);

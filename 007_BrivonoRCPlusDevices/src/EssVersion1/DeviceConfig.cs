@@ -405,10 +405,10 @@ namespace Brivono.RCPlus.Devices.EssVersion1
             buffer[offset] = (byte)(config.BatteryLowVoltageAlarmEnabled ? 1 : 0); offset += 2;
 
             offset = tempOffset + 92;
-            // Volts are turned into hundredths and truncated toward zero. Values above 655.35 V
-            // overflow the ushort cast.
-            offset += formatter.FormatUInt16(buffer, offset, (ushort)(config.BatteryLowVoltageThreshold / 0.01f));
-            offset += formatter.FormatUInt16(buffer, offset, (ushort)(config.BatteryHighVoltageThreshold / 0.01f));
+            // Volts are turned into hundredths, rounded so that a value read back is written back
+            // unchanged. Values above 655.35 V overflow the ushort cast.
+            offset += formatter.FormatUInt16(buffer, offset, (ushort)Math.Round(config.BatteryLowVoltageThreshold / 0.01f));
+            offset += formatter.FormatUInt16(buffer, offset, (ushort)Math.Round(config.BatteryHighVoltageThreshold / 0.01f));
 
             offset = tempOffset + 96;
             // The extra += 4 does not matter, because the next group resets the offset to an

@@ -276,13 +276,13 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             offset++;
             offset++;
             offset = num + 92;
-            // The float-to-ushort cast truncates. 6f / 0.01f can land just below 600, and values
-            // above 655.35 V overflow.
-            offset += formatter.FormatUInt16(buffer, offset, (ushort)(config.BatteryLowVoltageThreshold / 0.01f));
-            offset += formatter.FormatUInt16(buffer, offset, (ushort)(config.BatteryHighVoltageThreshold / 0.01f));
+            // Rounded to hundredths, so a value read back is written back unchanged; values above
+            // 655.35 V overflow.
+            offset += formatter.FormatUInt16(buffer, offset, (ushort)Math.Round(config.BatteryLowVoltageThreshold / 0.01f));
+            offset += formatter.FormatUInt16(buffer, offset, (ushort)Math.Round(config.BatteryHighVoltageThreshold / 0.01f));
             offset = num + 96;
             // A null limit is written as 65535, the same value Read_v1 treats as off.
-            offset += formatter.FormatUInt16(buffer, offset, (!config.BatteryHighVoltageLimit.HasValue) ? ((ushort)65535) : ((ushort)(config.BatteryHighVoltageLimit.Value / 0.01f)));
+            offset += formatter.FormatUInt16(buffer, offset, (!config.BatteryHighVoltageLimit.HasValue) ? ((ushort)65535) : ((ushort)Math.Round(config.BatteryHighVoltageLimit.Value / 0.01f)));
             offset = num + 112;
             buffer[offset++] = config.LeftVolumePercent;
             buffer[offset++] = config.RightVolumePercent;

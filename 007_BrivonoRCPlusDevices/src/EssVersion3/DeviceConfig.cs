@@ -486,18 +486,18 @@ namespace Brivono.RCPlus.Devices.EssVersion3
 
             offset = oldOffset + 92;
 
-            // Division by 0.01 is done in float and truncated, so e.g. 6.0 V may store 599 instead
-            // of 600. Values above 655.35 V overflow UInt16.
-            offset += formatter.FormatUInt16(buffer, offset, (UInt16)(config.BatteryLowVoltageThreshold / 0.01F));
+            // Rounded to hundredths, so a value read back is written back unchanged. Values above
+            // 655.35 V overflow UInt16.
+            offset += formatter.FormatUInt16(buffer, offset, (UInt16)Math.Round(config.BatteryLowVoltageThreshold / 0.01F));
 
-            offset += formatter.FormatUInt16(buffer, offset, (UInt16)(config.BatteryHighVoltageThreshold / 0.01F));
+            offset += formatter.FormatUInt16(buffer, offset, (UInt16)Math.Round(config.BatteryHighVoltageThreshold / 0.01F));
 
             //---
 
             offset = oldOffset + 96;
 
             // Null is stored as the 0xFFFF marker that Read_v1 turns back into null.
-            offset += formatter.FormatUInt16(buffer, offset, (UInt16)(config.BatteryHighVoltageLimit.HasValue ? (config.BatteryHighVoltageLimit.Value / 0.01F) : 0xFFFF));
+            offset += formatter.FormatUInt16(buffer, offset, (UInt16)(config.BatteryHighVoltageLimit.HasValue ? Math.Round(config.BatteryHighVoltageLimit.Value / 0.01F) : 0xFFFF));
             #endregion
 
             #region LeftVolumePercent, RightVolumePercent

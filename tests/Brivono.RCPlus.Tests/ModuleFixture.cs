@@ -1,0 +1,70 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Brivono.RCPlus.Tests
+{
+    /// <summary>
+    /// One simulated sound module (stubs/SoundModule/soundmodule.py) on a pty, reached through a
+    /// link in a temp dir of its own; killed and cleaned up on Dispose. The test host needs
+    /// libptyfix.so preloaded (see the csproj) for SerialPort to open the pty.
+    /// </summary>
+    public sealed class SimulatedModule : IDisposable
+    {
+        private readonly Process process;
+        private readonly string dir;
+
+        public SimulatedModule(string model, string options = "")
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs", "SoundModule", "soundmodule.py")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            dir = Path.Combine(Path.GetTempPath(), "rcplus-module-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Port = Path.Combine(dir, "tty");
+            process = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --model {1} --link \"{2}\" {3}",
+                Path.Combine(root, "stubs", "SoundModule", "soundmodule.py"), model, Port, options))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            // The simulator prints the pty path once the link is in place.
+            process.StandardOutput.ReadLine();
+        }
+
+        public string Port { get; private set; }
+
+        public SerialPortEndPoint EndPoint
+        {
+            get { return new SerialPortEndPoint(Port, null); }
+        }
+
+        /// <summary>
+        /// Stops the simulator without closing its pty: the module no longer answers.
+        /// </summary>
+        public void Freeze()
+        {
+            Process.Start("kill", "-STOP " + process.Id).WaitForExit();
+        }
+
+        /// <summary>
+        /// The module goes away: its pty closes.
+        /// </summary>
+        public void Kill()
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+        }
+
+        public void Dispose()
+        {
+            Kill();
+            Directory.Delete(dir, true);
+        }
+    }
+}
