@@ -9,7 +9,10 @@ by --model, and keeps what is written in memory so that reads give it back.
     python3 soundmodule.py --model pro|one|onex|pro2 --link /tmp/rcmodule0 [--accept-licence]
         [--product-id N] [--vehicles N] [--multi-rw] [--bootloader]
 
-It prints the pty slave path, makes --link a symlink to it and serves until killed. Mono's
+It prints the pty slave path, makes --link a symlink to it and serves until killed; after that
+it prints one line per mode change ("bootloader", "application") and per firmware image written
+("firmware <length> <sha256>"). The client sends the image bare (length, then 512-byte blocks),
+so the version the module reports (4D) stays its own. Mono's
 SerialPort needs ptyfix.c (LD_PRELOAD, see the Makefile) to open a pty.
 
 Wire format (SerialPortDevice.WriteToSendBuffer / FrameParser): F1 0E, u16 big-endian frame
@@ -21,6 +24,7 @@ plain frames, unless --multi-rw is given (then 77/76 carry any request in 128-by
 """
 
 import argparse
+import hashlib
 import os
 import pty
 import select
@@ -277,12 +281,17 @@ class SoundModule:
         self.device_info = info
         return bytes([1])
 
+    def set_mode(self, bootloader):
+        if bootloader != self.bootloader:
+            print('bootloader' if bootloader else 'application', flush=True)
+        self.bootloader = bootloader
+
     def run_to_bootloader(self, mid, body):
-        self.bootloader = True
+        self.set_mode(True)
         return b''
 
     def run_to_application(self, mid, body):
-        self.bootloader = not self.firmware_valid
+        self.set_mode(not self.firmware_valid)
         return b''
 
     def get_throttle_position(self, mid, body):
@@ -324,8 +333,9 @@ class SoundModule:
             raise DeviceError(ERR_INVALID_REQUEST)
         self.firmware = bytes(upload.data)
         self.firmware_valid = True
+        print('firmware', len(self.firmware), hashlib.sha256(self.firmware).hexdigest(), flush=True)
         # The new firmware starts once the reply is out (the client only waits for the restart).
-        self.bootloader = False
+        self.set_mode(False)
         return b''
 
     def check_licensed(self):

@@ -6,7 +6,8 @@ namespace Brivono.RCPlus.Tests
 {
     /// <summary>
     /// One simulated sound module (stubs/SoundModule/soundmodule.py) on a pty, reached through a
-    /// link in a temp dir of its own; killed and cleaned up on Dispose. The test host needs
+    /// link in a temp dir of its own, or at /dev/ttyUSB&lt;unique&gt; where Mono's SerialPort.GetPortNames
+    /// lists it; killed and cleaned up on Dispose. The test host needs
     /// libptyfix.so preloaded (see the csproj) for SerialPort to open the pty.
     /// </summary>
     public sealed class SimulatedModule : IDisposable
@@ -14,7 +15,7 @@ namespace Brivono.RCPlus.Tests
         private readonly Process process;
         private readonly string dir;
 
-        public SimulatedModule(string model, string options = "")
+        public SimulatedModule(string model, string options = "", bool listedPort = false)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs", "SoundModule", "soundmodule.py")))
@@ -23,7 +24,7 @@ namespace Brivono.RCPlus.Tests
             }
             dir = Path.Combine(Path.GetTempPath(), "rcplus-module-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            Port = Path.Combine(dir, "tty");
+            Port = listedPort ? "/dev/ttyUSB" + Path.GetFileName(dir) : Path.Combine(dir, "tty");
             process = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --model {1} --link \"{2}\" {3}",
                 Path.Combine(root, "stubs", "SoundModule", "soundmodule.py"), model, Port, options))
             {
@@ -39,6 +40,16 @@ namespace Brivono.RCPlus.Tests
         public SerialPortEndPoint EndPoint
         {
             get { return new SerialPortEndPoint(Port, null); }
+        }
+
+        /// <summary>
+        /// The simulator's next log line (a mode change or a firmware image written), or null
+        /// after 10 s.
+        /// </summary>
+        public string ReadLine()
+        {
+            var line = process.StandardOutput.ReadLineAsync();
+            return line.Wait(10000) ? line.Result : null;
         }
 
         /// <summary>
@@ -64,6 +75,7 @@ namespace Brivono.RCPlus.Tests
         public void Dispose()
         {
             Kill();
+            File.Delete(Port);
             Directory.Delete(dir, true);
         }
     }

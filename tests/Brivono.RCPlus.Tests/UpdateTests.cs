@@ -447,42 +447,71 @@ namespace Brivono.RCPlus.Tests
                 }
             }
         }
+    }
 
-        /// <summary>
-        /// UpdateFirmware first isolates the port in DeviceManager, which enumerates USB disks by
-        /// WMI (absent under Mono); the firmware write that follows is run here directly.
-        /// </summary>
+    /// <summary>
+    /// Firmware update (006 DeviceFactoryData.UpdateFirmware) through DeviceManager.Default, hence
+    /// in its serial collection; the module's port is one SerialPort.GetPortNames lists.
+    /// </summary>
+    [Collection("DeviceManager")]
+    public class FirmwareUpdateTests
+    {
+        private static readonly DeviceManager manager = DeviceManager.Default;
+
+        /// <summary>Offers the module's port once; the device DeviceManager added.</summary>
+        private static SoundDevice Connect(SimulatedModule module)
+        {
+            var added = new ManualResetEventSlim();
+            EventHandler<DeviceAddedEventArgs> handler = (s, e) => { if (e.Entry.EndPoint.Id == module.Port) added.Set(); };
+            manager.DeviceAdded += handler;
+            manager.RefreshSerialDevice(module.EndPoint);
+            Assert.True(added.Wait(30000));
+            manager.DeviceAdded -= handler;
+            return (SoundDevice)manager.OpenDevice(manager.GetDevices().Single(d => d.EndPoint.Id == module.Port));
+        }
+
         [Fact]
         public void WriteFirmwareToModule()
         {
-            var writeFirmware = typeof(DeviceFactoryData).GetMethod("WriteFirmware", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            using (var module = new SimulatedModule("onex"))
+            byte[] image = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
+            string sha = BitConverter.ToString(System.Security.Cryptography.SHA256.Create().ComputeHash(image)).Replace("-", "").ToLowerInvariant();
+            using (var module = new SimulatedModule("onex", "", true))
+            // Stands in for the port scan that finds the restarted module (WMI, absent under Mono);
+            // started once UpdateFirmware has set the port aside.
+            using (var scan = new Timer(_ => manager.RefreshSerialDevice(module.EndPoint)))
             {
-                DeviceModel model;
-                Version version;
-                using (var device = Connect(module))
+                try
                 {
-                    model = device.Information.Model;
-                    version = device.Information.FirmwareVersion;
-                }
-                var port = new DevicePort(module.EndPoint);
-                var messages = new List<string>();
-                var bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-                bw.ProgressChanged += (s, e) => messages.Add((string)e.UserState);
-                // Cancelled while the module restarts into its bootloader: nothing more is done.
-                ProgressChangedEventHandler cancel = (s, e) => { if (((string)e.UserState).StartsWith("Wait for reboot")) bw.CancelAsync(); };
-                bw.ProgressChanged += cancel;
-                writeFirmware.Invoke(null, new object[] { new SimpleBackgroundWorker(bw), port, model, new byte[3000], version, true });
-                Assert.Equal("正在刷写固件", messages[0]);
-                Assert.DoesNotContain(messages, m => m.StartsWith("write finished"));
+                    SoundDevice device = Connect(module);
+                    Version version = device.Information.FirmwareVersion;
+                    var messages = new List<string>();
+                    var bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+                    bw.ProgressChanged += (s, e) => { messages.Add((string)e.UserState); if (messages.Count == 1) scan.Change(0, 500); };
+                    DeviceFactoryData.UpdateFirmware(new SimpleBackgroundWorker(bw), device, image, version, true);
+                    scan.Change(Timeout.Infinite, Timeout.Infinite);
+                    Assert.Contains(messages, m => m.StartsWith("Wait for reboot to Bootloader"));
+                    Assert.Equal("固件升级成功, 设备即将重启", messages.Last());
+                    Assert.Equal("bootloader", module.ReadLine());
+                    Assert.Equal("firmware 3000 " + sha, module.ReadLine());
+                    Assert.Equal("application", module.ReadLine());
+                    ISoundDevice again = null;
+                    Assert.True(SpinWait.SpinUntil(() => (again = manager.OpenDevice(device.Id)) != null, 10000));
+                    Assert.True(again.Information.FirmwareIsValid);
+                    Assert.Equal(version, again.Information.FirmwareVersion);
 
-                bw = new BackgroundWorker { WorkerReportsProgress = true };
-                bw.ProgressChanged += (s, e) => messages.Add((string)e.UserState);
-                writeFirmware.Invoke(null, new object[] { new SimpleBackgroundWorker(bw), port, model, new byte[3000], version, true });
-                Assert.Equal("固件升级成功, 设备即将重启", messages.Last());
-                using (var device = Connect(module))
+                    // Cancelled while the module restarts into its bootloader: it stays there, nothing written.
+                    messages.Clear();
+                    bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+                    bw.ProgressChanged += (s, e) => { messages.Add((string)e.UserState); if (((string)e.UserState).StartsWith("Wait for reboot")) bw.CancelAsync(); };
+                    DeviceFactoryData.UpdateFirmware(new SimpleBackgroundWorker(bw), (SoundDevice)again, image, version, true);
+                    Assert.Equal("正在刷写固件", messages[0]);
+                    Assert.DoesNotContain(messages, m => m.StartsWith("write finished"));
+                    Assert.Equal("bootloader", module.ReadLine());
+                    Assert.False(Connect(module).Information.FirmwareIsValid);
+                }
+                finally
                 {
-                    Assert.True(device.Information.FirmwareIsValid);
+                    manager.RefreshSerialDevice();
                 }
             }
         }
