@@ -69,6 +69,12 @@ namespace Brivono.RCPlus.Win
             this.moduleError = new ErrorModule();
             this.moduleError.Dock = DockStyle.Fill;
             this.Controls.Add(this.moduleError);
+            foreach (var panel in new ModuleBase[] { this.moduleHome, this.moduleError })
+            {
+                panel.NavigateRequired += panel_NavigateRequired;
+                panel.Navigated += panel_Navigated;
+                panel.TitleChanged += this.DetailsPanel_TitleChanged;
+            }
 
             // Model names are matched case-insensitively; unknown or empty names fall back to the
             // "not-supported" entry.

@@ -40,7 +40,7 @@ namespace Brivono.RCPlus.Win.Forms
             this.customId = customId;
             this.closeWhenDone = closeWhenDone;
 
-            this.Text = device.FriendlyName;
+            this.Text = device.ToString();
             this.ClientSize = new System.Drawing.Size(420, 110);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.StartPosition = FormStartPosition.CenterParent;

@@ -35,7 +35,8 @@ namespace Brivono.RCPlus.UI.Devices
                 return;
             }
             var entry = device.Information;
-            this.Title = entry.FriendlyName;
+            // A module not named yet is shown under its model key, as in the device list.
+            this.Title = string.IsNullOrEmpty(entry.FriendlyName) ? entry.Model.ModelName : entry.FriendlyName;
             this.SubTitle = url.ModelName;
             this.AddInfo(SR.TitleDeviceId, entry.ISNString);
             this.AddInfo(SR.TitleDeviceSN, entry.SerialNumber);

@@ -1,0 +1,378 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Brivono.RCPlus.Devices;
+using Brivono.RCPlus.Tests;
+using Brivono.RCPlus.UI;
+using Brivono.RCPlus.UI.Devices.EssVersion1;
+using Brivono.RCPlus.UI.Devices.EssVersion2;
+using Brivono.RCPlus.UI.Devices.EssVersion3;
+using Brivono.RCPlus.UI.Panels.Downloads;
+using Xunit;
+
+namespace Brivono.RCPlus.Win.Tests
+{
+    /// <summary>
+    /// Runs apart from the other test classes: the main window uses the process-wide
+    /// DeviceManager.Default, DownloadManager.Default, RCPLUS_DATA and http_proxy.
+    /// </summary>
+    [CollectionDefinition("Desktop", DisableParallelization = true)]
+    public class DesktopCollection
+    {
+    }
+
+    /// <summary>
+    /// Mono's WindowsFormsSynchronizationContext posts every callback (WebClient downloads,
+    /// BackgroundWorker progress) through one control made on the first thread that used it; under
+    /// the test runner that may be another test's thread, which pumps no messages. While a test
+    /// drives a window, this points it at the window's thread: one UI thread, as in the program.
+    /// </summary>
+    internal sealed class UiThreadContext : IDisposable
+    {
+        private static readonly FieldInfo Field = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object previous;
+
+        public UiThreadContext(Control window)
+        {
+            this.previous = Field.GetValue(null);
+            Field.SetValue(null, window);
+        }
+
+        public void Dispose()
+        {
+            Field.SetValue(null, this.previous);
+        }
+    }
+
+    /// <summary>
+    /// The main window as Program.Main joins it (MainForm + RCPlusSubject.MainForm), driven
+    /// in-process under Xvfb through its tool bar, device list and pages; modules are
+    /// stubs/SoundModule simulators, the servers stubs/WebServer reached as the http_proxy.
+    /// </summary>
+    [Collection("Desktop")]
+    public class MainFormTests : IDisposable
+    {
+        private static readonly string DataPath = Path.Combine(Path.GetTempPath(), "rcplus-main-" + Guid.NewGuid().ToString("N"));
+        private static readonly string WebRoot = Path.Combine(DataPath, "www");
+        private readonly MainForm form;
+        private readonly UiThreadContext uiThread;
+        private readonly Process web;
+
+        public MainFormTests()
+        {
+            Environment.SetEnvironmentVariable(GlobalSettings.DataPathVariable, DataPath);
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "WebServer", "webserver.py")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            this.web = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --root \"{1}\" --port 0",
+                Path.Combine(dir, "stubs", "WebServer", "webserver.py"), WebRoot)) { UseShellExecute = false, RedirectStandardOutput = true });
+            Environment.SetEnvironmentVariable("http_proxy", "http://" + this.web.StandardOutput.ReadLine().Substring("listening on ".Length) + "/");
+            WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+            this.form = new MainForm();
+            RCPlusSubject.MainForm = this.form;
+            this.form.Show();
+            this.uiThread = new UiThreadContext(this.form);
+            Assert.True(Pump(() => this.Panel.Url != null));
+        }
+
+        public void Dispose()
+        {
+            this.uiThread.Dispose();
+            this.form.Close();
+            DeviceManager.Default.RefreshSerialDevice();
+            this.web.Kill();
+        }
+
+        private MainPanel Panel
+        {
+            get { return this.form.MainPanel; }
+        }
+
+        /// <summary>The page on top of the panel.</summary>
+        private ModuleBase Page
+        {
+            get { return (ModuleBase)this.Panel.Controls[0]; }
+        }
+
+        private ListBox Devices
+        {
+            get { return this.form.Controls.OfType<ListBox>().Single(); }
+        }
+
+        private static bool Pump(Func<bool> condition, int timeout = 20000)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!condition() && sw.ElapsedMilliseconds < timeout)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return condition();
+        }
+
+        private void Tool(string text)
+        {
+            this.form.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
+            Application.DoEvents();
+        }
+
+        /// <summary>As a mouse click: the buttons don't take focus, so PerformClick would not click.</summary>
+        private static void Click(Control page, string text)
+        {
+            var button = All(page).OfType<Button>().Single(b => b.Text == text);
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+        }
+
+        private static Control[] All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c))).ToArray();
+        }
+
+        /// <summary>Connects (or disconnects) the module's port from the settings page, as a user types and clicks.</summary>
+        private void Port(SimulatedModule module, string button)
+        {
+            this.Tool("Settings");
+            All(this.Page).OfType<ComboBox>().Single().Text = module.Port;
+            Click(this.Page, button);
+        }
+
+        private DeviceEntry Connect(SimulatedModule module)
+        {
+            this.Port(module, "Connect");
+            Assert.True(Pump(() => this.Panel.DeviceId != Guid.Empty && this.Devices.Items.Count == 1), "not connected");
+            return (DeviceEntry)this.Devices.Items[0];
+        }
+
+        /// <summary>Puts the catalogue (one sound) and its package on the HTTP stand-in.</summary>
+        private void Serve(Guid id)
+        {
+            Directory.CreateDirectory(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound"));
+            new SoundListDocument { Items = new[] { new SoundItemDetails { Id = id, Name = "V8", Description = "Eight cylinders" } } }
+                .SaveToJsonFile(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound", "list.json"), Guid.NewGuid(), "Catalogue", "", "Brivono", 1, DateTime.Now);
+
+            var sound = new SoundData(id, "V8");
+            sound.Tracks[SoundComponentType.Level1] = new SoundComponent(new byte[3000]);
+            var ms = new MemoryStream();
+            sound.ToStream(ms);
+            var resource = new AudioResource(id, "V8", "Brivono", 1, DateTime.Now, "Eight cylinders");
+            resource.ProductType = VehicleTypes.Car;
+            resource.ComponentTypes = new[] { SoundComponentType.Level1 };
+            resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
+            resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 1, 2 });
+            var url = new Uri(ResourceService.GetDownloadUrl(id));
+            Directory.CreateDirectory(Path.Combine(WebRoot, url.Host, "resource"));
+            new ResourcePackage(new LocalPackageStore(DataPath, 0, null, DateTime.Now), resource)
+                .WriteToZip(Path.Combine(WebRoot, url.Host, url.AbsolutePath.TrimStart('/')));
+        }
+
+        [Fact]
+        public void Start_OpensOnHomePage()
+        {
+            Assert.IsType<HomeModule>(this.Page);
+            Assert.Equal("rcplus://system/home", this.Panel.Url.ToString());
+            Assert.Equal("Home", this.form.Text);
+        }
+
+        [Theory]
+        [InlineData("pro", "ess.vehicle.pro", typeof(EssProModule))]
+        [InlineData("one", "ess.vehicle.one", typeof(EssOneModule))]
+        [InlineData("onex", "ess.vehicle.onex", typeof(EssOnePlusModule))]
+        [InlineData("pro2", "ess.vehicle.pro2", typeof(EssPro2Module))]
+        public void ConnectFromSettings_ListsModuleAndOpensItsPage(string model, string key, Type page)
+        {
+            using (var module = new SimulatedModule(model))
+            {
+                var entry = this.Connect(module);
+
+                Assert.Equal(key, entry.Model.ModelName);
+                Assert.IsType(page, this.Page);
+                Assert.Equal(entry.ISN, this.Panel.DeviceId);
+                Assert.Equal(key + " - " + key, this.form.Text);
+            }
+        }
+
+        [Fact]
+        public void ConnectModuleReportingUnknownModel_ShowsNotSupportedPage()
+        {
+            using (var module = new SimulatedModule("onex"))
+            {
+                var entry = this.Connect(module);
+                ((SoundDevice)DeviceManager.Default.OpenDevice(entry)).WriteDeviceInfo(
+                    new DeviceInfo(entry.ISN, "Brivono", "SIM", 0, "SN-1", null) { ModelId = 1, ModelName = "ess.vehicle.future", VehicleType = VehicleTypes.Car });
+                this.Port(module, "Disconnect");
+                Assert.True(Pump(() => this.Devices.Items.Count == 0));
+
+                entry = this.Connect(module);
+
+                Assert.Equal("ess.vehicle.future", entry.Model.ModelName);
+                Assert.IsType<NotSupportedDeviceModule>(this.Page);
+                Assert.Equal(SR.NotSupportedDevice, this.form.Text);
+            }
+        }
+
+        [Fact]
+        public void ToolBar_MovesBetweenPages_TitlesFollow()
+        {
+            this.Serve(Guid.NewGuid());
+            Action<string, Type, string> step = (tool, page, title) =>
+            {
+                this.Tool(tool);
+                Assert.IsType(page, this.Page);
+                Assert.Equal(title, this.form.Text);
+            };
+            step("Settings", typeof(SettingsModule), "Settings");
+            step("Resources", typeof(LocalResourceModule), "Resources");
+            step("Sounds", typeof(SoundListModule), SR.DeviceSoundList + " - Catalogue");
+            step("<", typeof(LocalResourceModule), "Resources");
+            step("<", typeof(SettingsModule), "Settings");
+            step(">", typeof(LocalResourceModule), "Resources");
+            step("Home", typeof(HomeModule), "Home");
+            step(">", typeof(HomeModule), "Home");
+            step("<", typeof(LocalResourceModule), "Resources");
+        }
+
+        /// <summary>Chooses the catalogue's sound and installs it; returns the write window's last status.</summary>
+        private string InstallFromCatalogue()
+        {
+            this.Tool("Sounds");
+            All(this.Page).OfType<ListView>().Single().Items[0].Selected = true;
+            string status = null;
+            var sw = Stopwatch.StartNew();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "WriteAudioForm");
+                    if (dialog != null && (dialog.Controls.OfType<Button>().Single().Enabled || sw.ElapsedMilliseconds > 30000))
+                    {
+                        status = dialog.Controls.OfType<Label>().Single().Text;
+                        Click(dialog, "Close");
+                    }
+                };
+                timer.Start();
+                Click(this.Page, SR.Web_Install);
+            }
+            return status;
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void WriteCatalogueSound_DownloadsAndWritesIt_LicenceCheckedByModule(bool accept)
+        {
+            var id = Guid.NewGuid();
+            this.Serve(id);
+            using (var module = new SimulatedModule("pro", accept ? "--accept-licence" : ""))
+            {
+                var entry = this.Connect(module);
+
+                string status = this.InstallFromCatalogue();
+
+                Assert.True(DownloadManager.Default.IsDownloaded(id));
+                var names = DeviceManager.Default.OpenDevice(entry).Vehicles.SelectMany(v => v.SoundComponents).Select(c => c.Name);
+                if (accept)
+                {
+                    Assert.Equal(SR.AudioWriteFinished, status);
+                    Assert.Contains("V8", names);
+                }
+                else
+                {
+                    Assert.Equal(SR.AudioWriteError + ": Device error: APIIsNotLicensed", status);
+                    Assert.DoesNotContain("V8", names);
+                }
+            }
+        }
+
+        private class BrokenModule : ModuleBase
+        {
+            public BrokenModule()
+            {
+                throw new IOException("no page");
+            }
+        }
+
+        [Fact]
+        public void PageThatCannotBeMade_ShowsErrorPage()
+        {
+            this.Panel.Panels["ess.vehicle.broken"] = new MainPanel.ModuleData(typeof(BrokenModule));
+
+            this.Panel.Navigate(new DeviceNavigateUrl("ess.vehicle.broken", Guid.NewGuid()));
+
+            Assert.IsType<ErrorModule>(this.Page);
+            Assert.Equal(SR.Error, this.form.Text);
+        }
+
+        [Fact]
+        public void History_BackAndForwardStacks()
+        {
+            Func<string> url = () => this.Panel.Url.ToString();
+            var settings = new SystemNavigateUrl("settings");
+            this.Panel.Navigate(settings);
+            this.Panel.Navigate(settings);                  // the current URL again: not pushed
+            this.Panel.Navigate("about:blank");             // ignored
+            this.Panel.Navigate(new ResourceNavigateUrl());
+            this.Panel.Navigate(new SystemNavigateUrl("settings"));   // same address, new object: pushed
+            this.Panel.Prev();
+            Assert.Equal("rcplus://resource/", url());
+            this.Panel.Prev();
+            Assert.Equal("rcplus://system/settings", url());
+            this.Panel.Prev();
+            Assert.Equal("rcplus://system/home", url());
+            this.Panel.Prev();                              // nothing further back
+            Assert.Equal("rcplus://system/home", url());
+            this.Panel.Next();
+            this.Panel.Next();
+            Assert.Equal("rcplus://resource/", url());
+
+            this.Panel.Navigate(new SystemNavigateUrl("home"));   // a new address drops the forward stack
+            this.Panel.Next();
+            Assert.Equal("rcplus://system/home", url());
+            this.Panel.Prev();
+            Assert.Equal("rcplus://resource/", url());
+        }
+
+        [Theory]
+        [InlineData("rcplus://system/home", typeof(HomeModule))]
+        [InlineData("rcplus://system/settings", typeof(SettingsModule))]
+        [InlineData("rcplus://system/error", typeof(ErrorModule))]
+        [InlineData("rcplus://resource/", typeof(LocalResourceModule))]
+        [InlineData("rcplus://device/ess.vehicle.pro2/00000000000000000000000000000001", typeof(EssPro2Module))]
+        [InlineData("http://www.example/sounds", typeof(SoundListModule))]
+        [InlineData("about:blank", typeof(HomeModule))]
+        [InlineData("rcplus://nowhere/", typeof(HomeModule))]
+        public void Navigate_RoutesEachUrlKindToItsPage(string address, Type page)
+        {
+            this.Panel.Navigate(address);
+
+            Assert.IsType(page, this.Page);
+            Assert.Equal(this.Page.Title, this.Panel.Title);
+        }
+
+        [Fact]
+        public void Navigate_UnknownSystemModule_ShowsErrorPage()
+        {
+            this.Panel.Navigate(new SystemNavigateUrl("nowhere"));
+
+            Assert.IsType<ErrorModule>(this.Page);
+        }
+
+        [Theory]
+        [InlineData("", typeof(NotSupportedDeviceModule))]
+        [InlineData("ess.vehicle.future", typeof(NotSupportedDeviceModule))]
+        [InlineData("ESS.Vehicle.One", typeof(EssOneModule))]
+        public void DevicePage_ByModelKey_UnknownFallsBackToNotSupported(string key, Type page)
+        {
+            this.Panel.Navigate(new DeviceNavigateUrl(key, Guid.NewGuid()));
+
+            Assert.IsType(page, this.Page);
+            Assert.Equal(key, ((DeviceNavigateUrl)this.Panel.Url).ModelName);
+        }
+    }
+}
