@@ -34,13 +34,21 @@ namespace Brivono.RCPlus.Win.Tests
     {
         private static readonly string DataPath = Path.Combine(Path.GetTempPath(), "rcplus-view-" + Guid.NewGuid().ToString("N"));
 
+        private readonly Form uiWindow = new Form();
+        private readonly UiThreadContext uiThread;
+
         public PackageViewTests()
         {
             Environment.SetEnvironmentVariable(GlobalSettings.DataPathVariable, DataPath);
+            // Callbacks of downloads and workers come back on this test's thread (see UiThreadContext).
+            var handle = this.uiWindow.Handle;
+            this.uiThread = new UiThreadContext(this.uiWindow);
         }
 
         public void Dispose()
         {
+            this.uiThread.Dispose();
+            this.uiWindow.Dispose();
             // Drops every serial device the test left, then its windows.
             DeviceManager.Default.RefreshSerialDevice();
             foreach (var form in Application.OpenForms.Cast<Form>().ToList())
