@@ -528,7 +528,8 @@ namespace Brivono.RCPlus
                 {
                     FileStream outputStream = File.Create(outputFilename);
                     long size = entry.Size;
-                    byte[] data = new byte[size];
+                    // A block at a time: entries with data descriptors have no size here (-1).
+                    byte[] data = new byte[4096];
                     while (true)
                     {
                         size = stream.Read(data, 0, data.Length);

@@ -216,6 +216,11 @@ namespace Brivono.RCPlus.Tests
             Assert.False(Directory.Exists(DownloadManager.Default.GetPackageCachePath(id)));
         }
 
+        private class Unseekable : MemoryStream
+        {
+            public override bool CanSeek { get { return false; } }
+        }
+
         [Fact]
         public void ImportFolderIsAddedOnReload()
         {
@@ -223,9 +228,24 @@ namespace Brivono.RCPlus.Tests
             var id = Guid.NewGuid();
             MakePackage(id, "Imported", Path.Combine(import, id.ToString("N") + ".rcx"));
             File.WriteAllBytes(Path.Combine(import, "broken.rcx"), new byte[] { 1, 2, 3 });
+            // A package written to a stream (entries with data descriptors, no sizes) is taken in too.
+            var streamedId = Guid.NewGuid();
+            var streamed = new Unseekable();
+            using (var zip = new ZipFile(MakePackage(streamedId, "Streamed", TempFile())))
+            using (var output = new ZipOutputStream(streamed))
+            {
+                output.SetComment(zip.ZipFileComment);
+                foreach (ZipEntry entry in zip)
+                {
+                    output.PutNextEntry(new ZipEntry(entry.Name));
+                    zip.GetInputStream(entry).CopyTo(output);
+                }
+            }
+            File.WriteAllBytes(Path.Combine(import, "streamed.rcx"), streamed.ToArray());
 
             DownloadManager.Default.ReloadPackages();
 
+            Assert.True(DownloadManager.Default.IsDownloaded(streamedId));
             Assert.True(DownloadManager.Default.IsDownloaded(id));
             AssertPackage(DownloadManager.Default.GetResource(id), id, "Imported");
             Assert.True(File.Exists(Path.Combine(import, "Not Added", "broken.rcx")));
