@@ -64,6 +64,20 @@ namespace Brivono.RCPlus.Win
             base.OnShown(e);
             this.mainPanel.Navigate(new SystemNavigateUrl("home"));
             this.UpdateDeviceList();
+            // Modules already plugged in over USB or serial.
+            DeviceManager.Default.CheckUsbDevice(10);
+            DeviceManager.Default.CheckSerialDevice(10);
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            base.WndProc(ref m);
+            // WM_DEVICECHANGE with DBT_DEVICEARRIVAL or DBT_DEVICEREMOVECOMPLETE: a module was plugged in or out.
+            if (m.Msg == 0x0219 && (m.WParam.ToInt32() == 0x8000 || m.WParam.ToInt32() == 0x8004))
+            {
+                DeviceManager.Default.CheckUsbDevice(2000);
+                DeviceManager.Default.CheckSerialDevice(2000);
+            }
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

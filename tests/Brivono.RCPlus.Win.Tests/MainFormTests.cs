@@ -150,22 +150,25 @@ namespace Brivono.RCPlus.Win.Tests
             return (DeviceEntry)this.Devices.Items[0];
         }
 
-        /// <summary>Puts the catalogue (one sound) and its package on the HTTP stand-in.</summary>
-        private void Serve(Guid id)
+        /// <summary>Puts the catalogue (one sound) and its package on the HTTP stand-in; the sound is named "V8 &lt;revision&gt;".</summary>
+        private void Serve(Guid id, int revision = 1, bool licence = true)
         {
             Directory.CreateDirectory(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound"));
             new SoundListDocument { Items = new[] { new SoundItemDetails { Id = id, Name = "V8", Description = "Eight cylinders" } } }
                 .SaveToJsonFile(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound", "list.json"), Guid.NewGuid(), "Catalogue", "", "Brivono", 1, DateTime.Now);
 
-            var sound = new SoundData(id, "V8");
+            var sound = new SoundData(id, "V8 " + revision);
             sound.Tracks[SoundComponentType.Level1] = new SoundComponent(new byte[3000]);
             var ms = new MemoryStream();
             sound.ToStream(ms);
-            var resource = new AudioResource(id, "V8", "Brivono", 1, DateTime.Now, "Eight cylinders");
+            var resource = new AudioResource(id, "V8", "Brivono", revision, DateTime.Now, "Eight cylinders");
             resource.ProductType = VehicleTypes.Car;
             resource.ComponentTypes = new[] { SoundComponentType.Level1 };
             resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
-            resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 1, 2 });
+            if (licence)
+            {
+                resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 1, 2 });
+            }
             var url = new Uri(ResourceService.GetDownloadUrl(id));
             Directory.CreateDirectory(Path.Combine(WebRoot, url.Host, "resource"));
             new ResourcePackage(new LocalPackageStore(DataPath, 0, null, DateTime.Now), resource)
@@ -236,6 +239,8 @@ namespace Brivono.RCPlus.Win.Tests
             step("Home", typeof(HomeModule), "Home");
             step(">", typeof(HomeModule), "Home");
             step("<", typeof(LocalResourceModule), "Resources");
+            File.Delete(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound", "list.json"));
+            step("Sounds", typeof(SoundListModule), SR.DeviceSoundList);
         }
 
         /// <summary>Chooses the catalogue's sound and installs it; returns the write window's last status.</summary>
@@ -280,13 +285,31 @@ namespace Brivono.RCPlus.Win.Tests
                 if (accept)
                 {
                     Assert.Equal(SR.AudioWriteFinished, status);
-                    Assert.Contains("V8", names);
+                    Assert.Contains("V8 1", names);
                 }
                 else
                 {
                     Assert.Equal(SR.AudioWriteError + ": Device error: APIIsNotLicensed", status);
-                    Assert.DoesNotContain("V8", names);
+                    Assert.DoesNotContain("V8 1", names);
                 }
+            }
+        }
+
+        [Fact]
+        public void WriteLibrarySound_NewerRevisionOnServerIsDownloadedFirst_MissingLicenceReported()
+        {
+            var id = Guid.NewGuid();
+            using (var module = new SimulatedModule("pro", "--accept-licence"))
+            {
+                var entry = this.Connect(module);
+                this.Serve(id, 1, false);
+                Assert.Equal(SR.AudioWriteError + ": License data is missing.", this.InstallFromCatalogue());
+
+                this.Serve(id, 2);
+                Assert.Equal(SR.AudioWriteFinished, this.InstallFromCatalogue());
+
+                Assert.Equal(2, DownloadManager.Default.GetResource(id).Resource.Revision);
+                Assert.Contains("V8 2", DeviceManager.Default.OpenDevice(entry).Vehicles.SelectMany(v => v.SoundComponents).Select(c => c.Name));
             }
         }
 

@@ -17,6 +17,8 @@ namespace Brivono.RCPlus.Win.Forms
     /// </summary>
     internal class WriteAudioForm : FormBase
     {
+        private static readonly Common.Logging.ILog log = Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+
         private readonly DeviceEntry device;
         private readonly byte vehicleId;
         private readonly byte customId;
@@ -79,7 +81,7 @@ namespace Brivono.RCPlus.Win.Forms
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            if (this.packageFile == null && !DownloadManager.Default.IsDownloaded(this.resourceId))
+            if (this.packageFile == null)
             {
                 this.Download();
             }
@@ -89,17 +91,43 @@ namespace Brivono.RCPlus.Win.Forms
             }
         }
 
+        /// <summary>
+        /// Downloads the resource when the library lacks it or the server holds a newer revision,
+        /// then writes it.
+        /// </summary>
         private void Download()
         {
             var manager = DownloadManager.Default;
+            bool queued = false;
+            EventHandler<DownloadJobEventArgs> newJob = (s, e) => queued |= e.Job.PackageId == this.resourceId;
+            manager.NewJob += newJob;
+            try
+            {
+                new CheckResourceRevisionAction(this.resourceId).DoWork(new DoWorkContext());
+            }
+            catch (Exception ex) when (manager.IsDownloaded(this.resourceId))
+            {
+                // The server cannot be asked: the library's copy is written.
+                log.Warn("Revision of " + this.resourceId + " not checked.", ex);
+            }
+            catch (Exception ex)
+            {
+                this.Finish(ex.Message);
+                return;
+            }
+            finally
+            {
+                manager.NewJob -= newJob;
+            }
+            if (!queued)
+            {
+                this.Write();
+                return;
+            }
+            // The job reports on this (the UI) thread, so nothing is missed before this point.
             manager.DownloadProgressChanged += Manager_DownloadProgressChanged;
             manager.DownloadCompleted += Manager_DownloadCompleted;
             this.ShowStatus("Downloading...", 0);
-            var job = manager.CreateJob(this.resourceId, this.resourceId.ToString("N"), new Uri(ResourceService.GetDownloadUrl(this.resourceId)), null, null);
-            if (!job.IsStarted)
-            {
-                job.Start();
-            }
         }
 
         private void Manager_DownloadProgressChanged(object sender, DownloadJobProgressChangedEventArgs e)
@@ -162,6 +190,10 @@ namespace Brivono.RCPlus.Win.Forms
                     if (license == null && File.Exists(licenseFile))
                     {
                         license = File.ReadAllBytes(licenseFile);
+                    }
+                    if (license == null)
+                    {
+                        throw new Exception("License data is missing.");
                     }
                 }
                 finally

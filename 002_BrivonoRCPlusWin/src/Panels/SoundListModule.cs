@@ -52,6 +52,7 @@ namespace Brivono.RCPlus.UI.Panels.Downloads
             }
             catch (Exception ex)
             {
+                this.SubTitle = null;
                 this.lstSounds.Items.Add(new ListViewItem(new[] { SR.RequestError, ex.Message }));
             }
             base.Navigate(args);
