@@ -20,6 +20,7 @@ namespace Brivono.RCPlus.Win
         private readonly ToolStrip toolBar;
         private readonly ToolStripButton btnRefresh;
         private readonly Dictionary<string, ModuleBase> devicePages = new Dictionary<string, ModuleBase>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, System.Drawing.Image> modelIcons = new Dictionary<string, System.Drawing.Image>();
 
         public MainForm()
         {
@@ -28,7 +29,8 @@ namespace Brivono.RCPlus.Win
             this.StartPosition = FormStartPosition.CenterScreen;
 
             this.mainPanel = new MainPanel { Dock = DockStyle.Fill };
-            this.lstDevices = new ListBox { Dock = DockStyle.Left, Width = 200, IntegralHeight = false };
+            this.lstDevices = new ListBox { Dock = DockStyle.Left, Width = 200, IntegralHeight = false, DrawMode = DrawMode.OwnerDrawFixed, ItemHeight = 26 };
+            this.lstDevices.DrawItem += LstDevices_DrawItem;
             this.toolBar = new ToolStrip { Dock = DockStyle.Top };
             this.toolBar.Items.Add("<", null, (s, e) => this.mainPanel.Prev());
             this.toolBar.Items.Add(">", null, (s, e) => this.mainPanel.Next());
@@ -43,7 +45,8 @@ namespace Brivono.RCPlus.Win
             this.Controls.Add(this.lstDevices);
             this.Controls.Add(this.toolBar);
 
-            this.mainPanel.TitleChanged += (s, e) => this.UpdateTitle();
+            // A module renamed on its page: the list shows the new name.
+            this.mainPanel.TitleChanged += (s, e) => { this.UpdateTitle(); this.lstDevices.Invalidate(); };
             this.mainPanel.CategoryChanged += (s, e) => this.btnRefresh.Enabled = this.mainPanel.DeviceId != Guid.Empty;
             this.lstDevices.SelectedIndexChanged += (s, e) =>
             {
@@ -120,8 +123,28 @@ namespace Brivono.RCPlus.Win
             this.lstDevices.Items.Clear();
             foreach (var entry in DeviceManager.Default.GetDevices())
             {
+                if (!this.modelIcons.ContainsKey(entry.Model.ModelName))
+                {
+                    this.modelIcons[entry.Model.ModelName] = DeviceInformationData.GetModelIcon24(entry.Model.ModelName);
+                }
                 this.lstDevices.Items.Add(entry);
             }
+        }
+
+        private void LstDevices_DrawItem(object sender, DrawItemEventArgs e)
+        {
+            e.DrawBackground();
+            if (e.Index < 0)
+            {
+                return;
+            }
+            var entry = (DeviceEntry)this.lstDevices.Items[e.Index];
+            var icon = this.modelIcons[entry.Model.ModelName];
+            if (icon != null)
+            {
+                e.Graphics.DrawImage(icon, e.Bounds.X + 1, e.Bounds.Y + 1, 24, 24);
+            }
+            TextRenderer.DrawText(e.Graphics, entry.ToString(), e.Font, new System.Drawing.Point(e.Bounds.X + 28, e.Bounds.Y + 5), e.ForeColor);
         }
 
         /// <summary>

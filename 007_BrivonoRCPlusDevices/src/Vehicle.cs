@@ -88,6 +88,10 @@ namespace Brivono.RCPlus
     {
         string FriendlyName { get; set; }
 
+        Guid SelectedSoundBox { get; set; }
+
+        string SelectedSoundBoxName { get; set; }
+
         byte[] ToBytes(DeviceConfigVersion version);
 
         void FromBytes(byte[] buffer, int offset);

@@ -27,6 +27,9 @@ namespace Brivono.RCPlus.Win.Forms
         private string packageFile;
         private SoundDevice soundDevice;
         private bool succeeded;
+        private DoWorkEventHandler work;
+        private string finishedText;
+        private string failedText;
 
         private readonly LabelControl labelStatus;
         private readonly ProgressBarControl progressBar;
@@ -78,10 +81,42 @@ namespace Brivono.RCPlus.Win.Forms
             }
         }
 
+        /// <summary>
+        /// Runs other work on the device (a firmware upgrade, a factory restore) in the same window;
+        /// the work reports its progress with a message as its user state.
+        /// </summary>
+        public static DialogResult Run(IWin32Window owner, DeviceEntry device, string finishedText, string failedText, DoWorkEventHandler work)
+        {
+            using (var form = new WriteAudioForm(device, 0, null, Guid.Empty, 0x00, false))
+            {
+                form.work = work;
+                form.finishedText = finishedText;
+                form.failedText = failedText;
+                return form.ShowDialog(owner);
+            }
+        }
+
+        private void RunWork()
+        {
+            var worker = new BackgroundWorker { WorkerReportsProgress = true };
+            worker.DoWork += this.work;
+            worker.ProgressChanged += (s, e) => this.ShowStatus((string)e.UserState, e.ProgressPercentage);
+            worker.RunWorkerCompleted += (s, e) =>
+            {
+                this.succeeded = e.Error == null;
+                this.Finish(e.Error == null ? this.finishedText : this.failedText + ": " + e.Error.Message);
+            };
+            worker.RunWorkerAsync();
+        }
+
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            if (this.packageFile == null)
+            if (this.work != null)
+            {
+                this.RunWork();
+            }
+            else if (this.packageFile == null)
             {
                 this.Download();
             }
