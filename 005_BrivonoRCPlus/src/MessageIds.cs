@@ -85,7 +85,8 @@ namespace Brivono.RCPlus
         ReadSystemConfig = 0x46,
         ReadSystemConfig_Resp = 0xC6,
 		/// <summary>
-		/// System info request; also named ReadSystemInfoReq (aliases at the end).
+		/// Byte values must match the copy in the Messaging namespace, since both map onto the same
+		/// wire codes.
 		/// </summary>
 		GetSystemInfo = 0x4A,
 		GetSystemInfo_Resp = 0xCA,
@@ -166,20 +167,14 @@ namespace Brivono.RCPlus
         #region Aliases (other names the message classes use for the same ids)
 
         ErrorMessage = ERROR_CMD,
-        ReadSystemInfoReq = GetSystemInfo,
         ReadSystemInfoResp = GetSystemInfo_Resp,
         GetWorkingProgramReq = GetWorkingProgram,
         GetWorkingProgramResp = GetWorkingProgram_Resp,
         GetWorkingProgramResponse = GetWorkingProgram_Resp,
-        LargeReadRequest = MultiRead,
-        LargeReadResp = MultiRead_Resp,
         MultiReadResp = MultiRead_Resp,
         MultiReadResponse = MultiRead_Resp,
-        LargeWriteRequest = MultiWrite,
-        LargeWriteResp = MultiWrite_Resp,
         MultiWriteResp = MultiWrite_Resp,
         MultiWriteResponse = MultiWrite_Resp,
-        SetBaudRateReq = SetBaudRate,
         SetBaudRateResp = SetBaudRate_Resp,
         SetBaudRateResponse = SetBaudRate_Resp,
         ReadFirmwareInfoResp = ReadFirmwareInfo_Resp,

@@ -24,7 +24,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
         /// <summary>
         /// 记录Message类型
         /// </summary>
-        private readonly Dictionary<MessageIds, Type> dicTypes = new Dictionary<MessageIds, Type>();
+        private readonly Dictionary<Brivono.RCPlus.MessageIds, Type> dicTypes = new Dictionary<Brivono.RCPlus.MessageIds, Type>();
         /// <summary>
         /// Buffer used by MultiRead and MultiWrite for block requests. It is separate from
         /// Protocal's buffer, which may hold the caller's request data during a transfer.
@@ -39,7 +39,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
         /// 构造一个协议控制器
         /// </summary>
         /// <param name="dicTypes"></param>
-        public BaseProtocal(IDictionary<MessageIds, Type> dicTypes)
+        public BaseProtocal(IDictionary<Brivono.RCPlus.MessageIds, Type> dicTypes)
         {
             // The table is copied, so later changes to the caller's dictionary have no effect
             // here.
@@ -97,7 +97,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
         /// </summary>
         /// <param name="id"></param>
         /// <param name="type"></param>
-        public void SetMessageType(MessageIds id, Type type)
+        public void SetMessageType(Brivono.RCPlus.MessageIds id, Type type)
         {
             // Adds the type or replaces it, so a caller can override how a response id is parsed.
             if (this.dicTypes.ContainsKey(id))
@@ -114,7 +114,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
             // An empty reply cannot carry an id.
             if (length < 1) throw new ArgumentException("length 长度不足。", "length");
 
-            var id = (MessageIds)buffer[0];
+            var id = (Brivono.RCPlus.MessageIds)buffer[0];
             if (!this.dicTypes.ContainsKey(id))
             {
                 throw new NotSupportedException("Not Supported MessageID [ID=0x" + ((byte)id).ToString("X2") + "].");
