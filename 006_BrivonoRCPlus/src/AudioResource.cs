@@ -69,10 +69,10 @@ namespace Brivono.RCPlus
         {
             get
             {
-                // A missing key is parsed as "". A result of None means no particular kind:
-                // Undefined, which suits every device.
+                // A missing key is parsed as "". Any result of None falls back to BMW, so this
+                // getter never returns None.
                 var prod = VehicleTypeData.Parse(Metadata.ContainsKey("product") ? Metadata["product"] : "");
-                if (prod == VehicleTypes.None) prod = VehicleTypes.Undefined;
+                if (prod == VehicleTypes.None) prod = VehicleTypes.BMW;
                 return prod;
             }
             set
