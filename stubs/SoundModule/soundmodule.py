@@ -10,9 +10,10 @@ by --model, and keeps what is written in memory so that reads give it back.
         [--product-id N] [--vehicles N] [--multi-rw] [--bootloader]
 
 It prints the pty slave path, makes --link a symlink to it and serves until killed; after that
-it prints one line per mode change ("bootloader", "application") and per firmware image written
-("firmware <length> <sha256>"). The client sends the image bare (length, then 512-byte blocks),
-so the version the module reports (4D) stays its own. Mono's
+it prints one line per mode change ("bootloader", "application"), per firmware image written
+("firmware <length> <sha256>") and per produce command ("produce <delay>"). The client sends
+the image bare (length, then 512-byte blocks), so the version the module reports (4D) stays its
+own. Mono's
 SerialPort needs ptyfix.c (LD_PRELOAD, see the Makefile) to open a pty.
 
 Wire format (SerialPortDevice.WriteToSendBuffer / FrameParser): F1 0E, u16 big-endian frame
@@ -468,7 +469,7 @@ class SoundModule:
         return b''
 
     def v2_produce_command(self, mid, body):
-        struct.unpack_from('<I', body, 0)
+        print('produce', struct.unpack_from('<I', body, 0)[0], flush=True)
         return b''
 
     def v2_write_audio_start(self, mid, body):

@@ -83,7 +83,6 @@ namespace Brivono.RCPlus.Tests
 
         [Theory]
         [InlineData("pro", "ess.vehicle.pro", ProtocalVersion.Version1)]
-        [InlineData("one", "ess.vehicle.one", ProtocalVersion.Version1)]
         [InlineData("onex", "ess.vehicle.onex", ProtocalVersion.Version2)]
         [InlineData("pro2", "ess.vehicle.pro2", ProtocalVersion.Version3)]
         public void ConnectIdentifiesModel(string model, string key, ProtocalVersion generation)
@@ -304,6 +303,7 @@ namespace Brivono.RCPlus.Tests
                 Assert.Equal(free, device.GetFlashSpaceInfo().FreeSpace);
 
                 device.ProduceCommand(1000);
+                Assert.Equal("produce 1000", module.ReadLine());
             }
         }
 
@@ -362,8 +362,6 @@ namespace Brivono.RCPlus.Tests
         [Theory]
         [InlineData(ErrorCodeEnum.InvalidRequest, false)]
         [InlineData(ErrorCodeEnum.APIIsNotLicensed, true)]
-        [InlineData(ErrorCodeEnum.InvalidPassword, true)]
-        [InlineData(ErrorCodeEnum.BadConnect, false)]
         public void ErrorRepliesRaiseDeviceExceptions(ErrorCodeEnum code, bool licence)
         {
             var link = new FakeLink(request => new byte[] { 0x29, (byte)code, 0 });

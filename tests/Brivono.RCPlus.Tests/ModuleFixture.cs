@@ -43,8 +43,8 @@ namespace Brivono.RCPlus.Tests
         }
 
         /// <summary>
-        /// The simulator's next log line (a mode change or a firmware image written), or null
-        /// after 10 s.
+        /// The simulator's next log line (a mode change, a firmware image written or a produce
+        /// command), or null after 10 s.
         /// </summary>
         public string ReadLine()
         {

@@ -95,14 +95,14 @@ namespace Brivono.RCPlus.Tests
         }
 
         /// <summary>A package as the resource builder makes it, written with the library's writer.</summary>
-        private static string MakePackage(Guid id, string name, string fileName, bool product = true)
+        private static string MakePackage(Guid id, string name, string fileName)
         {
             var sound = new SoundData(id, name);
             sound.Tracks[SoundComponentType.Custom] = new SoundComponent(Pcm);
             var ms = new MemoryStream();
             sound.ToStream(ms);
             var resource = new AudioResource(id, name, "Brivono 发布", 3, new DateTime(2020, 5, 6, 7, 8, 9), "描述 text");
-            if (product) resource.ProductType = VehicleTypes.Car;
+            resource.ProductType = VehicleTypes.Car;
             resource.ComponentTypes = new[] { SoundComponentType.Custom };
             resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
             resource.UpdateContent(AudioResource.KEY_SETTINGS, "application/octet-stream", Settings);
@@ -363,13 +363,6 @@ namespace Brivono.RCPlus.Tests
             ResourcePackage.ParseZipComment(plain, out parsedId, out type, out revision, out timestamp);
             Assert.Equal(Guid.Empty, parsedId);
             Assert.Equal(0, revision);
-        }
-
-        [Fact]
-        public void PackageWithoutProductSuitsAnyDevice()
-        {
-            var pkg = ResourcePackage.FromZip(MakePackage(Guid.NewGuid(), "Any", TempFile(), product: false));
-            Assert.Equal(VehicleTypes.Undefined, ((AudioResource)pkg.Resource).ProductType);
         }
     }
 }

@@ -365,8 +365,10 @@ namespace Brivono.RCPlus.Tests
                 Assert.Equal(3, slots.Count(c => c.Id == id && c.Name == "V8 引擎"));
                 // What the module now holds is what the package would write: nothing new.
                 Assert.Empty(DeviceFactoryData.GetNewPackages(device, 0, audios[0]));
-                var config = device.Vehicles[0].Config as Devices.EssVersion2.AudioConfig;
-                Assert.True(model == "pro" || config.TurboVolume == 60);
+                // Generation 1 takes the tracks only; the sound's settings go to generations 2 and 3.
+                var config = device.Vehicles[0].Config;
+                if (model == "pro") Assert.Null(((Devices.EssVersion1.AudioConfig)config).VolumeTurbo);
+                else Assert.Equal(60, (int)((Devices.EssVersion2.AudioConfig)config).TurboVolume);
             }
         }
 
@@ -432,6 +434,11 @@ namespace Brivono.RCPlus.Tests
                         Assert.Equal(300, v1.GearboxConfig.ShiftUpDelay);
                         Assert.Equal(70, v1.GearboxConfig.ShiftFinishSpeedPercent);
                         Assert.Equal(1200, v1.OverloadDelay);
+                        // Generation 1 takes the gearbox and overload only: the vehicle's settings
+                        // and the battery limit stay as they were.
+                        Assert.Null(v1.VolumeTurbo);
+                        Assert.Null(v1.VolumeBrake);
+                        Assert.Equal(25f, ((Devices.EssVersion1.DeviceConfig)device.Config).BatteryHighVoltageThreshold);
                         return;
                     }
                     var v2 = (Devices.EssVersion2.AudioConfig)audio;

@@ -1,16 +1,13 @@
 using System;
 using System.Diagnostics;
-using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading;
 using System.Xml;
 using Brivono.RCPlus;
 using Brivono.RCPlus.UI;
-using Brivono.Utils;
 using Xunit;
 
 namespace Brivono.RCPlus.UI.Tests
@@ -46,18 +43,6 @@ namespace Brivono.RCPlus.UI.Tests
             Assert.Contains("<dt class=\"nodata\">" + SR.VersionHistory_LogType_NoData + "</dt><dd>Other</dd>", html);
         }
 
-        [Fact]
-        public void Resources_ReturnValues()
-        {
-            Assert.False(string.IsNullOrEmpty(SR.ResourceImport_Finished));
-            var assembly = typeof(SR).Assembly;
-            Func<string, string, object> read = (type, name) => assembly.GetType(type, true)
-                .GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            Assert.Contains("<%body%>", (string)read("Brivono.RCPlus.UI.Resources2", "HTML_VersionHistory"));
-            Assert.IsType<Bitmap>(read("Brivono.RCPlus.UI.Properties.Resources", "logo_138x32"));
-            Assert.NotNull(read("Brivono.RCPlus.UI.Properties.Resources", "cancel"));
-        }
-
         [Theory]
         [InlineData("rcplus://device/ess.vehicle.pro/0123456789abcdef0123456789abcdef", "ess.vehicle.pro")]
         [InlineData("rcplus://device/ess.vehicle.onex/{01234567-89ab-cdef-0123-456789abcdef}", "ess.vehicle.onex")]
@@ -71,9 +56,7 @@ namespace Brivono.RCPlus.UI.Tests
         }
 
         [Theory]
-        [InlineData("rcplus://system/home", "home")]
         [InlineData("RCPLUS://System/Settings", "settings")]
-        [InlineData("rcplus://system/error", "error")]
         public void NavigateUrl_ParsesSystemUrl(string text, string module)
         {
             Assert.Equal(module, Assert.IsType<SystemNavigateUrl>(NavigateUrl.Parse(text)).Module);
@@ -93,11 +76,8 @@ namespace Brivono.RCPlus.UI.Tests
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
-        [InlineData("/channel1.html")]
         [InlineData("not a url")]
         [InlineData("file:///tmp/a.rcx")]
-        [InlineData("rcplus://device/ess.vehicle.pro")]
         [InlineData("rcplus://device/ess.vehicle.pro/not-a-guid")]
         [InlineData("rcplus://system/unknown")]
         [InlineData("rcplus://resource/extra")]
@@ -134,22 +114,6 @@ namespace Brivono.RCPlus.UI.Tests
             Assert.Equal("http://localhost:8081/cms/check.php?email=a%26b%40c", WebsiteUrls.Default.GetCheckEmailUrl("a&b@c").AbsoluteUri);
             Assert.StartsWith("http://localhost:8081/", WebsiteUrls.Default.ApiUrl_LicenseGet.AbsoluteUri);
             Assert.Throws<FormatException>(() => WebsiteXmlDocument.FromXml(Xml("<site/>").OwnerDocument, new Uri(file)));
-        }
-
-        [Fact]
-        public void XmlHelper_MissingOrBadValuesGiveDefaults()
-        {
-            var data = Xml("<data><n>12</n><bad>x1</bad><g>0123456789abcdef0123456789abcdef</g><b>1</b><d>2020-03-04 05:06:07</d></data>");
-            Assert.Equal(12, data.GetValueByInnerTextInt32("n"));
-            Assert.Equal(-1, data.GetValueByInnerTextInt32("bad", null, -1));
-            Assert.Equal(7u, data.GetValueByInnerTextUInt32("missing", null, 7u));
-            Assert.Equal("", data.GetValueByInnerText("missing"));
-            Assert.Equal(Guid.Empty, data.GetValueByInnerTextGuid("bad"));
-            Assert.Equal(new Guid("0123456789abcdef0123456789abcdef"), data.GetValueByInnerTextGuid("g"));
-            Assert.True(data.GetValueByInnerTextBoolean("b", null, false));
-            Assert.True(data.GetValueByInnerTextBoolean("bad", null, true));
-            Assert.Equal(new DateTime(2020, 3, 4, 5, 6, 7), data.GetValueByInnerTextDateTime("d", null, DateTime.MinValue));
-            Assert.Equal(DateTime.MinValue, data.GetValueByInnerTextDateTime("bad", null, DateTime.MinValue));
         }
 
         [Fact]

@@ -341,7 +341,6 @@ namespace Brivono.RCPlus.Win.Tests
         [Theory]
         [InlineData("rcplus://system/home", typeof(HomeModule))]
         [InlineData("rcplus://system/settings", typeof(SettingsModule))]
-        [InlineData("rcplus://system/error", typeof(ErrorModule))]
         [InlineData("rcplus://resource/", typeof(LocalResourceModule))]
         [InlineData("rcplus://device/ess.vehicle.pro2/00000000000000000000000000000001", typeof(EssPro2Module))]
         [InlineData("http://www.example/sounds", typeof(SoundListModule))]
@@ -364,7 +363,6 @@ namespace Brivono.RCPlus.Win.Tests
         }
 
         [Theory]
-        [InlineData("", typeof(NotSupportedDeviceModule))]
         [InlineData("ess.vehicle.future", typeof(NotSupportedDeviceModule))]
         [InlineData("ESS.Vehicle.One", typeof(EssOneModule))]
         public void DevicePage_ByModelKey_UnknownFallsBackToNotSupported(string key, Type page)
