@@ -12,8 +12,9 @@ by --model, and keeps what is written in memory so that reads give it back.
 It prints the pty slave path, makes --link a symlink to it and serves until killed; after that
 it prints one line per mode change ("bootloader", "application"), per firmware image written
 ("firmware <length> <sha256>") and per produce command ("produce <delay>"). The client sends
-the image bare (length, then 512-byte blocks), so the version the module reports (4D) stays its
-own. Mono's
+the image bare (length, then 512-byte blocks); as a real image holds the version string its
+firmware reports, the first "v<a>.<b>.<c>[.<d>]" in an image written becomes the version the
+module reports (4D); an image without one leaves it as it was. Mono's
 SerialPort needs ptyfix.c (LD_PRELOAD, see the Makefile) to open a pty.
 
 Wire format (SerialPortDevice.WriteToSendBuffer / FrameParser): F1 0E, u16 big-endian frame
@@ -28,6 +29,7 @@ import argparse
 import hashlib
 import os
 import pty
+import re
 import select
 import signal
 import struct
@@ -334,6 +336,9 @@ class SoundModule:
             raise DeviceError(ERR_INVALID_REQUEST)
         self.firmware = bytes(upload.data)
         self.firmware_valid = True
+        version = re.search(rb'v\d+(\.\d+){2,3}', self.firmware)
+        if version:
+            self.firmware_version = version.group().decode()
         print('firmware', len(self.firmware), hashlib.sha256(self.firmware).hexdigest(), flush=True)
         # The new firmware starts once the reply is out (the client only waits for the restart).
         self.set_mode(False)

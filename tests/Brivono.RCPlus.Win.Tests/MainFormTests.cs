@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,6 +11,7 @@ using System.Windows.Forms;
 using Brivono.RCPlus.Devices;
 using Brivono.RCPlus.Tests;
 using Brivono.RCPlus.UI;
+using Brivono.RCPlus.UI.Devices;
 using Brivono.RCPlus.UI.Devices.EssVersion1;
 using Brivono.RCPlus.UI.Devices.EssVersion2;
 using Brivono.RCPlus.UI.Devices.EssVersion3;
@@ -150,18 +153,24 @@ namespace Brivono.RCPlus.Win.Tests
             return (DeviceEntry)this.Devices.Items[0];
         }
 
-        /// <summary>Puts the catalogue (one sound) and its package on the HTTP stand-in; the sound is named "V8 &lt;revision&gt;".</summary>
-        private void Serve(Guid id, int revision = 1, bool licence = true)
+        /// <summary>Puts a file on the HTTP stand-in at the address; returns its path there.</summary>
+        private static string Put(string url, byte[] data)
         {
-            Directory.CreateDirectory(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound"));
-            new SoundListDocument { Items = new[] { new SoundItemDetails { Id = id, Name = "V8", Description = "Eight cylinders" } } }
-                .SaveToJsonFile(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound", "list.json"), Guid.NewGuid(), "Catalogue", "", "Brivono", 1, DateTime.Now);
+            var uri = new Uri(url);
+            var path = Path.Combine(WebRoot, uri.Host, uri.AbsolutePath.TrimStart('/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, data);
+            return path;
+        }
 
-            var sound = new SoundData(id, "V8 " + revision);
+        /// <summary>A sound package of one sound named "&lt;name&gt; &lt;revision&gt;".</summary>
+        private static byte[] Package(Guid id, string name, int revision, bool licence)
+        {
+            var sound = new SoundData(id, name + " " + revision);
             sound.Tracks[SoundComponentType.Level1] = new SoundComponent(new byte[3000]);
             var ms = new MemoryStream();
             sound.ToStream(ms);
-            var resource = new AudioResource(id, "V8", "Brivono", revision, DateTime.Now, "Eight cylinders");
+            var resource = new AudioResource(id, name, "Brivono", revision, DateTime.Now, "Eight cylinders");
             resource.ProductType = VehicleTypes.Car;
             resource.ComponentTypes = new[] { SoundComponentType.Level1 };
             resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
@@ -169,10 +178,18 @@ namespace Brivono.RCPlus.Win.Tests
             {
                 resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 1, 2 });
             }
-            var url = new Uri(ResourceService.GetDownloadUrl(id));
-            Directory.CreateDirectory(Path.Combine(WebRoot, url.Host, "resource"));
-            new ResourcePackage(new LocalPackageStore(DataPath, 0, null, DateTime.Now), resource)
-                .WriteToZip(Path.Combine(WebRoot, url.Host, url.AbsolutePath.TrimStart('/')));
+            var file = Path.Combine(DataPath, Guid.NewGuid().ToString("N") + ".rcx");
+            new ResourcePackage(new LocalPackageStore(DataPath, 0, null, DateTime.Now), resource).WriteToZip(file);
+            return File.ReadAllBytes(file);
+        }
+
+        /// <summary>Puts the catalogue (one sound) and its package on the HTTP stand-in; the sound is named "V8 &lt;revision&gt;".</summary>
+        private void Serve(Guid id, int revision = 1, bool licence = true)
+        {
+            Directory.CreateDirectory(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound"));
+            new SoundListDocument { Items = new[] { new SoundItemDetails { Id = id, Name = "V8", Description = "Eight cylinders" } } }
+                .SaveToJsonFile(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound", "list.json"), Guid.NewGuid(), "Catalogue", "", "Brivono", 1, DateTime.Now);
+            Put(ResourceService.GetDownloadUrl(id), Package(id, "V8", revision, licence));
         }
 
         [Fact]
@@ -243,28 +260,51 @@ namespace Brivono.RCPlus.Win.Tests
             step("Sounds", typeof(SoundListModule), SR.DeviceSoundList);
         }
 
-        /// <summary>Chooses the catalogue's sound and installs it; returns the write window's last status.</summary>
-        private string InstallFromCatalogue()
+        /// <summary>
+        /// Clicks a command of the page as a user and answers what it opens: message boxes with the
+        /// answers in turn, the name dialog with the name, the write window with Close once it is
+        /// done. Returns the write window's last status (null when none opened).
+        /// </summary>
+        private string Command(string command, string name, params DialogResult[] answers)
         {
-            this.Tool("Sounds");
-            All(this.Page).OfType<ListView>().Single().Items[0].Selected = true;
+            var queue = new Queue<DialogResult>(answers);
             string status = null;
             var sw = Stopwatch.StartNew();
             using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
-                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "WriteAudioForm");
-                    if (dialog != null && (dialog.Controls.OfType<Button>().Single().Enabled || sw.ElapsedMilliseconds > 30000))
+                    foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                     {
-                        status = dialog.Controls.OfType<Label>().Single().Text;
-                        Click(dialog, "Close");
+                        if (dialog.GetType().Name == "MessageBoxForm" && queue.Count > 0)
+                        {
+                            dialog.DialogResult = queue.Dequeue();
+                        }
+                        else if (dialog.Text == SR.ChangeDeviceName)
+                        {
+                            dialog.Controls.OfType<TextBox>().Single().Text = name;
+                            dialog.DialogResult = DialogResult.OK;
+                        }
+                        else if (dialog.GetType().Name == "WriteAudioForm" && (dialog.Controls.OfType<Button>().Single().Enabled || sw.ElapsedMilliseconds > 60000))
+                        {
+                            status = dialog.Controls.OfType<Label>().Single().Text;
+                            Click(dialog, "Close");
+                        }
                     }
                 };
                 timer.Start();
-                Click(this.Page, SR.Web_Install);
+                Click(this.Page, command);
+                Pump(() => queue.Count == 0);
             }
             return status;
+        }
+
+        /// <summary>Chooses the catalogue's sound and installs it; returns the write window's last status.</summary>
+        private string InstallFromCatalogue()
+        {
+            this.Tool("Sounds");
+            All(this.Page).OfType<ListView>().Single().Items[0].Selected = true;
+            return this.Command(SR.Web_Install, null);
         }
 
         [Theory]
@@ -310,6 +350,162 @@ namespace Brivono.RCPlus.Win.Tests
 
                 Assert.Equal(2, DownloadManager.Default.GetResource(id).Resource.Revision);
                 Assert.Contains("V8 2", DeviceManager.Default.OpenDevice(entry).Vehicles.SelectMany(v => v.SoundComponents).Select(c => c.Name));
+            }
+        }
+
+        private string PageStatus
+        {
+            get { return All(this.Page).OfType<Label>().Last().Text; }
+        }
+
+        private static byte[] Zip(IDictionary<string, byte[]> entries)
+        {
+            var ms = new MemoryStream();
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(ms))
+            {
+                foreach (var kv in entries)
+                {
+                    zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(kv.Key));
+                    zip.Write(kv.Value, 0, kv.Value.Length);
+                }
+            }
+            return ms.ToArray();
+        }
+
+        /// <summary>
+        /// Puts the model's information (a 5x4 icon and a skin with an 8x6 background) and its
+        /// factory package (settings and one sound) on the stand-in.
+        /// </summary>
+        private static void ServeModel(string model, Guid soundId)
+        {
+            string dir = Path.Combine(DataPath, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var skin = new ProductSkin();
+            skin.AddImage("bg.png", new System.Drawing.Bitmap(8, 6));
+            skin.SetBackground("bg.png", new Point2(0, 0));
+            skin.WriteXml(Path.Combine(dir, "layout.xml"));
+            var icon = new MemoryStream();
+            new System.Drawing.Bitmap(5, 4).Save(icon, System.Drawing.Imaging.ImageFormat.Png);
+            var info = new DeviceFactoryData { Icon = "icon.png", SkinFile = "skin.zip" };
+            var factory = new DeviceFactoryData { Config = new DeviceFactoryData.ConfigData { OverloadDelay = 1200 } };
+            factory.Vehicles.Add(0, new DeviceFactoryData.VehicleData { SoundFiles = new List<string> { "sound.rcx" } });
+            Func<DeviceFactoryData, byte[]> json = data => System.Text.Encoding.UTF8.GetBytes(Packaging.MessageFactory.Default.FormatMessage(
+                Packaging.MessageFactory.Default.CreateMessage(Guid.NewGuid(), data, null, model, "", "Brivono", 1, DateTime.Now), Newtonsoft.Json.Formatting.None));
+            string root = "http://update.rcplus.example/rcplus/model/" + model + "/";
+            Put(root + "package.json", json(info));
+            Put(root + "icon.png", icon.ToArray());
+            Put(root + "skin.zip", Zip(Directory.GetFiles(dir).ToDictionary(Path.GetFileName, File.ReadAllBytes)));
+            Put("http://update.example/rcplus/model/" + model + ".zip", Zip(new Dictionary<string, byte[]>
+            {
+                { "package.json", json(factory) },
+                { "sound.rcx", Package(soundId, "Factory", 1, true) },
+            }));
+        }
+
+        [Fact]
+        public void DevicePage_AppliedSettingsAndSpeakerAreHeldByModule()
+        {
+            var boxId = Guid.NewGuid();
+            Put("http://update.example/rcplus/config/soundboxs.xml", System.Text.Encoding.UTF8.GetBytes(
+                "<soundboxs version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><soundbox id=\"" + boxId +
+                "\"><manufacturer>Acme</manufacturer><model>B1</model><leftChannel>0.5</leftChannel><description>x</description></soundbox></soundboxs>"));
+            using (var module = new SimulatedModule("pro"))
+            {
+                this.Connect(module);
+                // Edited as the property grids do.
+                var configs = All(this.Page).OfType<PropertyGrid>().Select(g => g.SelectedObject).ToArray();
+                TypeDescriptor.GetProperties(configs.OfType<IDeviceConfig>().Single())["Volume"].SetValue(configs.OfType<IDeviceConfig>().Single(), (byte)40);
+                TypeDescriptor.GetProperties(configs.OfType<IAudioConfig>().Single())["TorqueDelay"].SetValue(configs.OfType<IAudioConfig>().Single(), (byte?)60);
+                var speaker = All(this.Page).OfType<ComboBox>().Single(c => c.Items.Contains(SR.SoundBox_Custom));
+                speaker.SelectedIndex = 1;
+                typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(speaker, new object[] { EventArgs.Empty });
+                Click(this.Page, "Apply");
+                this.Port(module, "Disconnect");
+                Assert.True(Pump(() => this.Devices.Items.Count == 0));
+
+                var device = (SoundDevice)DeviceManager.Default.OpenDevice(this.Connect(module));
+
+                var system = (Devices.EssVersion1.DeviceConfig)device.Config;
+                Assert.Equal(40, system.Volume);
+                Assert.Equal(boxId, system.SelectedSoundBox);
+                Assert.Equal("Acme B1", system.SelectedSoundBoxName);
+                Assert.Equal(60, (int)((Devices.EssVersion1.AudioConfig)device.Vehicles[0].Config).TorqueDelay);
+                Assert.Equal("Acme B1", All(this.Page).OfType<ComboBox>().Single(c => c.Items.Contains(SR.SoundBox_Custom)).Text);
+            }
+        }
+
+        [Fact]
+        public void DevicePage_Rename_ListAndTitleFollow_FailureReported()
+        {
+            using (var module = new SimulatedModule("pro"))
+            {
+                var entry = this.Connect(module);
+
+                this.Command(SR.ChangeDeviceName, "Truck");
+
+                Assert.Equal("Truck", entry.FriendlyName);
+                Assert.StartsWith("Truck (", this.Devices.Items[0].ToString());
+                Assert.Equal("Truck - ess.vehicle.pro", this.form.Text);
+                Assert.Equal(SR.DeviceNameChangeTo + " Truck", this.PageStatus);
+
+                module.Freeze();
+                this.Command(SR.ChangeDeviceName, "Lorry");
+                Assert.StartsWith(SR.ChangeDeviceNameFailed + ": ", this.PageStatus);
+                Assert.Equal("Truck", entry.FriendlyName);
+            }
+        }
+
+        [Fact]
+        public void DevicePage_FirmwareUpgrade_WritesServedImage_ReportsVersionCheck()
+        {
+            const string history = "http://update.example/rcplus/firmware/0001/";
+            Put(history + "history.xml", System.Text.Encoding.UTF8.GetBytes("<histories version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><historyItem>" +
+                "<version>1.1.0.0</version><stage>Release</stage><description>d</description><fileName>fw.bin</fileName><timestamp>2026-11-03T04:05:06</timestamp>" +
+                "<changeLogs><log type=\"NewFeature\">Louder idle</log></changeLogs></historyItem></histories>"));
+            using (var module = new SimulatedModule("pro", "", true))
+            // Stands in for the port scan that finds the restarted module (WMI, absent under Mono).
+            using (var scan = new System.Threading.Timer(_ => DeviceManager.Default.RefreshSerialDevice(module.EndPoint)))
+            {
+                var entry = this.Connect(module);
+                // The image is not on the server yet: no retry.
+                Assert.Null(this.Command(SR.FirmwareUpgrade, null, DialogResult.Yes, DialogResult.No));
+                Assert.Contains("404", this.PageStatus);
+
+                var image = Enumerable.Range(0, 3000).Select(i => (byte)i).Concat(System.Text.Encoding.ASCII.GetBytes("v1.1.0.0")).ToArray();
+                Put(history + "fw.bin", image);
+                scan.Change(5000, 500);
+                Assert.Equal(SR.FirmwareUpgradeFinished, this.Command(SR.FirmwareUpgrade, null, DialogResult.Yes));
+
+                Assert.Equal("bootloader", module.ReadLine());
+                Assert.StartsWith("firmware 3008 ", module.ReadLine());
+                Assert.Equal("application", module.ReadLine());
+                var events = File.ReadAllText(Path.Combine(WebRoot, "requests.log"));
+                Assert.Contains("\"path\": \"/devices/" + entry.ISNString + "/events\"", events);
+                Assert.Contains("VersionCheck", events);
+                Assert.True(Pump(() => this.Page is DeviceModule && this.Panel.DeviceId == entry.ISN));
+                this.Command(SR.FirmwareUpgrade, null);
+                Assert.True(Pump(() => this.PageStatus == SR.FirmwareIsLatest));
+            }
+        }
+
+        [Fact]
+        public void DevicePage_RestoreWritesFactorySettingsAndSounds_ShowsModelPicture()
+        {
+            var soundId = Guid.NewGuid();
+            using (var module = new SimulatedModule("pro2", "--accept-licence"))
+            {
+                this.Connect(module);
+                // No model data on the server yet.
+                Assert.StartsWith(SR.WriteFailed + ": ", this.Command(SR.Restore_Title, null, DialogResult.Yes));
+
+                ServeModel("ess.vehicle.pro2", soundId);
+                Assert.Equal(SR.AudioWriteFinished, this.Command(SR.Restore_Title, null, DialogResult.Yes));
+
+                var device = (SoundDevice)DeviceManager.Default.OpenDevice(this.Panel.DeviceId);
+                Assert.Contains(device.Vehicles[0].SoundComponents, c => c.Id == soundId && c.Name == "Factory 1");
+                Assert.Equal(1200, ((Devices.EssVersion2.AudioConfig)device.Vehicles[0].Config).OverloadDelay);
+                Assert.Contains(All(this.Page).OfType<ListView>().First().Items.Cast<ListViewItem>(), i => i.SubItems[2].Text == "Factory 1");
+                Assert.Equal(new System.Drawing.Size(8, 6), All(this.Page).OfType<PictureBox>().Single().Image.Size);
             }
         }
 

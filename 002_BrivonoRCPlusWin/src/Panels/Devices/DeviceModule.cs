@@ -285,6 +285,7 @@ namespace Brivono.RCPlus.UI.Devices
                 var factory = (DeviceFactoryData)package.Payload;
                 DeviceFactoryData.WriteConfig(soundDevice, factory);
                 DeviceFactoryData.WriteAudio(new SimpleBackgroundWorker(worker), soundDevice, factory.LoadAudios(package), false, true);
+                soundDevice.ReloadAllVehicles();
             });
             this.Navigate(this.arguments);
         }
