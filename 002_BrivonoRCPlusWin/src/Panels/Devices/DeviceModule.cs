@@ -85,6 +85,7 @@ namespace Brivono.RCPlus.UI.Devices
             this.lstInfo.Items.Clear();
             this.lstSounds.Items.Clear();
             this.cmbVehicle.Items.Clear();
+            this.lblStatus.Text = "";
             this.webHistory.Visible = false;
             if (this.device == null)
             {
