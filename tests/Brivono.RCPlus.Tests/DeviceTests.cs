@@ -81,24 +81,6 @@ namespace Brivono.RCPlus.Tests
 
         // ---- 1. connect and identify ----
 
-        [Theory]
-        [InlineData("pro", "ess.vehicle.pro", ProtocalVersion.Version1)]
-        [InlineData("onex", "ess.vehicle.onex", ProtocalVersion.Version2)]
-        [InlineData("pro2", "ess.vehicle.pro2", ProtocalVersion.Version3)]
-        public void ConnectIdentifiesModel(string model, string key, ProtocalVersion generation)
-        {
-            using (var module = new SimulatedModule(model))
-            {
-                string failure;
-                DeviceEntry entry = Connect(module, out failure);
-                Assert.Null(failure);
-                Assert.Equal(key, entry.Model.ModelName);
-                Assert.Equal(generation, entry.Model.DeviceType);
-                Assert.Contains(entry, manager.GetDevices());
-                Assert.Same(entry, manager.OpenDevice(entry).Information);
-            }
-        }
-
         [Fact]
         public void SilentPortFails()
         {
@@ -139,18 +121,24 @@ namespace Brivono.RCPlus.Tests
             }
         }
 
-        // ---- 2. read what the module holds ----
+        // ---- 2. identify the module, read what it holds ----
 
         [Theory]
-        [InlineData("pro", 1, 16)]
-        [InlineData("onex", 2, 15)]
-        [InlineData("pro2", 2, 15)]
-        public void ReadsWhatTheModuleHolds(string model, int vehicles, int megabytes)
+        [InlineData("pro", "ess.vehicle.pro", ProtocalVersion.Version1, 1, 16)]
+        [InlineData("onex", "ess.vehicle.onex", ProtocalVersion.Version2, 2, 15)]
+        [InlineData("pro2", "ess.vehicle.pro2", ProtocalVersion.Version3, 2, 15)]
+        public void ConnectIdentifiesModelAndReadsWhatTheModuleHolds(string model, string key, ProtocalVersion generation, int vehicles, int megabytes)
         {
             using (var module = new SimulatedModule(model, "--accept-licence --vehicles " + vehicles))
             {
-                SoundDevice device = Connect(module);
-                DeviceEntry entry = device.Information;
+                string failure;
+                DeviceEntry entry = Connect(module, out failure);
+                Assert.Null(failure);
+                Assert.Equal(key, entry.Model.ModelName);
+                Assert.Equal(generation, entry.Model.DeviceType);
+                Assert.Contains(entry, manager.GetDevices());
+                var device = (SoundDevice)manager.OpenDevice(entry);
+                Assert.Same(entry, device.Information);
                 Assert.True(entry.FirmwareIsValid);
                 Assert.Equal(new Version(1, 0, 0), entry.FirmwareVersion);
                 Assert.Equal(DeviceConfigVersion.Version1, entry.ConfigVersion);
@@ -304,6 +292,29 @@ namespace Brivono.RCPlus.Tests
 
                 device.ProduceCommand(1000);
                 Assert.Equal("produce 1000", module.ReadLine());
+            }
+        }
+
+        /// <summary>
+        /// A firmware update (006 DeviceFactoryData.UpdateFirmware) cancelled while the module restarts
+        /// into its bootloader: it stays there, nothing written. The module's port is one
+        /// SerialPort.GetPortNames lists.
+        /// </summary>
+        [Fact]
+        public void FirmwareUpdateCancelledInBootloaderWritesNothing()
+        {
+            using (var module = new SimulatedModule("onex", "", true))
+            {
+                SoundDevice device = Connect(module);
+                var messages = new List<string>();
+                var bw = new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+                bw.ProgressChanged += (s, e) => { messages.Add((string)e.UserState); if (((string)e.UserState).StartsWith("Wait for reboot to Bootloader")) bw.CancelAsync(); };
+                DeviceFactoryData.UpdateFirmware(new SimpleBackgroundWorker(bw), device, new byte[3000], device.Information.FirmwareVersion, true);
+                Assert.Equal("正在刷写固件", messages[0]);
+                Assert.Contains(messages, m => m.StartsWith("Wait for reboot to Bootloader"));
+                Assert.DoesNotContain(messages, m => m.StartsWith("write finished"));
+                Assert.Equal("bootloader", module.ReadLine());
+                Assert.False(Connect(module).Information.FirmwareIsValid);
             }
         }
 

@@ -17,20 +17,10 @@ namespace Brivono.RCPlus.Tests
 
         public SimulatedModule(string model, string options = "", bool listedPort = false)
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "stubs", "SoundModule", "soundmodule.py")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
             dir = Path.Combine(Path.GetTempPath(), "rcplus-module-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Port = listedPort ? "/dev/ttyUSB" + Path.GetFileName(dir) : Path.Combine(dir, "tty");
-            process = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --model {1} --link \"{2}\" {3}",
-                Path.Combine(root, "stubs", "SoundModule", "soundmodule.py"), model, Port, options))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
+            process = StandInWebServer.Start("SoundModule/soundmodule.py", string.Format("--model {0} --link \"{1}\" {2}", model, Port, options));
             // The simulator prints the pty path once the link is in place.
             process.StandardOutput.ReadLine();
         }

@@ -1,64 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
-using System.Net;
 using System.Threading;
-using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
+using static Brivono.RCPlus.Tests.TestFiles;
 
 namespace Brivono.RCPlus.Tests
 {
-    /// <summary>
-    /// The HTTP stand-in (stubs/WebServer/webserver.py), started once for the test classes of the
-    /// "StandInWebServer" collection on a free localhost port and reached as the http_proxy, the
-    /// way the program reaches its servers. Files go under Root/&lt;host&gt;/&lt;path&gt;.
-    /// </summary>
-    public sealed class StandInWebServer : IDisposable
-    {
-        private readonly Process process;
-
-        public string Root { get; private set; }
-
-        public StandInWebServer()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "WebServer", "webserver.py")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            Root = Path.Combine(Path.GetTempPath(), "rcplus-www-" + Guid.NewGuid().ToString("N"));
-            var info = new ProcessStartInfo("python3", string.Format("\"{0}\" --root \"{1}\" --port 0",
-                Path.Combine(dir, "stubs", "WebServer", "webserver.py"), Root))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            process = Process.Start(info);
-            string line = process.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable("http_proxy", "http://" + line.Substring("listening on ".Length) + "/");
-            WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
-        }
-
-        public string PathOf(string url)
-        {
-            var uri = new Uri(url);
-            string path = Path.Combine(Root, uri.Host, uri.AbsolutePath.TrimStart('/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            return path;
-        }
-
-        public void Dispose()
-        {
-            process.Kill();
-            process.WaitForExit();
-        }
-    }
-
     [CollectionDefinition("StandInWebServer")]
     public class StandInWebServerCollection : ICollectionFixture<StandInWebServer>
     {
@@ -78,43 +28,6 @@ namespace Brivono.RCPlus.Tests
         public PackageTests(StandInWebServer server)
         {
             this.server = server;
-        }
-
-        private static readonly byte[] Pcm = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
-        private static readonly byte[] Settings = { 1, 2, 3, 4 };
-        private static readonly byte[] License = { 9, 8, 7 };
-
-        private static byte[] Png()
-        {
-            using (var bmp = new Bitmap(2, 2))
-            using (var ms = new MemoryStream())
-            {
-                bmp.Save(ms, ImageFormat.Png);
-                return ms.ToArray();
-            }
-        }
-
-        /// <summary>A package as the resource builder makes it, written with the library's writer.</summary>
-        private static string MakePackage(Guid id, string name, string fileName)
-        {
-            var sound = new SoundData(id, name);
-            sound.Tracks[SoundComponentType.Custom] = new SoundComponent(Pcm);
-            var ms = new MemoryStream();
-            sound.ToStream(ms);
-            var resource = new AudioResource(id, name, "Brivono 发布", 3, new DateTime(2020, 5, 6, 7, 8, 9), "描述 text");
-            resource.ProductType = VehicleTypes.Car;
-            resource.ComponentTypes = new[] { SoundComponentType.Custom };
-            resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
-            resource.UpdateContent(AudioResource.KEY_SETTINGS, "application/octet-stream", Settings);
-            resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", License);
-            resource.UpdateContent(Resource.KEY_ICON, "image/png", Png());
-            new ResourcePackage(new LocalPackageStore(Path.GetTempPath(), 0, null, DateTime.Now), resource).WriteToZip(fileName);
-            return fileName;
-        }
-
-        private static string TempFile()
-        {
-            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rcx");
         }
 
         private static void AssertPackage(ResourcePackage pkg, Guid id, string name)
@@ -140,7 +53,7 @@ namespace Brivono.RCPlus.Tests
         public void OpenPackageAndWriteItBack()
         {
             var id = Guid.NewGuid();
-            var pkg = ResourcePackage.FromZip(MakePackage(id, "V8 引擎", TempFile()));
+            var pkg = ResourcePackage.FromZip(Sound(id, "V8 引擎"));
             AssertPackage(pkg, id, "V8 引擎");
             // The builder's Custom track is the one the V1 (Care) and V2/V3 (Sound0) writers send.
             Assert.True(pkg.GetSoundData().Tracks.ContainsKey(SoundComponentType.Sound0));
@@ -179,7 +92,7 @@ namespace Brivono.RCPlus.Tests
         {
             LocalUserManager.Default.LoadUserData(0);
             var id = Guid.NewGuid();
-            MakePackage(id, "Download", server.PathOf(ResourceService.GetDownloadUrl(id)));
+            Sound(id, "Download", server.PathOf(ResourceService.GetDownloadUrl(id)));
             var progress = new List<DownloadJobProgressChangedEventArgs>();
 
             var result = Download(id, progress);
@@ -205,7 +118,7 @@ namespace Brivono.RCPlus.Tests
         public void DownloadWithWrongHashStoresNothing()
         {
             var id = Guid.NewGuid();
-            string served = MakePackage(id, "Bad hash", server.PathOf(ResourceService.GetDownloadUrl(id)));
+            string served = Sound(id, "Bad hash", server.PathOf(ResourceService.GetDownloadUrl(id)));
             File.WriteAllText(served + ".meta.json", "{\"x-oss-meta-PackageHash\": \"" + new string('0', 40) + "\"}");
 
             var result = Download(id, new List<DownloadJobProgressChangedEventArgs>());
@@ -216,32 +129,16 @@ namespace Brivono.RCPlus.Tests
             Assert.False(Directory.Exists(DownloadManager.Default.GetPackageCachePath(id)));
         }
 
-        private class Unseekable : MemoryStream
-        {
-            public override bool CanSeek { get { return false; } }
-        }
-
         [Fact]
         public void ImportFolderIsAddedOnReload()
         {
             string import = GlobalSettings.Default.AutomaticallyAddPath;
             var id = Guid.NewGuid();
-            MakePackage(id, "Imported", Path.Combine(import, id.ToString("N") + ".rcx"));
+            Sound(id, "Imported", Path.Combine(import, id.ToString("N") + ".rcx"));
             File.WriteAllBytes(Path.Combine(import, "broken.rcx"), new byte[] { 1, 2, 3 });
             // A package written to a stream (entries with data descriptors, no sizes) is taken in too.
             var streamedId = Guid.NewGuid();
-            var streamed = new Unseekable();
-            using (var zip = new ZipFile(MakePackage(streamedId, "Streamed", TempFile())))
-            using (var output = new ZipOutputStream(streamed))
-            {
-                output.SetComment(zip.ZipFileComment);
-                foreach (ZipEntry entry in zip)
-                {
-                    output.PutNextEntry(new ZipEntry(entry.Name));
-                    zip.GetInputStream(entry).CopyTo(output);
-                }
-            }
-            File.WriteAllBytes(Path.Combine(import, "streamed.rcx"), streamed.ToArray());
+            File.WriteAllBytes(Path.Combine(import, "streamed.rcx"), Streamed(Sound(streamedId, "Streamed")));
 
             DownloadManager.Default.ReloadPackages();
 
@@ -257,7 +154,7 @@ namespace Brivono.RCPlus.Tests
         {
             string import = GlobalSettings.Default.AutomaticallyAddPath;
             var id = Guid.NewGuid();
-            MakePackage(id, "Installed", Path.Combine(import, "installed.rcx"));
+            Sound(id, "Installed", Path.Combine(import, "installed.rcx"));
             DownloadManager.Default.ReloadPackages();
             Assert.True(DownloadManager.Default.IsDownloaded(id));
 
@@ -281,7 +178,7 @@ namespace Brivono.RCPlus.Tests
             var id = Guid.NewGuid();
             string url = ResourceService.GetDownloadUrl(id);
             Assert.Equal("http://downloads.example/resource/" + id.ToString("N"), url);
-            MakePackage(id, "Server 声音", server.PathOf(url));
+            Sound(id, "Server 声音", server.PathOf(url));
 
             var pkg = ResourceService.Default.GetResource(id);
             var res = (AudioResource)pkg.Resource;
@@ -344,7 +241,7 @@ namespace Brivono.RCPlus.Tests
         public void ZipCommentRoundTrip()
         {
             var id = Guid.NewGuid();
-            string file = MakePackage(id, "Comment", TempFile());
+            string file = Sound(id, "Comment");
             Guid parsedId;
             string type;
             int revision;

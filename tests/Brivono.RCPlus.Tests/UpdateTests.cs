@@ -1,25 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Brivono.RCPlus.Devices;
 using Brivono.RCPlus.Packaging;
 using Brivono.RCPlus.Services;
-using ICSharpCode.SharpZipLib.Zip;
-using Newtonsoft.Json.Linq;
 using Xunit;
+using static Brivono.RCPlus.Tests.TestFiles;
 
 namespace Brivono.RCPlus.Tests
 {
     /// <summary>
-    /// Update services and model data (006): firmware/config/device-event services, the sound
-    /// list, factory and information data of a model, product skins.
+    /// Update services and model data (006): firmware histories, the sound list, factory and
+    /// information data of a model, product skins. The device page tests (MainFormTests) drive the
+    /// version check event, the firmware download and update, and the speaker list.
     /// </summary>
     [Collection("StandInWebServer")]
     public class UpdateTests
@@ -38,93 +35,6 @@ namespace Brivono.RCPlus.Tests
         public UpdateTests(StandInWebServer server)
         {
             this.server = server;
-        }
-
-        private static string History(params string[] items)
-        {
-            return "<histories version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\">" + string.Concat(items) + "</histories>";
-        }
-
-        private static string Item(string version, string stage = "Release", string log = "BugFixed", string timestamp = "2021-02-03T04:05:06")
-        {
-            return "<historyItem><version>" + version + "</version><stage>" + stage + "</stage><description>d " + version +
-                "</description><fileName>fw-" + version + ".bin</fileName><timestamp>" + timestamp +
-                "</timestamp><changeLogs><log type=\"" + log + "\">change</log></changeLogs></historyItem>";
-        }
-
-        private static byte[] Png(int width = 2)
-        {
-            using (var bmp = new Bitmap(width, 2))
-            using (var ms = new MemoryStream())
-            {
-                bmp.Save(ms, ImageFormat.Png);
-                return ms.ToArray();
-            }
-        }
-
-        private static byte[] Zip(IDictionary<string, byte[]> entries)
-        {
-            var ms = new MemoryStream();
-            using (var zip = new ZipOutputStream(ms))
-            {
-                foreach (var kv in entries)
-                {
-                    zip.PutNextEntry(new ZipEntry(kv.Key));
-                    zip.Write(kv.Value, 0, kv.Value.Length);
-                }
-            }
-            return ms.ToArray();
-        }
-
-        [Fact]
-        public void FirmwareConfigAndVersionCheckServices()
-        {
-            string baseUrl = FirmwareUrl + "0003/";
-            File.WriteAllText(server.PathOf(baseUrl + "history.xml"), History(Item("1.10.0.0", "Beta"), Item("1.2.0.0")));
-            File.WriteAllBytes(server.PathOf(baseUrl + "fw-1.10.0.0.bin"), new byte[] { 1, 2, 3 });
-            var boxId = Guid.NewGuid();
-            File.WriteAllText(server.PathOf("http://update.example/rcplus/config/soundboxs.xml"),
-                "<soundboxs version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><soundbox id=\"" + boxId +
-                "\"><manufacturer>Acme</manufacturer><model>B1</model><leftChannel>0.5</leftChannel><description>x</description></soundbox></soundboxs>");
-
-            var versions = FirmwareService.Default.GetVersions(FirmwareId.EssOneX);
-            Assert.Equal(new[] { new Version(1, 2, 0, 0), new Version(1, 10, 0, 0) }, versions.Keys);
-            var latest = FirmwareService.Default.GetLastedVersion(FirmwareId.EssOneX);
-            Assert.Equal(new Version(1, 10, 0, 0), latest.Version);
-            Assert.Equal(VersionStage.Beta, latest.Stage);
-            Assert.Equal("d 1.10.0.0", latest.Description);
-            Assert.Equal(new DateTime(2021, 2, 3, 4, 5, 6), latest.Timestamp);
-            Assert.Equal(ChangeType.BugFixed, latest.Logs.Single().Type);
-            Assert.Equal(new byte[] { 1, 2, 3 }, FirmwareService.Default.GetFirmware(FirmwareId.EssOneX, latest));
-            Assert.Equal(2, VersionHistory.FromUrl(new Uri(baseUrl)).Count);
-
-            var box = ConfigService.Default.GetSoundBoxs()[boxId];
-            Assert.Equal("Acme B1", box.ToString());
-            Assert.Equal(0.5f, box.LeftChannel);
-            Assert.Equal(0.5f, box.RightChannel);
-
-            var services = new RcxServices(new Uri("http://api.example/rcplus/"));
-            Assert.Equal(2, services.GetVersions(FirmwareId.EssOneX).Count);
-            var isn = Guid.NewGuid();
-            var device = new DeviceEntry(DeviceModel.Create(FirmwareId.EssOneX, 7, null, null, null, null, null), null, isn, 7,
-                new Version(1, 0), new Version(1, 0), true, new Version(1, 0), DeviceConfigVersion.Version1, 100, "SN-1", "Acme", null);
-            FirmwareVersionsEventArgs result = null;
-            var done = new ManualResetEvent(false);
-            services.GetVersionsCompleted += (s, e) => { result = e; done.Set(); };
-            services.GetVersionsAsync(device);
-            Assert.True(done.WaitOne(30000));
-            Assert.Null(result.Error);
-            Assert.Equal(latest.Version, result.Data.Last().Key);
-
-            var put = File.ReadAllLines(Path.Combine(server.Root, "requests.log")).Select(JObject.Parse)
-                .Single(r => (string)r["path"] == "/rcplus/devices/" + isn.ToString("N") + "/events");
-            Assert.Equal("PUT", (string)put["method"]);
-            Assert.Equal("api.example", (string)put["host"]);
-            var evt = JObject.Parse((string)put["body"]);
-            Assert.Equal("VersionCheck", (string)evt["type"]);
-            Assert.Equal("SN-1", (string)evt["serialNumber"]);
-            Assert.Equal(7, (int)evt["regionId"]);
-            Assert.Equal(Environment.MachineName, (string)evt["machineName"]);
         }
 
         [Fact]
@@ -161,42 +71,12 @@ namespace Brivono.RCPlus.Tests
             }
         }
 
-        /// <summary>Skin zip made by ProductSkin.WriteXml: background at offset (5,6), one button.</summary>
-        private static byte[] SkinZip()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            var skin = new ProductSkin();
-            skin.AddImage("bg.png", new Bitmap(8, 8));
-            skin.AddImage("b1.png", new Bitmap(3, 3));
-            skin.AddImage("b1s.png", new Bitmap(4, 4));
-            skin.SetBackground("bg.png", new Point2(5, 6));
-            skin.AddButton("b1", "b1.png", "b1s.png", new Rectangle(10, 20, 30, 40));
-            skin.WriteXml(Path.Combine(dir, "layout.xml"));
-            return Zip(Directory.GetFiles(dir).ToDictionary(Path.GetFileName, File.ReadAllBytes));
-        }
-
-        private static string FactoryJson(int revision, string icon24)
-        {
-            var data = new DeviceFactoryData
-            {
-                Model = new DeviceFactoryData.ModelData { Id = 0x10, Name = "sim", FriendlyName = "Sim" },
-                VehicleType = VehicleTypes.Car,
-                Icon = "icon.png",
-                Icon24 = icon24,
-                SkinFile = "skin.zip",
-            };
-            data.Vehicles.Add(0, new DeviceFactoryData.VehicleData { ConfigRawFile = "v0.bin" });
-            var msg = MessageFactory.Default.CreateMessage(Guid.NewGuid(), data, null, "model", "", "pub", revision, DateTime.Now);
-            return MessageFactory.Default.FormatMessage(msg, Newtonsoft.Json.Formatting.None);
-        }
-
         private string ServeFactoryZip(string model, int revision)
         {
             string file = server.PathOf("http://update.example/rcplus/model/" + model + ".zip");
             File.WriteAllBytes(file, Zip(new Dictionary<string, byte[]>
             {
-                { "package.json", System.Text.Encoding.UTF8.GetBytes(FactoryJson(revision, null)) },
+                { "package.json", InformationJson(revision, null) },
                 { "v0.bin", new byte[] { 4, 5 } },
             }));
             return file;
@@ -207,7 +87,7 @@ namespace Brivono.RCPlus.Tests
         {
             string model = "sim." + Guid.NewGuid().ToString("N");
             string root = "http://update.rcplus.example/rcplus/model/" + model + "/";
-            File.WriteAllText(server.PathOf(root + "package.json"), FactoryJson(3, "icon24.png"));
+            File.WriteAllBytes(server.PathOf(root + "package.json"), InformationJson(3, "icon24.png"));
             File.WriteAllBytes(server.PathOf(root + "icon.png"), Png(5));
             File.WriteAllBytes(server.PathOf(root + "skin.zip"), SkinZip());
 
@@ -254,8 +134,12 @@ namespace Brivono.RCPlus.Tests
         [Fact]
         public void VersionHistoryRules()
         {
-            var versions = VersionHistory.FromXmlString(History(Item("2.0.0.0", "bogus", "Unknown", "never"), Item("1.10.0.0"), Item("1.9.0.0")));
+            var versions = VersionHistory.FromXmlString(History(Item("2.0.0.0", "bogus", "Unknown", "never"), Item("1.10.0.0", "Beta"), Item("1.9.0.0")));
             Assert.Equal(new[] { "1.9.0.0", "1.10.0.0", "2.0.0.0" }, versions.Values.Select(v => v.VersionString));
+            var beta = versions[new Version(1, 10, 0, 0)];
+            Assert.Equal(VersionStage.Beta, beta.Stage);
+            Assert.Equal("d 1.10.0.0", beta.Description);
+            Assert.Equal(new DateTime(2021, 2, 3, 4, 5, 6), beta.Timestamp);
             var odd = versions[new Version(2, 0, 0, 0)];
             Assert.Equal(VersionStage.Release, odd.Stage);
             Assert.Equal(ChangeType.NoData, odd.Logs[0].Type);
@@ -289,7 +173,8 @@ namespace Brivono.RCPlus.Tests
             File.WriteAllText(server.PathOf(baseUrl + "history.xml"), History(Item("1.0.0.0")));
             File.WriteAllText(server.PathOf(baseUrl + "history.zh-CN.xml"), History(Item("1.0.0.0"), Item("1.1.0.0")));
             Assert.Equal(2, FirmwareService.Default.GetVersions(FirmwareId.EssPro2, new CultureInfo("zh-CN")).Count);
-            Assert.Single(FirmwareService.Default.GetVersions(FirmwareId.EssPro2, new CultureInfo("fr-FR")));
+            Assert.Equal(new Version(1, 1, 0, 0), FirmwareService.Default.GetLastedVersion(FirmwareId.EssPro2, new CultureInfo("zh-CN")).Version);
+            Assert.Single(new RcxServices(new Uri("http://api.example/rcplus/")).GetVersions(FirmwareId.EssPro2, new CultureInfo("fr-FR")));
             var error = Assert.Throws<Exception>(() => FirmwareService.Default.GetVersions(FirmwareId.EssOne));
             Assert.Contains("NotFound", error.Message);
         }
@@ -306,38 +191,18 @@ namespace Brivono.RCPlus.Tests
             return new SimpleBackgroundWorker(new BackgroundWorker { WorkerReportsProgress = true });
         }
 
-        /// <summary>A sound package with engine, brake and custom tracks; settings set the turbo volume.</summary>
+        /// <summary>A sound package with engine, brake and custom tracks; its settings set the turbo volume.</summary>
         private static byte[] Rcx(Guid id, string name, bool licence)
         {
-            var sound = new SoundData(id, name);
-            foreach (var type in new[] { SoundComponentType.EngineLoop, SoundComponentType.Brake, SoundComponentType.Custom })
-            {
-                sound.Tracks[type] = new SoundComponent(Enumerable.Range(0, 700).Select(i => (byte)(i + (int)type)).ToArray());
-            }
-            var ms = new MemoryStream();
-            sound.ToStream(ms);
-            var resource = new AudioResource(id, name, "pub", 1, DateTime.Now, "");
-            resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
-            resource.UpdateContent(AudioResource.KEY_SETTINGS, "application/octet-stream", new byte[] { 1, 0, (byte)SoundConfigKeys.TurboVolume, 2, 60 });
-            if (licence) resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 7, 7, 7 });
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rcx");
-            new ResourcePackage(new LocalPackageStore(Path.GetTempPath(), 0, null, DateTime.Now), resource).WriteToZip(file);
-            return File.ReadAllBytes(file);
+            return File.ReadAllBytes(Sound(id, name, null, 1, licence, VehicleTypes.Car, SoundComponentType.EngineLoop, SoundComponentType.Brake, SoundComponentType.Custom));
         }
 
         /// <summary>Serves a factory package holding the sound and the settings, loads it as the program does.</summary>
         private Package LoadFactory(byte[] rcx, out string extracted, DeviceFactoryData.ConfigData config = null, Dictionary<string, string> settings = null)
         {
-            var data = new DeviceFactoryData { Config = config };
-            data.Vehicles.Add(0, new DeviceFactoryData.VehicleData { SoundFiles = new List<string> { "sound.rcx" }, Configuration = settings });
-            var msg = MessageFactory.Default.CreateMessage(Guid.NewGuid(), data, null, "factory", "", "pub", 1, DateTime.Now);
             string model = "sim." + Guid.NewGuid().ToString("N");
             extracted = Path.Combine(GlobalSettings.Default.RCPlusFiles, "Models", model + ".1");
-            File.WriteAllBytes(server.PathOf("http://update.example/rcplus/model/" + model + ".zip"), Zip(new Dictionary<string, byte[]>
-            {
-                { "package.json", System.Text.Encoding.UTF8.GetBytes(MessageFactory.Default.FormatMessage(msg, Newtonsoft.Json.Formatting.None)) },
-                { "sound.rcx", rcx },
-            }));
+            File.WriteAllBytes(server.PathOf("http://update.example/rcplus/model/" + model + ".zip"), FactoryZip(rcx, config, settings));
             return DeviceFactoryData.Load(model, new BackgroundWorker { WorkerReportsProgress = true });
         }
 
@@ -451,74 +316,6 @@ namespace Brivono.RCPlus.Tests
                     Assert.Equal(1900, system.ThrottleMaximum);
                     Assert.Equal(1100, system.ThrottleMinimum);
                     Assert.Equal(8.4f, system.BatteryHighVoltageLimit.Value, 2);
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// Firmware update (006 DeviceFactoryData.UpdateFirmware) through DeviceManager.Default, hence
-    /// in its serial collection; the module's port is one SerialPort.GetPortNames lists.
-    /// </summary>
-    [Collection("DeviceManager")]
-    public class FirmwareUpdateTests
-    {
-        private static readonly DeviceManager manager = DeviceManager.Default;
-
-        /// <summary>Offers the module's port once; the device DeviceManager added.</summary>
-        private static SoundDevice Connect(SimulatedModule module)
-        {
-            var added = new ManualResetEventSlim();
-            EventHandler<DeviceAddedEventArgs> handler = (s, e) => { if (e.Entry.EndPoint.Id == module.Port) added.Set(); };
-            manager.DeviceAdded += handler;
-            manager.RefreshSerialDevice(module.EndPoint);
-            Assert.True(added.Wait(30000));
-            manager.DeviceAdded -= handler;
-            return (SoundDevice)manager.OpenDevice(manager.GetDevices().Single(d => d.EndPoint.Id == module.Port));
-        }
-
-        [Fact]
-        public void WriteFirmwareToModule()
-        {
-            byte[] image = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
-            string sha = BitConverter.ToString(System.Security.Cryptography.SHA256.Create().ComputeHash(image)).Replace("-", "").ToLowerInvariant();
-            using (var module = new SimulatedModule("onex", "", true))
-            // Stands in for the port scan that finds the restarted module (WMI, absent under Mono);
-            // started once UpdateFirmware has set the port aside.
-            using (var scan = new Timer(_ => manager.RefreshSerialDevice(module.EndPoint)))
-            {
-                try
-                {
-                    SoundDevice device = Connect(module);
-                    Version version = device.Information.FirmwareVersion;
-                    var messages = new List<string>();
-                    var bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-                    bw.ProgressChanged += (s, e) => { messages.Add((string)e.UserState); if (messages.Count == 1) scan.Change(0, 500); };
-                    DeviceFactoryData.UpdateFirmware(new SimpleBackgroundWorker(bw), device, image, version, true);
-                    scan.Change(Timeout.Infinite, Timeout.Infinite);
-                    Assert.Contains(messages, m => m.StartsWith("Wait for reboot to Bootloader"));
-                    Assert.Equal("固件升级成功, 设备即将重启", messages.Last());
-                    Assert.Equal("bootloader", module.ReadLine());
-                    Assert.Equal("firmware 3000 " + sha, module.ReadLine());
-                    Assert.Equal("application", module.ReadLine());
-                    ISoundDevice again = null;
-                    Assert.True(SpinWait.SpinUntil(() => (again = manager.OpenDevice(device.Id)) != null, 10000));
-                    Assert.True(again.Information.FirmwareIsValid);
-                    Assert.Equal(version, again.Information.FirmwareVersion);
-
-                    // Cancelled while the module restarts into its bootloader: it stays there, nothing written.
-                    messages.Clear();
-                    bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-                    bw.ProgressChanged += (s, e) => { messages.Add((string)e.UserState); if (((string)e.UserState).StartsWith("Wait for reboot")) bw.CancelAsync(); };
-                    DeviceFactoryData.UpdateFirmware(new SimpleBackgroundWorker(bw), (SoundDevice)again, image, version, true);
-                    Assert.Equal("正在刷写固件", messages[0]);
-                    Assert.DoesNotContain(messages, m => m.StartsWith("write finished"));
-                    Assert.Equal("bootloader", module.ReadLine());
-                    Assert.False(Connect(module).Information.FirmwareIsValid);
-                }
-                finally
-                {
-                    manager.RefreshSerialDevice();
                 }
             }
         }

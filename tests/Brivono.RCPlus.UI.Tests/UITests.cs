@@ -1,13 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
 using System.Xml;
-using Brivono.RCPlus;
-using Brivono.RCPlus.UI;
+using Brivono.RCPlus.Tests;
 using Xunit;
 
 namespace Brivono.RCPlus.UI.Tests
@@ -143,40 +140,25 @@ namespace Brivono.RCPlus.UI.Tests
         [Fact]
         public void CheckResourceRevision_DownloadsMissingPackage()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "WebServer", "webserver.py")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            var root = Path.Combine(Path.GetTempPath(), "rcplus-ui-www-" + Guid.NewGuid().ToString("N"));
             var id = Guid.NewGuid();
-            var uri = new Uri(ResourceService.GetDownloadUrl(id));
-            var file = Path.Combine(root, uri.Host, uri.AbsolutePath.TrimStart('/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            var resource = new AudioResource(id, "Check", "Brivono", 2, new DateTime(2020, 5, 6), "d");
-            resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", new byte[] { 1, 2, 3 });
-            new ResourcePackage(new LocalPackageStore(Path.GetTempPath(), 0, null, DateTime.Now), resource).WriteToZip(file);
-
-            var server = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --root \"{1}\" --port 0",
-                Path.Combine(dir, "stubs", "WebServer", "webserver.py"), root)) { UseShellExecute = false, RedirectStandardOutput = true });
             var done = new ManualResetEvent(false);
             DownloadJobCompletedEventArgs result = null;
             EventHandler<DownloadJobCompletedEventArgs> onCompleted = (s, e) => { if (e.PackageId == id) { result = e; done.Set(); } };
             DownloadManager.Default.DownloadCompleted += onCompleted;
-            try
+            using (var server = new StandInWebServer())
             {
-                Environment.SetEnvironmentVariable("http_proxy", "http://" + server.StandardOutput.ReadLine().Substring("listening on ".Length) + "/");
-                WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+                try
+                {
+                    TestFiles.Sound(id, "Check", server.PathOf(ResourceService.GetDownloadUrl(id)), 2);
 
-                new CheckResourceRevisionAction(id).DoWork(new DoWorkContext());
+                    new CheckResourceRevisionAction(id).DoWork(new DoWorkContext());
 
-                Assert.True(done.WaitOne(20000));
-            }
-            finally
-            {
-                DownloadManager.Default.DownloadCompleted -= onCompleted;
-                server.Kill();
-                server.WaitForExit();
+                    Assert.True(done.WaitOne(20000));
+                }
+                finally
+                {
+                    DownloadManager.Default.DownloadCompleted -= onCompleted;
+                }
             }
             Assert.Null(result.Error);
             Assert.Equal(2, DownloadManager.Default.GetResource(id).Resource.Revision);

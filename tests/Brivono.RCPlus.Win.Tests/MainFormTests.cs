@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -16,7 +15,10 @@ using Brivono.RCPlus.UI.Devices.EssVersion1;
 using Brivono.RCPlus.UI.Devices.EssVersion2;
 using Brivono.RCPlus.UI.Devices.EssVersion3;
 using Brivono.RCPlus.UI.Panels.Downloads;
+using Newtonsoft.Json.Linq;
 using Xunit;
+using static Brivono.RCPlus.Tests.TestFiles;
+using static Brivono.RCPlus.Win.Tests.Gui;
 
 namespace Brivono.RCPlus.Win.Tests
 {
@@ -52,6 +54,26 @@ namespace Brivono.RCPlus.Win.Tests
         }
     }
 
+    internal static class Gui
+    {
+        public static bool Pump(Func<bool> condition, int timeout = 20000)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!condition() && sw.ElapsedMilliseconds < timeout)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return condition();
+        }
+
+        /// <summary>As a mouse click: the buttons don't take focus, so PerformClick would not click.</summary>
+        public static void Click(Control button)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+        }
+    }
+
     /// <summary>
     /// The main window as Program.Main joins it (MainForm + RCPlusSubject.MainForm), driven
     /// in-process under Xvfb through its tool bar, device list and pages; modules are
@@ -61,23 +83,13 @@ namespace Brivono.RCPlus.Win.Tests
     public class MainFormTests : IDisposable
     {
         private static readonly string DataPath = Path.Combine(Path.GetTempPath(), "rcplus-main-" + Guid.NewGuid().ToString("N"));
-        private static readonly string WebRoot = Path.Combine(DataPath, "www");
         private readonly MainForm form;
         private readonly UiThreadContext uiThread;
-        private readonly Process web;
+        private readonly StandInWebServer web = new StandInWebServer();
 
         public MainFormTests()
         {
             Environment.SetEnvironmentVariable(GlobalSettings.DataPathVariable, DataPath);
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "WebServer", "webserver.py")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            this.web = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --root \"{1}\" --port 0",
-                Path.Combine(dir, "stubs", "WebServer", "webserver.py"), WebRoot)) { UseShellExecute = false, RedirectStandardOutput = true });
-            Environment.SetEnvironmentVariable("http_proxy", "http://" + this.web.StandardOutput.ReadLine().Substring("listening on ".Length) + "/");
-            WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
             this.form = new MainForm();
             RCPlusSubject.MainForm = this.form;
             this.form.Show();
@@ -90,7 +102,7 @@ namespace Brivono.RCPlus.Win.Tests
             this.uiThread.Dispose();
             this.form.Close();
             DeviceManager.Default.RefreshSerialDevice();
-            this.web.Kill();
+            this.web.Dispose();
         }
 
         private MainPanel Panel
@@ -109,28 +121,15 @@ namespace Brivono.RCPlus.Win.Tests
             get { return this.form.Controls.OfType<ListBox>().Single(); }
         }
 
-        private static bool Pump(Func<bool> condition, int timeout = 20000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!condition() && sw.ElapsedMilliseconds < timeout)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return condition();
-        }
-
         private void Tool(string text)
         {
             this.form.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
             Application.DoEvents();
         }
 
-        /// <summary>As a mouse click: the buttons don't take focus, so PerformClick would not click.</summary>
         private static void Click(Control page, string text)
         {
-            var button = All(page).OfType<Button>().Single(b => b.Text == text);
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+            Gui.Click(All(page).OfType<Button>().Single(b => b.Text == text));
         }
 
         private static Control[] All(Control parent)
@@ -153,43 +152,18 @@ namespace Brivono.RCPlus.Win.Tests
             return (DeviceEntry)this.Devices.Items[0];
         }
 
-        /// <summary>Puts a file on the HTTP stand-in at the address; returns its path there.</summary>
-        private static string Put(string url, byte[] data)
+        /// <summary>Puts a file on the HTTP stand-in at the address.</summary>
+        private void Put(string url, byte[] data)
         {
-            var uri = new Uri(url);
-            var path = Path.Combine(WebRoot, uri.Host, uri.AbsolutePath.TrimStart('/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, data);
-            return path;
-        }
-
-        /// <summary>A sound package of one sound named "&lt;name&gt; &lt;revision&gt;".</summary>
-        private static byte[] Package(Guid id, string name, int revision, bool licence)
-        {
-            var sound = new SoundData(id, name + " " + revision);
-            sound.Tracks[SoundComponentType.Level1] = new SoundComponent(new byte[3000]);
-            var ms = new MemoryStream();
-            sound.ToStream(ms);
-            var resource = new AudioResource(id, name, "Brivono", revision, DateTime.Now, "Eight cylinders");
-            resource.ProductType = VehicleTypes.Car;
-            resource.ComponentTypes = new[] { SoundComponentType.Level1 };
-            resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
-            if (licence)
-            {
-                resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 1, 2 });
-            }
-            var file = Path.Combine(DataPath, Guid.NewGuid().ToString("N") + ".rcx");
-            new ResourcePackage(new LocalPackageStore(DataPath, 0, null, DateTime.Now), resource).WriteToZip(file);
-            return File.ReadAllBytes(file);
+            File.WriteAllBytes(this.web.PathOf(url), data);
         }
 
         /// <summary>Puts the catalogue (one sound) and its package on the HTTP stand-in; the sound is named "V8 &lt;revision&gt;".</summary>
         private void Serve(Guid id, int revision = 1, bool licence = true)
         {
-            Directory.CreateDirectory(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound"));
             new SoundListDocument { Items = new[] { new SoundItemDetails { Id = id, Name = "V8", Description = "Eight cylinders" } } }
-                .SaveToJsonFile(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound", "list.json"), Guid.NewGuid(), "Catalogue", "", "Brivono", 1, DateTime.Now);
-            Put(ResourceService.GetDownloadUrl(id), Package(id, "V8", revision, licence));
+                .SaveToJsonFile(this.web.PathOf("http://update.vendor.example/rcplus/sound/list.json"), Guid.NewGuid(), "Catalogue", "", "Brivono", 1, DateTime.Now);
+            Sound(id, "V8 " + revision, this.web.PathOf(ResourceService.GetDownloadUrl(id)), revision, licence);
         }
 
         [Fact]
@@ -256,7 +230,7 @@ namespace Brivono.RCPlus.Win.Tests
             step("Home", typeof(HomeModule), "Home");
             step(">", typeof(HomeModule), "Home");
             step("<", typeof(LocalResourceModule), "Resources");
-            File.Delete(Path.Combine(WebRoot, "update.vendor.example", "rcplus", "sound", "list.json"));
+            File.Delete(this.web.PathOf("http://update.vendor.example/rcplus/sound/list.json"));
             step("Sounds", typeof(SoundListModule), SR.DeviceSoundList);
         }
 
@@ -358,55 +332,11 @@ namespace Brivono.RCPlus.Win.Tests
             get { return All(this.Page).OfType<Label>().Last().Text; }
         }
 
-        private static byte[] Zip(IDictionary<string, byte[]> entries)
-        {
-            var ms = new MemoryStream();
-            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(ms))
-            {
-                foreach (var kv in entries)
-                {
-                    zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(kv.Key));
-                    zip.Write(kv.Value, 0, kv.Value.Length);
-                }
-            }
-            return ms.ToArray();
-        }
-
-        /// <summary>
-        /// Puts the model's information (a 5x4 icon and a skin with an 8x6 background) and its
-        /// factory package (settings and one sound) on the stand-in.
-        /// </summary>
-        private static void ServeModel(string model, Guid soundId)
-        {
-            string dir = Path.Combine(DataPath, Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            var skin = new ProductSkin();
-            skin.AddImage("bg.png", new System.Drawing.Bitmap(8, 6));
-            skin.SetBackground("bg.png", new Point2(0, 0));
-            skin.WriteXml(Path.Combine(dir, "layout.xml"));
-            var icon = new MemoryStream();
-            new System.Drawing.Bitmap(5, 4).Save(icon, System.Drawing.Imaging.ImageFormat.Png);
-            var info = new DeviceFactoryData { Icon = "icon.png", SkinFile = "skin.zip" };
-            var factory = new DeviceFactoryData { Config = new DeviceFactoryData.ConfigData { OverloadDelay = 1200 } };
-            factory.Vehicles.Add(0, new DeviceFactoryData.VehicleData { SoundFiles = new List<string> { "sound.rcx" } });
-            Func<DeviceFactoryData, byte[]> json = data => System.Text.Encoding.UTF8.GetBytes(Packaging.MessageFactory.Default.FormatMessage(
-                Packaging.MessageFactory.Default.CreateMessage(Guid.NewGuid(), data, null, model, "", "Brivono", 1, DateTime.Now), Newtonsoft.Json.Formatting.None));
-            string root = "http://update.rcplus.example/rcplus/model/" + model + "/";
-            Put(root + "package.json", json(info));
-            Put(root + "icon.png", icon.ToArray());
-            Put(root + "skin.zip", Zip(Directory.GetFiles(dir).ToDictionary(Path.GetFileName, File.ReadAllBytes)));
-            Put("http://update.example/rcplus/model/" + model + ".zip", Zip(new Dictionary<string, byte[]>
-            {
-                { "package.json", json(factory) },
-                { "sound.rcx", Package(soundId, "Factory", 1, true) },
-            }));
-        }
-
         [Fact]
         public void DevicePage_AppliedSettingsAndSpeakerAreHeldByModule()
         {
             var boxId = Guid.NewGuid();
-            Put("http://update.example/rcplus/config/soundboxs.xml", System.Text.Encoding.UTF8.GetBytes(
+            this.Put("http://update.example/rcplus/config/soundboxs.xml", System.Text.Encoding.UTF8.GetBytes(
                 "<soundboxs version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><soundbox id=\"" + boxId +
                 "\"><manufacturer>Acme</manufacturer><model>B1</model><leftChannel>0.5</leftChannel><description>x</description></soundbox></soundboxs>"));
             using (var module = new SimulatedModule("pro"))
@@ -430,7 +360,12 @@ namespace Brivono.RCPlus.Win.Tests
                 Assert.Equal(boxId, system.SelectedSoundBox);
                 Assert.Equal("Acme B1", system.SelectedSoundBoxName);
                 Assert.Equal(60, (int)((Devices.EssVersion1.AudioConfig)device.Vehicles[0].Config).TorqueDelay);
-                Assert.Equal("Acme B1", All(this.Page).OfType<ComboBox>().Single(c => c.Items.Contains(SR.SoundBox_Custom)).Text);
+                speaker = All(this.Page).OfType<ComboBox>().Single(c => c.Items.Contains(SR.SoundBox_Custom));
+                Assert.Equal("Acme B1", speaker.Text);
+                // No right channel given: the left one's.
+                var box = (Services.SoundBoxInformation)speaker.SelectedItem;
+                Assert.Equal(0.5f, box.LeftChannel);
+                Assert.Equal(0.5f, box.RightChannel);
             }
         }
 
@@ -459,32 +394,40 @@ namespace Brivono.RCPlus.Win.Tests
         public void DevicePage_FirmwareUpgrade_WritesServedImage_ReportsVersionCheck()
         {
             const string history = "http://update.example/rcplus/firmware/0001/";
-            Put(history + "history.xml", System.Text.Encoding.UTF8.GetBytes("<histories version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><historyItem>" +
-                "<version>1.1.0.0</version><stage>Release</stage><description>d</description><fileName>fw.bin</fileName><timestamp>2026-11-03T04:05:06</timestamp>" +
-                "<changeLogs><log type=\"NewFeature\">Louder idle</log></changeLogs></historyItem></histories>"));
+            this.Put(history + "history.xml", System.Text.Encoding.UTF8.GetBytes(History(Item("1.1.0.0"))));
             using (var module = new SimulatedModule("pro", "", true))
             // Stands in for the port scan that finds the restarted module (WMI, absent under Mono).
             using (var scan = new System.Threading.Timer(_ => DeviceManager.Default.RefreshSerialDevice(module.EndPoint)))
             {
                 var entry = this.Connect(module);
+                // Read once the upgraded module is found again.
+                ((SoundDevice)DeviceManager.Default.OpenDevice(entry)).WriteDeviceInfo(
+                    new DeviceInfo(entry.ISN, "Brivono", "SIM", 0, "SN-1", null) { ModelName = entry.Model.ModelName, VehicleType = VehicleTypes.Car });
                 // The image is not on the server yet: no retry.
                 Assert.Null(this.Command(SR.FirmwareUpgrade, null, DialogResult.Yes, DialogResult.No));
                 Assert.Contains("404", this.PageStatus);
 
                 var image = Enumerable.Range(0, 3000).Select(i => (byte)i).Concat(System.Text.Encoding.ASCII.GetBytes("v1.1.0.0")).ToArray();
-                Put(history + "fw.bin", image);
+                this.Put(history + "fw-1.1.0.0.bin", image);
                 scan.Change(5000, 500);
                 Assert.Equal(SR.FirmwareUpgradeFinished, this.Command(SR.FirmwareUpgrade, null, DialogResult.Yes));
 
                 Assert.Equal("bootloader", module.ReadLine());
-                Assert.StartsWith("firmware 3008 ", module.ReadLine());
+                string sha = BitConverter.ToString(System.Security.Cryptography.SHA256.Create().ComputeHash(image)).Replace("-", "").ToLowerInvariant();
+                Assert.Equal("firmware 3008 " + sha, module.ReadLine());
                 Assert.Equal("application", module.ReadLine());
-                var events = File.ReadAllText(Path.Combine(WebRoot, "requests.log"));
-                Assert.Contains("\"path\": \"/devices/" + entry.ISNString + "/events\"", events);
-                Assert.Contains("VersionCheck", events);
                 Assert.True(Pump(() => this.Page is DeviceModule && this.Panel.DeviceId == entry.ISN));
                 this.Command(SR.FirmwareUpgrade, null);
                 Assert.True(Pump(() => this.PageStatus == SR.FirmwareIsLatest));
+                var put = File.ReadAllLines(Path.Combine(this.web.Root, "requests.log")).Select(JObject.Parse)
+                    .Last(r => (string)r["path"] == "/devices/" + entry.ISNString + "/events");
+                Assert.Equal("PUT", (string)put["method"]);
+                Assert.Equal(new Uri(WebsiteUrls.Default.WebsiteHome, "/").Host, (string)put["host"]);
+                var evt = JObject.Parse((string)put["body"]);
+                Assert.Equal("VersionCheck", (string)evt["type"]);
+                Assert.Equal("SN-1", (string)evt["serialNumber"]);
+                Assert.Equal(entry.RegionId, (uint)evt["regionId"]);
+                Assert.Equal(Environment.MachineName, (string)evt["machineName"]);
             }
         }
 
@@ -498,14 +441,19 @@ namespace Brivono.RCPlus.Win.Tests
                 // No model data on the server yet.
                 Assert.StartsWith(SR.WriteFailed + ": ", this.Command(SR.Restore_Title, null, DialogResult.Yes));
 
-                ServeModel("ess.vehicle.pro2", soundId);
+                // The model's information (a 5x2 icon, a skin with an 8x8 background) and factory package.
+                const string root = "http://update.rcplus.example/rcplus/model/ess.vehicle.pro2/";
+                this.Put(root + "package.json", InformationJson(1, null));
+                this.Put(root + "icon.png", Png(5));
+                this.Put(root + "skin.zip", SkinZip());
+                this.Put("http://update.example/rcplus/model/ess.vehicle.pro2.zip", FactoryZip(File.ReadAllBytes(Sound(soundId, "Factory 1")), new DeviceFactoryData.ConfigData { OverloadDelay = 1200 }));
                 Assert.Equal(SR.AudioWriteFinished, this.Command(SR.Restore_Title, null, DialogResult.Yes));
 
                 var device = (SoundDevice)DeviceManager.Default.OpenDevice(this.Panel.DeviceId);
                 Assert.Contains(device.Vehicles[0].SoundComponents, c => c.Id == soundId && c.Name == "Factory 1");
                 Assert.Equal(1200, ((Devices.EssVersion2.AudioConfig)device.Vehicles[0].Config).OverloadDelay);
                 Assert.Contains(All(this.Page).OfType<ListView>().First().Items.Cast<ListViewItem>(), i => i.SubItems[2].Text == "Factory 1");
-                Assert.Equal(new System.Drawing.Size(8, 6), All(this.Page).OfType<PictureBox>().Single().Image.Size);
+                Assert.Equal(new System.Drawing.Size(8, 8), All(this.Page).OfType<PictureBox>().Single().Image.Size);
             }
         }
 

@@ -1,18 +1,15 @@
 using System;
-using System.Diagnostics;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Brivono.RCPlus.Communication;
 using Brivono.RCPlus.Tests;
 using Brivono.RCPlus.UI.Panels.Downloads;
 using Brivono.RCPlus.Win.Forms;
-using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
+using static Brivono.RCPlus.Tests.TestFiles;
+using static Brivono.RCPlus.Win.Tests.Gui;
 
 namespace Brivono.RCPlus.Win.Tests
 {
@@ -63,53 +60,6 @@ namespace Brivono.RCPlus.Win.Tests
             }
         }
 
-        private class Unseekable : MemoryStream
-        {
-            public override bool CanSeek { get { return false; } }
-        }
-
-        /// <summary>
-        /// A package written with the library's writer, in a folder of its own; streamed: rewritten
-        /// as a zip writer on an unseekable stream does it (sizes in data descriptors).
-        /// </summary>
-        private static string MakePackage(Guid id, VehicleTypes product, bool streamed = false)
-        {
-            var sound = new SoundData(id, "V8");
-            sound.Tracks[SoundComponentType.Custom] = new SoundComponent(new byte[2000]);
-            var ms = new MemoryStream();
-            sound.ToStream(ms);
-            var resource = new AudioResource(id, "V8", "Brivono", 3, DateTime.Now, "Eight cylinders");
-            resource.ProductType = product;
-            resource.ComponentTypes = new[] { SoundComponentType.Custom };
-            resource.UpdateContent(AudioResource.KEY_CONTENT, "application/octet-stream", ms.ToArray());
-            resource.UpdateContent(AudioResource.KEY_LICENSE, "application/octet-stream", new byte[] { 1, 2 });
-            using (var bmp = new Bitmap(2, 2))
-            using (var png = new MemoryStream())
-            {
-                bmp.Save(png, ImageFormat.Png);
-                resource.UpdateContent(Resource.KEY_ICON, "image/png", png.ToArray());
-            }
-            string dir = Path.Combine(DataPath, Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string file = Path.Combine(dir, "v8.rcx");
-            new ResourcePackage(new LocalPackageStore(dir, 0, null, DateTime.Now), resource).WriteToZip(file);
-            if (streamed)
-            {
-                var zipped = new Unseekable();
-                using (var zip = new ZipFile(file))
-                using (var output = new ZipOutputStream(zipped))
-                {
-                    foreach (ZipEntry entry in zip)
-                    {
-                        output.PutNextEntry(new ZipEntry(entry.Name));
-                        zip.GetInputStream(entry).CopyTo(output);
-                    }
-                }
-                File.WriteAllBytes(file, zipped.ToArray());
-            }
-            return file;
-        }
-
         private static DeviceEntry Connect(SimulatedModule module)
         {
             DeviceEntry entry = null;
@@ -122,33 +72,16 @@ namespace Brivono.RCPlus.Win.Tests
             return entry;
         }
 
-        private static bool Pump(Func<bool> condition, int timeout = 20000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!condition() && sw.ElapsedMilliseconds < timeout)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
-
         private static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        /// <summary>As a mouse click: the buttons don't take focus, so PerformClick would not click.</summary>
-        private static void Click(Control button)
-        {
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
         }
 
         [Fact]
         public void View_ShowsPackageAndModuleConnectedBefore_InstallWritesIt()
         {
             var id = Guid.NewGuid();
-            string file = MakePackage(id, VehicleTypes.Car);
+            string file = Sound(id, "V8");
             using (var module = new SimulatedModule("pro", "--accept-licence"))
             {
                 var entry = Connect(module);
@@ -161,9 +94,9 @@ namespace Brivono.RCPlus.Win.Tests
                 Assert.True(Pump(() => listed != null && icon.Image != null));
                 Assert.Same(entry, listed);
                 Assert.Equal("V8", Field<TextBox>(form, "txtName").Text);
-                Assert.Equal("Brivono", Field<TextBox>(form, "txtAuthor").Text);
+                Assert.Equal("Brivono 发布", Field<TextBox>(form, "txtAuthor").Text);
                 Assert.Equal(3m, Field<NumericUpDown>(form, "numRevision").Value);
-                Assert.Equal("Eight cylinders", Field<TextBox>(form, "txtDesc").Text);
+                Assert.Equal("描述 text", Field<TextBox>(form, "txtDesc").Text);
                 Assert.Equal("ESSAUDIO1", ((MimeType)Field<ComboBox>(form, "cmbType").SelectedItem).MIME);
                 Assert.Equal(ResourceService.GetDownloadUrl(id), Field<Control>(form, "barCodeControl1").Text);
 
@@ -229,19 +162,19 @@ namespace Brivono.RCPlus.Win.Tests
         public void Import_FromResourcesPage_PageListsPackage()
         {
             var id = Guid.NewGuid();
-            string file = MakePackage(id, VehicleTypes.Car);
+            string file = Sound(id, "V8");
             var page = new LocalResourceModule();
             new Form { Controls = { page } }.Show();
 
             Assert.Null(ImportFromPage(page, file));
-            Assert.Contains(Listed(page), i => (Guid)i.Tag == id && i.Text == "V8" && i.SubItems[1].Text == "Brivono");
+            Assert.Contains(Listed(page), i => (Guid)i.Tag == id && i.Text == "V8" && i.SubItems[1].Text == "Brivono 发布");
             Assert.True(DownloadManager.Default.IsDownloaded(id));
         }
 
         [Fact]
         public void Import_FileThatIsNoPackage_ShowsErrorAndClose()
         {
-            string file = Path.Combine(DataPath, "broken.rcx");
+            string file = TempFile();
             File.WriteAllText(file, "not a zip");
             var page = new LocalResourceModule();
             new Form { Controls = { page } }.Show();
@@ -255,7 +188,9 @@ namespace Brivono.RCPlus.Win.Tests
         [Fact]
         public void View_StreamedPackageForOtherVehicleType_ShowsIt_OffersNoModule()
         {
-            var form = new PackageViewForm(MakePackage(Guid.NewGuid(), VehicleTypes.Boat, true));
+            string file = Sound(Guid.NewGuid(), "V8", product: VehicleTypes.Boat);
+            File.WriteAllBytes(file, Streamed(file));
+            var form = new PackageViewForm(file);
             form.Show();
             Assert.True(Pump(() => Field<PictureBox>(form, "pictureBoxIcon").Image != null));
             using (var module = new SimulatedModule("pro"))

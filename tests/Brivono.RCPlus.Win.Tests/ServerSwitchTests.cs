@@ -4,11 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Windows.Forms;
-using Brivono.RCPlus;
-using Brivono.RCPlus.Win;
+using Brivono.RCPlus.Tests;
 using Xunit;
+using static Brivono.RCPlus.Win.Tests.Gui;
 
 namespace Brivono.RCPlus.Win.Tests
 {
@@ -19,45 +18,25 @@ namespace Brivono.RCPlus.Win.Tests
     public class ServerSwitchTests : IDisposable
     {
         private static readonly string DataPath = Path.Combine(Path.GetTempPath(), "rcplus-switch-" + Guid.NewGuid().ToString("N"));
-        private static readonly string WebRoot = Path.Combine(DataPath, "www");
-        private readonly Process web;
+        private readonly StandInWebServer web = new StandInWebServer();
         private Process dns;
 
         public ServerSwitchTests()
         {
             Environment.SetEnvironmentVariable(GlobalSettings.DataPathVariable, DataPath);
-            Environment.SetEnvironmentVariable("http_proxy", "http://" + Start("WebServer/webserver.py", "--root \"" + WebRoot + "\"", out web) + "/");
-            WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
-        }
-
-        /// <summary>Starts a stand-in on a free port; returns its host:port.</summary>
-        private static string Start(string script, string args, out Process process)
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "stubs", "DnsServer")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            var info = new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", script) + "\" --port 0 " + args)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            process = Process.Start(info);
-            return process.StandardOutput.ReadLine().Substring("listening on ".Length);
         }
 
         private void Zone(params string[] lines)
         {
             string file = Path.Combine(DataPath, "zone-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllLines(file, lines);
-            Environment.SetEnvironmentVariable("RCPLUS_DNS_SERVER", Start("DnsServer/dnsserver.py", "--zone \"" + file + "\"", out dns));
+            dns = StandInWebServer.Start("DnsServer/dnsserver.py", "--port 0 --zone \"" + file + "\"");
+            Environment.SetEnvironmentVariable("RCPLUS_DNS_SERVER", dns.StandardOutput.ReadLine().Substring("listening on ".Length));
         }
 
-        private static void Site(string host, string xml)
+        private void Site(string host, string xml)
         {
-            Directory.CreateDirectory(Path.Combine(WebRoot, host));
-            File.WriteAllText(Path.Combine(WebRoot, host, ServerSwitch.DocumentPath), xml);
+            File.WriteAllText(this.web.PathOf("http://" + host + "/" + ServerSwitch.DocumentPath), xml);
         }
 
         private static string WebsiteXml(string name)
@@ -77,9 +56,7 @@ namespace Brivono.RCPlus.Win.Tests
                     if (form != null && title == null)
                     {
                         title = form.Text;
-                        // As a mouse click: the buttons don't take focus, so PerformClick would not click.
-                        typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                            .Invoke(form.Controls[switchTo ? "btnSwitchTo" : "btnStayHere"], new object[] { EventArgs.Empty });
+                        Click(form.Controls[switchTo ? "btnSwitchTo" : "btnStayHere"]);
                     }
                 };
                 timer.Start();
@@ -91,7 +68,7 @@ namespace Brivono.RCPlus.Win.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("RCPLUS_DNS_SERVER", null);
-            web.Kill();
+            web.Dispose();
             if (dns != null)
             {
                 dns.Kill();
