@@ -212,6 +212,29 @@ namespace Brivono.RCPlus.Win.Tests
         }
 
         [Fact]
+        public void ModuleInBootloader_PageOpensWithoutSettings_CommandsIdleOnceGone()
+        {
+            using (var module = new SimulatedModule("pro2", "--bootloader"))
+            {
+                var entry = this.Connect(module);
+
+                Assert.False(entry.FirmwareIsValid);
+                Assert.IsType<EssPro2Module>(this.Page);
+                Assert.All(All(this.Page).OfType<PropertyGrid>(), g => Assert.Null(g.SelectedObject));
+                Assert.All(All(this.Page).OfType<ComboBox>(), c => Assert.Empty(c.Items));
+
+                this.Port(module, "Disconnect");
+                Assert.True(Pump(() => this.Devices.Items.Count == 0));
+                this.Tool("<");
+                Assert.Equal(SR.DeviceNotFound, this.Page.Title);
+                foreach (var command in new[] { "Apply", SR.ChangeDeviceName, SR.FirmwareUpgrade, SR.Restore_Title })
+                {
+                    Click(this.Page, command);
+                }
+            }
+        }
+
+        [Fact]
         public void ToolBar_MovesBetweenPages_TitlesFollow()
         {
             this.Serve(Guid.NewGuid());
@@ -366,6 +389,29 @@ namespace Brivono.RCPlus.Win.Tests
                 var box = (Services.SoundBoxInformation)speaker.SelectedItem;
                 Assert.Equal(0.5f, box.LeftChannel);
                 Assert.Equal(0.5f, box.RightChannel);
+            }
+        }
+
+        [Fact]
+        public void DevicePage_ApplyWritesEveryVehiclesSettings()
+        {
+            using (var module = new SimulatedModule("pro2", "--vehicles 2"))
+            {
+                this.Connect(module);
+                var vehicles = All(this.Page).OfType<ComboBox>().Single(c => c.Items.Contains((byte)1));
+                foreach (byte id in new byte[] { 0, 1 })
+                {
+                    vehicles.SelectedIndex = id;
+                    var config = All(this.Page).OfType<PropertyGrid>().Select(g => g.SelectedObject).OfType<IAudioConfig>().Single();
+                    TypeDescriptor.GetProperties(config)["TurboVolume"].SetValue(config, (byte?)(20 + id));
+                }
+                Click(this.Page, "Apply");
+                this.Port(module, "Disconnect");
+                Assert.True(Pump(() => this.Devices.Items.Count == 0));
+
+                var device = (SoundDevice)DeviceManager.Default.OpenDevice(this.Connect(module));
+
+                Assert.Equal(new byte?[] { 20, 21 }, device.Vehicles.Select(v => ((Devices.EssVersion2.AudioConfig)v.Config).TurboVolume));
             }
         }
 

@@ -147,14 +147,15 @@ namespace Brivono.RCPlus.Win.Forms
             }
             catch (Exception ex)
             {
-                this.Finish(ex.Message);
+                this.Finish(SR.AudioWriteError + ": " + ex.Message);
                 return;
             }
             finally
             {
                 manager.NewJob -= newJob;
             }
-            if (!queued)
+            // Without a new job, a download of this resource already running is waited for.
+            if (!queued && manager.IsDownloaded(this.resourceId))
             {
                 this.Write();
                 return;
@@ -163,6 +164,16 @@ namespace Brivono.RCPlus.Win.Forms
             manager.DownloadProgressChanged += Manager_DownloadProgressChanged;
             manager.DownloadCompleted += Manager_DownloadCompleted;
             this.ShowStatus("Downloading...", 0);
+        }
+
+        /// <summary>
+        /// A window closed during its download leaves the download running, without it.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            DownloadManager.Default.DownloadProgressChanged -= Manager_DownloadProgressChanged;
+            DownloadManager.Default.DownloadCompleted -= Manager_DownloadCompleted;
+            base.OnFormClosed(e);
         }
 
         private void Manager_DownloadProgressChanged(object sender, DownloadJobProgressChangedEventArgs e)

@@ -73,7 +73,8 @@ namespace Brivono.RCPlus.UI.Devices
         private Button Command(string text, Action action)
         {
             var button = new Button { Text = text, AutoSize = true };
-            button.Click += (s, e) => action();
+            // The page of a module that is gone has no commands.
+            button.Click += (s, e) => { if (this.device != null) action(); };
             return button;
         }
 
@@ -85,6 +86,7 @@ namespace Brivono.RCPlus.UI.Devices
             this.lstInfo.Items.Clear();
             this.lstSounds.Items.Clear();
             this.cmbVehicle.Items.Clear();
+            this.cmbSpeaker.Items.Clear();
             this.lblStatus.Text = "";
             this.webHistory.Visible = false;
             if (this.device == null)
@@ -110,7 +112,12 @@ namespace Brivono.RCPlus.UI.Devices
                 }
             }
             this.gridDevice.SelectedObject = this.device.Config;
-            this.cmbVehicle.SelectedIndex = 0;
+            this.gridVehicle.SelectedObject = null;
+            // A module in its bootloader has no vehicles and no settings.
+            if (this.device.Vehicles.Length > 0)
+            {
+                this.cmbVehicle.SelectedIndex = 0;
+            }
             this.ShowSpeakers();
             this.picModel.Image = GetModelPicture(entry.Model.ModelName);
             base.Navigate(args);
@@ -127,6 +134,10 @@ namespace Brivono.RCPlus.UI.Devices
         private void ShowSpeakers()
         {
             this.cmbSpeaker.Items.Clear();
+            if (this.device.Config == null)
+            {
+                return;
+            }
             this.cmbSpeaker.Items.Add(SR.SoundBox_Custom);
             try
             {
@@ -149,7 +160,7 @@ namespace Brivono.RCPlus.UI.Devices
                 var data = DeviceInformationData.LoadData(modelName);
                 using (var skin = data.GetSkin())
                 {
-                    return skin != null ? new Bitmap(skin.BackgroundImage) : data.GetIcon();
+                    return skin != null && skin.BackgroundImage != null ? new Bitmap(skin.BackgroundImage) : data.GetIcon();
                 }
             }
             catch (Exception ex)
@@ -160,14 +171,17 @@ namespace Brivono.RCPlus.UI.Devices
         }
 
         /// <summary>
-        /// Writes the module's settings and the selected vehicle's, then reads the page again.
+        /// Writes the module's settings and every vehicle's, then reads the page again.
         /// </summary>
         private void Apply()
         {
             try
             {
                 this.device.SaveConfig();
-                this.device.Vehicles[this.cmbVehicle.SelectedIndex].SaveConfig();
+                foreach (var vehicle in this.device.Vehicles)
+                {
+                    vehicle.SaveConfig();
+                }
                 this.device.ReloadAllVehicles();
                 this.Navigate(this.arguments);
             }
