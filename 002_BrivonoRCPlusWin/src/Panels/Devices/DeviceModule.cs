@@ -133,7 +133,6 @@ namespace Brivono.RCPlus.UI.Devices
         /// </summary>
         private void ShowSpeakers()
         {
-            this.cmbSpeaker.Items.Clear();
             if (this.device.Config == null)
             {
                 return;
