@@ -196,7 +196,7 @@ namespace Brivono.RCPlus.Win.Forms
             {
                 if (e.Error != null || e.Cancelled)
                 {
-                    this.Finish(e.Error != null ? e.Error.Message : SR.AudioWriteCancelled);
+                    this.Finish(e.Error != null ? SR.AudioWriteError + ": " + e.Error.Message : SR.AudioWriteCancelled);
                     return;
                 }
                 this.Write();
