@@ -22,7 +22,8 @@ length (payload + 6), payload, counter byte, XOR of all bytes before it. Payload
 body, little-endian; the reply id is the request id | 0x80; errors are 29 + u16 code.
 Licences (73) are refused with APIIsNotLicensed unless --accept-licence is given (tests only).
 The multi-block probe (77 wrapping 4B) is refused with InvalidRequest, so the client sends
-plain frames, unless --multi-rw is given (then 77/76 carry any request in 128-byte blocks).
+plain frames, unless --multi-rw is given (then 77/76 carry any request in 128-byte blocks,
+and its reply, an error reply too, comes back inside the 77 data or the closing 76 reply).
 """
 
 import argparse
@@ -228,7 +229,7 @@ class SoundModule:
         sid, pos, length = body[0], struct.unpack_from('<H', body, 1)[0], struct.unpack_from('<H', body, 3)[0]
         inner = body[5:]
         if inner:
-            reply = self.request(inner)
+            reply = self.answer(inner)
             self.read_sessions[sid] = reply
         elif sid not in self.read_sessions:
             raise DeviceError(ERR_INVALID_REQUEST)
@@ -252,7 +253,7 @@ class SoundModule:
         data = self.write_sessions.pop(sid, None)
         if not data:
             raise DeviceError(ERR_INVALID_REQUEST)
-        return bytes([0xF6]) + self.request(bytes(data))
+        return bytes([0xF6]) + self.answer(bytes(data))
 
     # ---- all generations ------------------------------------------------------------------
 

@@ -170,10 +170,13 @@ namespace Brivono.RCPlus.Tests
             }
         }
 
-        [Fact]
-        public void SoundWithoutLicenceIsRefused()
+        [Theory]
+        [InlineData("")]
+        [InlineData("--multi-rw")]
+        public void SoundWithoutLicenceIsRefused(string options)
         {
-            using (var module = new SimulatedModule("onex"))
+            // With multi-block transfer the refusal comes wrapped in the write's closing reply.
+            using (var module = new SimulatedModule("onex", options))
             {
                 SoundDevice device = Connect(module);
                 var error = Assert.Throws<DeviceLicenseException>(() => device.WriteAudio(null, 0, 0, new byte[16], Sound("x"), null));
@@ -375,11 +378,29 @@ namespace Brivono.RCPlus.Tests
         [InlineData(ErrorCodeEnum.APIIsNotLicensed, true)]
         public void ErrorRepliesRaiseDeviceExceptions(ErrorCodeEnum code, bool licence)
         {
-            var link = new FakeLink(request => new byte[] { 0x29, (byte)code, 0 });
-            var protocal = new BaseProtocal(new Dictionary<MessageIds, Type> { { MessageIds.ErrorMessage, typeof(ErrorMessage) } });
-            var error = Assert.ThrowsAny<DeviceException>(() => protocal.Request(link, new byte[] { 0x4B }, 1, 100));
-            Assert.Equal(code, error.ErrorCode);
-            Assert.Equal(licence, error is DeviceLicenseException);
+            // A plain error reply, and the same reply wrapped in a multi-block read's data and in
+            // a multi-block write's closing reply.
+            byte[] reply = { 0x29, (byte)code, 0 };
+            var link = new FakeLink(request => request[0] == 0x77 ? new byte[] { 0xF7 }.Concat(reply).ToArray()
+                : request[0] == 0x76 ? new byte[] { 0xF6 }.Concat(request.Length > 4 ? new byte[0] : reply).ToArray() : reply);
+            var protocal = new BaseProtocal(new Dictionary<MessageIds, Type>
+            {
+                { MessageIds.ErrorMessage, typeof(ErrorMessage) },
+                { MessageIds.MultiReadResp, typeof(MultiReadResponseMessage) },
+                { MessageIds.MultiWriteResp, typeof(MultiWriteResponseMessage) },
+            });
+            var requests = new Func<AbstractResponseMessage>[]
+            {
+                () => protocal.Request(link, new byte[] { 0x4B }, 1, 100),
+                () => protocal.MultiRead(link, 128, new byte[] { 0x4B }, 1, 100),
+                () => protocal.MultiWrite(link, 128, new byte[] { 0x73, 0, 0 }, 3, 100),
+            };
+            foreach (var request in requests)
+            {
+                var error = Assert.ThrowsAny<DeviceException>(() => request());
+                Assert.Equal(code, error.ErrorCode);
+                Assert.Equal(licence, error is DeviceLicenseException);
+            }
         }
 
         [Fact]

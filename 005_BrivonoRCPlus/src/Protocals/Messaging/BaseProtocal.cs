@@ -93,6 +93,25 @@ namespace Brivono.RCPlus.Protocals.Messaging
         }
 
         /// <summary>
+        /// Raises the device error that a multi-block reply wraps, as Request does for a plain one.
+        /// </summary>
+        private static void ThrowIfError(AbstractResponseMessage response)
+        {
+            if (!(response is ErrorMessage)) return;
+
+            var errorCode = (ErrorCodeEnum)(response as ErrorMessage).ErrorCode;
+            if (errorCode == ErrorCodeEnum.APIIsNotLicensed ||
+                errorCode == ErrorCodeEnum.APIVersionIncompatible ||
+                errorCode == ErrorCodeEnum.InvalidChecksum ||
+                errorCode == ErrorCodeEnum.InvalidPassword)
+            {
+                throw new DeviceLicenseException(errorCode);
+            }
+
+            throw new DeviceException(errorCode);
+        }
+
+        /// <summary>
         /// 设置消息类型
         /// </summary>
         /// <param name="id"></param>
@@ -172,6 +191,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
                         // inner response packet, which is parsed with this instance's type table.
                         var commResp = (responseRawData as MultiWriteResponseMessage).Response;
                         response = (commResp == null || commResp.Length == 0) ? null : this.FromBuffer(commResp, commResp.Length);
+                        ThrowIfError(response);
                     }
                     #endregion
 
@@ -249,6 +269,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
 
                 // The joined bytes form a full response packet: the id byte, then the body.
                 response = this.FromBuffer(array, array.Length);
+                ThrowIfError(response);
             }
             catch (Exception ex)
             {
