@@ -404,6 +404,25 @@ namespace Brivono.RCPlus.Tests
         }
 
         [Fact]
+        public void PortDeviceBuiltOnAPortOpensAndCloses()
+        {
+            // The constructor taking a ready SerialPort: no baud probing and no heartbeat.
+            using (var module = new SimulatedModule("pro"))
+            {
+                var device = new SerialPortDevice(new System.IO.Ports.SerialPort(module.Port));
+                device.Open();
+                byte[] reply;
+                int length;
+                device.Request(new byte[] { 0x4B }, 1, out reply, out length);
+                Assert.Equal(new byte[] { 0xCB, 0x01 }, reply);
+                device.Close();
+                Assert.False(device.IsOpen);
+                device.Dispose();
+                Assert.True(device.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void MultiReadAndWriteGoIn128ByteBlocks()
         {
             byte[] config = new byte[] { 0xC6 }.Concat(Enumerable.Range(0, 512).Select(i => (byte)(i * 7))).ToArray();

@@ -193,8 +193,8 @@ namespace Brivono.RCPlus.IO
         }
 
         /// <summary>
-        /// This constructor sets up no protocol, no heartbeat timer and no baud probing, so Open,
-        /// Close and Dispose on such an instance reach a null timer.
+        /// This constructor sets up no protocol, no heartbeat timer and no baud probing; Open,
+        /// Close and Dispose then have no timer to start or stop.
         /// </summary>
         public SerialPortDevice(SerialPort drive)
         {
@@ -371,7 +371,7 @@ namespace Brivono.RCPlus.IO
             {
                 // The heartbeat starts only when the port actually opened, even if Open threw.
                 if (drive.IsOpen)
-                    timerRefresh.Start();
+                    timerRefresh?.Start();
             }
         }
 
@@ -386,7 +386,7 @@ namespace Brivono.RCPlus.IO
             }
             finally
             {
-                timerRefresh.Stop();
+                timerRefresh?.Stop();
             }
         }
 
@@ -411,9 +411,10 @@ namespace Brivono.RCPlus.IO
             }
             finally
             {
-                // The timer is stopped but not disposed, so a tick already in flight can still run
-                // after the port is closed.
-                timerRefresh.Stop();
+                // A tick already in flight can still run after the port is closed; its failed
+                // request is caught by the heartbeat.
+                timerRefresh?.Stop();
+                timerRefresh?.Dispose();
 
                 isDisposing = false;
                 isDisposed = true;
