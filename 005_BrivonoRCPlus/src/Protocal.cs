@@ -463,14 +463,16 @@ namespace Brivono.RCPlus
         
         /// <summary>
         /// Sends the request directly through MultiRead with a 5 s timeout and no retries. This way
-        /// one unsupported probe does not repeat ten times.
+        /// one unsupported probe does not repeat ten times. It takes the request lock like any
+        /// other request on this instance.
         /// </summary>
         private bool CheckSupportedMultiRWInternal(CommContext context, params object[] arguments)
         {
             try
             {
                 byte[] requestRawData = { (byte)MessageIds.GetWorkingProgramReq };
-                var response = this.baseProtocal.MultiRead(this.serialPort, MAX_BLOCK_LENGTH, requestRawData, requestRawData.Length, 5000, 0); ;
+                AbstractResponseMessage response;
+                lock (this.sendBuffer) response = this.baseProtocal.MultiRead(this.serialPort, MAX_BLOCK_LENGTH, requestRawData, requestRawData.Length, 5000, 0); ;
                 if (!(response is GetWorkingProgramResponseMessage)) throw new Exception("Response Error: RESP=" + response.Id);
                 return true;
             }
