@@ -100,7 +100,7 @@ namespace Brivono.RCPlus.IO
         static extern int SetFilePointer(
             SafeFileHandle handle,
             int lDistanceToMove,
-            out int lpDistanceToMoveHigh,
+            ref int lpDistanceToMoveHigh,
             uint dwMoveMethod);
 
         [DllImport("kernel32.dll")]
@@ -196,7 +196,7 @@ namespace Brivono.RCPlus.IO
             HIGHDIT = (int)(offset >> 32);
 
 
-            retVal = SetFilePointer(handle, LOWDIT, out HIGHDIT, ORIGIN_FLAG);
+            retVal = SetFilePointer(handle, LOWDIT, ref HIGHDIT, ORIGIN_FLAG);
             if (retVal == -1)
             {
                 if (GetLastError() != 0)
@@ -209,9 +209,8 @@ namespace Brivono.RCPlus.IO
         }
 
         /// <summary>
-        /// Opens the raw device for each call with no sharing, reads one sector and closes it. The
-        /// byte offset is cast to int and the high part is not passed. The ReadFile result is
-        /// ignored, so a failed read returns a zeroed buffer of sector size.
+        /// Opens the raw device for each call with no sharing, reads one sector and closes it. A
+        /// failed seek or read throws.
         /// </summary>
         public byte[] DumpSector(double sector)
         {
@@ -229,12 +228,20 @@ namespace Brivono.RCPlus.IO
             var buffer = new byte[bytesToRead];
             int bytesRead = 0;
 
-            int HighVal;
-            SetFilePointer(handleValue, (int)pointer, out HighVal, DiskDrive.EMoveMethod.Begin);
+            try
+            {
+                Seek(handleValue, (long)pointer, SeekOrigin.Begin);
 
-            var readResult = ReadFile(handleValue, buffer, bytesToRead, out bytesRead, IntPtr.Zero);
-
-            handleValue.Close();
+                var readResult = ReadFile(handleValue, buffer, bytesToRead, out bytesRead, IntPtr.Zero);
+                if (readResult == 0)
+                {
+                    Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                }
+            }
+            finally
+            {
+                handleValue.Close();
+            }
             handleValue = null;
 
             return buffer;
@@ -244,7 +251,7 @@ namespace Brivono.RCPlus.IO
         /// <summary>
         /// Opens the device for writing for each call and writes exactly BytesPerSector bytes. The
         /// buffer must be at least that long. A failed write throws with the sector number and size
-        /// in the message.
+        /// in the message; the device is closed either way.
         /// </summary>
         public int WriteSector(double sector, byte[] buffer)
         {
@@ -260,37 +267,39 @@ namespace Brivono.RCPlus.IO
 
             var pointer = sector * sectorSize;
 
-            int HighValW;
-
             int bytesToWrite = sectorSize;
             int bytesWritten = 0;
 
-            SetFilePointer(handleValue, (int)pointer, out HighValW, DiskDrive.EMoveMethod.Begin);
-
-            sw.Stop();
-            var writeResult = WriteFile(handleValue, buffer, bytesToWrite, out bytesWritten, IntPtr.Zero);
-            if (writeResult != 1)
+            try
             {
-                try
+                Seek(handleValue, (long)pointer, SeekOrigin.Begin);
+
+                sw.Stop();
+                var writeResult = WriteFile(handleValue, buffer, bytesToWrite, out bytesWritten, IntPtr.Zero);
+                if (writeResult != 1)
                 {
-                    Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
-                }
-                catch (Exception ex)
-                {
-                    throw new Exception(string.Format("WriteSector Failed: {0} Sector={1} BytesPerSector={2}", ex.Message, sector, sectorSize), ex);
+                    try
+                    {
+                        Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new Exception(string.Format("WriteSector Failed: {0} Sector={1} BytesPerSector={2}", ex.Message, sector, sectorSize), ex);
+                    }
                 }
             }
-
-            handleValue.Close();
+            finally
+            {
+                handleValue.Close();
+            }
             handleValue = null;
 
             return bytesWritten;
         }
 
         /// <summary>
-        /// The offset is track × bytesPerTrack × TrackBufferSize, and the buffer has bytesPerTrack
-        /// × TrackBufferSize bytes. Only bytesPerTrack bytes are read, so the rest of the buffer
-        /// stays zero.
+        /// The offset is track × bytesPerTrack × TrackBufferSize, and the whole buffer of
+        /// bytesPerTrack × TrackBufferSize bytes is read from there. A failed seek or read throws.
         /// </summary>
         public byte[] DumpTrack(double track, int bytesPerTrack, int TrackBufferSize)
         {
@@ -307,11 +316,19 @@ namespace Brivono.RCPlus.IO
             var buffer = new byte[bytesToRead * TrackBufferSize];
             int bytesRead = 0;
 
-            int HighVal;
-            SetFilePointer(handleValue, (int)pointer, out HighVal, DiskDrive.EMoveMethod.Begin);
-            var readResult = ReadFile(handleValue, buffer, bytesToRead, out bytesRead, IntPtr.Zero);
-
-            handleValue.Close();
+            try
+            {
+                Seek(handleValue, (long)pointer, SeekOrigin.Begin);
+                var readResult = ReadFile(handleValue, buffer, buffer.Length, out bytesRead, IntPtr.Zero);
+                if (readResult == 0)
+                {
+                    Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                }
+            }
+            finally
+            {
+                handleValue.Close();
+            }
             handleValue = null;
 
             return buffer;
