@@ -231,7 +231,7 @@ namespace Brivono.RCPlus.IO
                 }
 
                 //协议长度检查
-                int PackLength = formatter.GetUInt16(DataReceiveBuffer, LENGTH_HIGH);
+                int PackLength = (DataReceiveBuffer[LENGTH_HIGH] << 8) | DataReceiveBuffer[LENGTH_LOW];
                 if (PackLength < 1)
                 {
                     continue;
@@ -239,8 +239,9 @@ namespace Brivono.RCPlus.IO
 
                 //长度是否满足协议包
                 bool bFind = false;
-                // The scan stops 4 bytes before the end, so i + 4 always stays inside the sector.
-                for (int i = 0; i < DataReceiveBuffer.Length - 4; i++)
+                // The run follows the frame (0x0D bytes inside the payload are data). The scan
+                // stops 4 bytes before the end, so i + 4 always stays inside the sector.
+                for (int i = PackLength; i < DataReceiveBuffer.Length - 4; i++)
                 {
                     if (DataReceiveBuffer[i] == 0x0D && DataReceiveBuffer[i + 1] == 0x0D && DataReceiveBuffer[i + 2] == 0x0D && DataReceiveBuffer[i + 3] == 0x0D && DataReceiveBuffer[i + 4] == 0x0D)//5个0x0D
                     {
@@ -270,10 +271,9 @@ namespace Brivono.RCPlus.IO
 
         /// <summary>
         /// A byte-level state machine. It finds F1 0E, reads the length (high byte must be below
-        /// 3), then collects bytes until the length is reached or four trailing 0x0D bytes are
-        /// seen. Once the XOR of everything is 0, it copies PackLength - 2 bytes starting after the
-        /// header into ContentBuff. It returns PackLength - 6, the payload length, or 0 if
-        /// readCount runs out first.
+        /// 3), then collects bytes until the length is reached. Once the XOR of everything is 0,
+        /// it copies PackLength - 2 bytes starting after the header into ContentBuff. It returns
+        /// PackLength - 6, the payload length, or 0 if readCount runs out first.
         /// </summary>
         private static int DealReadBuffer(byte[] ReadBuff, int readCount, byte[] ContentBuff)
         {
@@ -342,9 +342,9 @@ namespace Brivono.RCPlus.IO
                             break;
                         }
                     case 4:
-                        // The frame ends either when ReceiveCount reaches PackLength or when four
-                        // consecutive 0x0D bytes have been collected, whichever comes first.
-                        if (Count0x0D != 4 && ReceiveCount != PackLength)
+                        // The frame ends when ReceiveCount reaches PackLength; 0x0D bytes inside
+                        // the payload are data.
+                        if (ReceiveCount != PackLength)
                         {
                             if (ReceiveCount >= _TransLayerBuffAry.Length)
                             {
