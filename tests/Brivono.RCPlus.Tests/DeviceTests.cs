@@ -220,6 +220,25 @@ namespace Brivono.RCPlus.Tests
             }
         }
 
+        /// <summary>
+        /// A generation-1 save writes over the block read from the module: the speeds (0-7) and
+        /// torque parameters (132-171) it does not hold stay erased, and the longest torque delay
+        /// gives the largest speed word (0xE6).
+        /// </summary>
+        [Fact]
+        public void SavedV1AudioSettingsKeepTheModulesBytes()
+        {
+            using (var module = new SimulatedModule("pro"))
+            {
+                SoundDevice device = Connect(module);
+                ((Devices.EssVersion1.AudioConfig)device.Vehicles[0].Config).TorqueDelay = 200;
+                device.Vehicles[0].SaveConfig();
+                byte[] raw = new Version1Actions((Protocal)device.Protocal).ReadAudioConfigRaw(0);
+                Assert.Equal(200, raw[0xE5]);
+                Assert.Equal(Enumerable.Repeat((byte)0xFF, 50), raw.Take(8).Concat(raw.Skip(132).Take(40)).Concat(raw.Skip(0xE6).Take(2)));
+            }
+        }
+
         // ---- 4. the other calls ----
 
         [Theory]
@@ -484,6 +503,24 @@ namespace Brivono.RCPlus.Tests
             object read = Activator.CreateInstance(type);
             fromBytes(read, written);
             Assert.Equal(written, toBytes(read, (byte[])written.Clone()));
+        }
+
+        /// <summary>
+        /// A config never read writes over a block of erased flash: its unset engine speeds keep
+        /// the block's bytes, and no response factor reads back as the neutral speed x1.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(Devices.EssVersion1.AudioConfig))]
+        [InlineData(typeof(Devices.EssVersion2.AudioConfig))]
+        [InlineData(typeof(Devices.EssVersion3.AudioConfig))]
+        public void NewAudioConfigWritesOverAnErasedBlock(Type type)
+        {
+            byte[] block = Enumerable.Repeat((byte)0xFF, 512).ToArray();
+            ((IAudioConfig)Activator.CreateInstance(type)).ToBytes(block, 0);
+            Assert.Equal(Enumerable.Repeat((byte)0xFF, 32), block.Skip(0xB0).Take(32));
+            dynamic read = Activator.CreateInstance(type);
+            read.FromBytes(block, 0);
+            if (type != typeof(Devices.EssVersion1.AudioConfig)) Assert.Equal(1f, (float)read.ThrottleResponseSpeed);
         }
     }
 }

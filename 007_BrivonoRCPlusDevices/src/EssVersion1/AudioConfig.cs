@@ -190,9 +190,9 @@ namespace Brivono.RCPlus.Devices.EssVersion1
             #region EngineSpeedArray
             offset = oldOffset + 176;
 
-            // EngineSpeedArray must not be null. More than 16 entries would run into the
-            // VolumeBrake slot at 0xD8.
-            for (int i = 0; i < this.EngineSpeedArray.Length; i++)
+            // A null EngineSpeedArray (a config never read) writes nothing, so the buffer keeps its
+            // bytes. More than 16 entries would run into the VolumeBrake slot at 0xD8.
+            for (int i = 0; this.EngineSpeedArray != null && i < this.EngineSpeedArray.Length; i++)
             {
                 offset += formatter.FormatInt16(buffer, offset, this.EngineSpeedArray[i]);
             }
@@ -243,9 +243,9 @@ namespace Brivono.RCPlus.Devices.EssVersion1
 
         /// <summary>
         /// Maps a delay factor to a scale where 100 gives 10000. Above 100, 10^((f-100)/100)*10000
-        /// gives 200 -&gt; 100000, which truncates when cast to UInt16. Below 100,
-        /// 1000/-log10((f-20)/100) gives 50 -&gt; about 1912. A factor of 20 or less makes the
-        /// logarithm invalid.
+        /// gives 150 -&gt; 31622; from about 182 on it stays at UInt16.MaxValue. Below 100,
+        /// 1000/-log10((f-20)/100) gives 50 -&gt; about 1912, falling to 0 at 20; a factor of 20
+        /// or less gives 0.
         /// </summary>
         public static UInt16 CalAccelerateArray(UInt16 factor)
         {
@@ -258,7 +258,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
 
             if (factor < 100)
             {
-                ation = factor - 20;
+                ation = Math.Max(factor - 20, 0);
                 ation /= 100;
                 ation = Math.Log10(ation);
                 ation = -ation;
@@ -271,7 +271,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
                 ation = Math.Pow(10, ation);
             }
             ation *= 10000;
-            return (UInt16)ation;
+            return (UInt16)Math.Min(ation, UInt16.MaxValue);
 
 
         }

@@ -144,8 +144,9 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             offset += formatter.FormatUInt16(buffer, offset, OverloadDelay);
             offset = position + 0x00b0;
             // The whole EngineSpeedList is written with no length cap, starting at 0xB0. FromBytes
-            // always reads exactly 16 values (32 bytes), so a list of 16 fills 0xB0 to 0xCF.
-            for (var i = 0; i < EngineSpeedList.Length; i++)
+            // always reads exactly 16 values (32 bytes), so a list of 16 fills 0xB0 to 0xCF. A null
+            // list (a config never read) writes nothing, so the buffer keeps its bytes.
+            for (var i = 0; EngineSpeedList != null && i < EngineSpeedList.Length; i++)
             {
                 offset += formatter.FormatUInt16(buffer, offset, EngineSpeedList[i]);
             }
@@ -179,8 +180,10 @@ namespace Brivono.RCPlus.Devices.EssVersion2
         /// <summary>
         /// Maps a throttle response factor to the acceleration word, where 100 is the neutral point
         /// giving 10000. Above 100 the result grows as a power of ten: 150 gives 10^0.5 × 10000,
-        /// which is 31622. Below 100 it follows a reciprocal log curve: 60 gives 1 / -log10(0.4) /
-        /// 10, about 0.2513, which becomes 2513. The final cast truncates the fraction.
+        /// which is 31622, and from about 182 on it stays at ushort.MaxValue. Below 100 it follows
+        /// a reciprocal log curve: 60 gives 1 / -log10(0.4) / 10, about 0.2513, which becomes
+        /// 2513; it falls to 0 at 20, and a factor of 20 or less gives 0. The final cast truncates
+        /// the fraction.
         /// </summary>
         public static ushort CalAccelerateArray(ushort factor)
         {
@@ -191,7 +194,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             double val;
             if (factor < 100)
             {
-                val = (factor - 20);
+                val = Math.Max(factor - 20, 0);
                 val /= 100;
                 val = Math.Log10(val);
                 val = -val;
@@ -204,7 +207,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2
                 val = Math.Pow(10, val);
             }
             val *= 10000;
-            return (ushort)val;
+            return (ushort)Math.Min(val, ushort.MaxValue);
         }
 
         /// <summary>

@@ -157,9 +157,10 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             #region Set Offset 176 - 215
             offset = pos + 176;
 
-            // Every element of EngineSpeedList is written, and there is no null check here.
-            // FromBytes reads back exactly 16 values (32 bytes) from 176.
-            for (int i = 0; i < EngineSpeedList.Length; ++i)
+            // Every element of EngineSpeedList is written; a null list (a config never read) writes
+            // nothing, so the buffer keeps its bytes. FromBytes reads back exactly 16 values (32
+            // bytes) from 176.
+            for (int i = 0; EngineSpeedList != null && i < EngineSpeedList.Length; ++i)
                 offset += formatter.FormatUInt16(buffer, offset, EngineSpeedList[i]);
             #endregion
 
@@ -230,10 +231,10 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             double result;
             // Below 100 the curve is 1 / (-log10((f - 20) / 100)) / 10. For f = 70: (50 / 100) =
             // 0.5, log10 = -0.301, 1 / 0.301 = 3.322, divided by 10 = 0.3322, which becomes 3321
-            // after scaling and truncation.
+            // after scaling and truncation. It falls to 0 at 20, and a factor of 20 or less gives 0.
             if (factor < 100)
             {
-                result = factor - 20;
+                result = Math.Max(factor - 20, 0);
                 result = result / 100;
                 result = Math.Log10(result);
                 result = 0 - result;
@@ -243,13 +244,13 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             else
             {
                 // Above 100 the curve is 10^((f - 100) / 100). For f = 150: 10^0.5 = 3.162, which
-                // becomes 31622 after scaling.
+                // becomes 31622 after scaling. From about 182 on the result stays at ushort.MaxValue.
                 result = (factor-100) / 100.0F;
                 result = Math.Pow(10, result);
             }
             result *= 10000;   
             // The cast truncates toward zero rather than rounding.
-            return (ushort)result;
+            return (ushort)Math.Min(result, ushort.MaxValue);
         }
 
         /// <summary>
@@ -433,7 +434,8 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             }
 
             // This is the inverse of the x10000 scale written by ToBytes. The raw word 10000 reads
-            // back as 1.0.
+            // back as 1.0. It sits at 230 whether or not the factor flag was set.
+            offset = pos + 230;
             ThrottleResponseSpeed = formatter.GetUInt16(buffer, offset) / 10000f;
             offset += 2;
             #endregion
