@@ -174,30 +174,18 @@ namespace Brivono.RCPlus.Devices
         }
 
         /// <summary>
-        /// Only Version2 and Version3 are formatted. Other versions do nothing. Any exception from
-        /// the format is swallowed, so the caller gets no sign of failure.
+        /// Only Version2 and Version3 are formatted. Other versions do nothing. A failed format
+        /// throws to the caller.
         /// </summary>
         public static void FormatFlash(ProtocalVersion deviceType, Protocal protocal)
         {
             if (deviceType == ProtocalVersion.Version2)
             {
-                try
-                {
-                    FlashFormatAction.Execute(protocal);
-                }
-                catch (Exception)
-                {
-                }
+                FlashFormatAction.Execute(protocal);
             }
             else if(deviceType == ProtocalVersion.Version3)
             { 
-                try
-                {
-                    FlashFormatAction.Execute(protocal);
-                }
-                catch (Exception)
-                {                    
-                }
+                FlashFormatAction.Execute(protocal);
             }
         }
 

@@ -454,19 +454,24 @@ namespace Brivono.RCPlus.Devices.EssVersion1
 
             offset = tempOffset + 420;
             byte[] bNameBytes = Encoding.UTF8.GetBytes(config.SelectedSoundBoxName ?? "");
-            // UTF-8 bytes beyond 30 are dropped, which can split a multibyte character. Shorter
-            // names are padded with zeros, so the reader never sees 0xFF here.
+            // UTF-8 bytes beyond 30 are dropped, the cut moving back before a multibyte character
+            // it would split (a 10xxxxxx continuation byte). Shorter names are padded with zeros,
+            // so the reader never sees 0xFF here.
+            int nameLength = Math.Min(bNameBytes.Length, 30);
+            while (nameLength < bNameBytes.Length && (bNameBytes[nameLength] & 0xC0) == 0x80) nameLength--;
             for(int i=0;i<30;i++)
             {
-                buffer[offset + i] = i < bNameBytes.Length ? bNameBytes[i] : (byte)0;
+                buffer[offset + i] = i < nameLength ? bNameBytes[i] : (byte)0;
             }
             offset += 30;
 
             offset = tempOffset + 450;
             bNameBytes = Encoding.UTF8.GetBytes(config.FriendlyName ?? "");
+            nameLength = Math.Min(bNameBytes.Length, 30);
+            while (nameLength < bNameBytes.Length && (bNameBytes[nameLength] & 0xC0) == 0x80) nameLength--;
             for (int i = 0; i < 30; i++)
             {
-                buffer[offset + i] = i < bNameBytes.Length ? bNameBytes[i] : (byte)0;
+                buffer[offset + i] = i < nameLength ? bNameBytes[i] : (byte)0;
             }
             offset += 30;
         }

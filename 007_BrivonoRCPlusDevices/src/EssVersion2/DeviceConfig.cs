@@ -289,12 +289,14 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             offset = num + 120;
             buffer[offset++] = (byte)(config.AgingTestEnabled ? 1u : 0u);
             offset = num + 450;
-            // The name is cut to 30 bytes with zero padding, so a cut can split a multi-byte UTF-8
-            // character.
+            // The name is cut to 30 bytes with zero padding; the cut moves back before a multi-byte
+            // UTF-8 character it would split (one whose next byte is a 10xxxxxx continuation).
             byte[] bytes = Encoding.UTF8.GetBytes(config.FriendlyName ?? "");
+            int count = Math.Min(bytes.Length, 30);
+            while (count < bytes.Length && (bytes[count] & 0xC0) == 0x80) count--;
             for (int i = 0; i < 30; i++)
             {
-                buffer[offset + i] = ((i < bytes.Length) ? bytes[i] : ((byte)0));
+                buffer[offset + i] = ((i < count) ? bytes[i] : ((byte)0));
             }
             offset += 30;
         }

@@ -516,14 +516,16 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             #region FriendlyName
             offset = oldOffset + 450;
 
-            // A null name is written as all zeros. Bytes past 30 are dropped, which can split a
-            // multi-byte character.
+            // A null name is written as all zeros. Bytes past 30 are dropped, and the cut moves
+            // back before a multi-byte character it would split (a 10xxxxxx continuation byte).
             byte[] nameData = Encoding.UTF8.GetBytes(config.FriendlyName ?? "");
+            int nameLength = Math.Min(nameData.Length, 30);
+            while (nameLength < nameData.Length && (nameData[nameLength] & 0xC0) == 0x80) nameLength--;
             for (int i = 0; i < 30; i++)
             {
                 // Unused name bytes are zero-filled so the reader's TrimEnd('\0') recovers the
                 // exact string.
-                buffer[offset + i] = i < nameData.Length ? nameData[i] : (byte)0x00;
+                buffer[offset + i] = i < nameLength ? nameData[i] : (byte)0x00;
             }
 
             offset += 30;

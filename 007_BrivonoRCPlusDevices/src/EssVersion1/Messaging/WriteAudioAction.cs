@@ -90,7 +90,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 var resp = context.Request(RequestType.Write, reqMsg, 5000);
                 if (!(resp is WriteLicenseResponseMessage))
                 {
-                    throw new Exception("Response Error: RESP=" + resp.Id);
+                    throw new Exception("Response Error: RESP=" + resp?.Id);
                 }
             }
             catch (DeviceException e)
@@ -149,7 +149,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 // The response type must match exactly, not just derive from the expected type.
                 if (resp == null || resp.GetType() != successRespType)
                 {
-                    throw new Exception("Response Error: RESP=" + resp.Id);
+                    throw new Exception("Response Error: RESP=" + resp?.Id);
                 }
             }
             catch (Exception e)
@@ -338,7 +338,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 var resp = context.Request(RequestType.Bench, reqFinishMsg, 5000);
                 if (resp == null || resp.GetType() != successRespType)
                 {
-                    throw new Exception("Response Error: RESP=" + resp.Id);
+                    throw new Exception("Response Error: RESP=" + resp?.Id);
                 }
             }
             catch (Exception e)
@@ -362,7 +362,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                         var resp = context.Request(RequestType.Write, reqMsg, 5000);
                         if (!(resp is WriteAudioInfoResponseMessage))
                         {
-                            throw new Exception("Response Error: RESP=" + resp.Id);
+                            throw new Exception("Response Error: RESP=" + resp?.Id);
                         }
                         break;      // Write successfully, break the retry loop.
                     }

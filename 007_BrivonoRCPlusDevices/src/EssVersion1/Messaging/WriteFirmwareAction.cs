@@ -38,9 +38,9 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                     throw new Exception("Response Error.");
                 }
                 context.ReportProgress(10, "Begin writing...");
-                // Used only for progress. An image under 512 bytes makes total zero, so the
-                // percentage becomes infinite or NaN.
-                int total = firmware.Length / 512;
+                // Used only for progress: the packet count, a short last packet included, so the
+                // last packet reports 100%.
+                int total = (firmware.Length + 511) / 512;
                 byte[] buff = new byte[512];
 
                 ushort packetPos = 0;
