@@ -330,6 +330,10 @@ namespace Brivono.RCPlus
                 {
                     log.Error("Failed to enumerate devices.", ex);
                 }
+                if (result == null)
+                {
+                    throw new Exception(string.Format("Device not found. EndPoint={0}.", soundDevice.EndPoint.Id));
+                }
                 // 隔离设备。
                 try
                 {
@@ -670,7 +674,7 @@ namespace Brivono.RCPlus
                 }
                 info = new DeviceSystemInfo(systemInfo.ProductId, systemInfo.DeviceISN, systemInfo.RegionId, systemInfo.BootloaderVersion, systemInfo.HardwareVersion);
                 e2 = new DeviceArrivalEventArgs(endPoint, info.ProductId, info.DeviceISN);
-                dicConnecting.TryAdd(e2.EndPoint.Id, e2);
+                dicConnecting[e2.EndPoint.Id] = e2;
                 this.OnDeviceArrival(e2);
                 device = Brivono.RCPlus.Devices.SoundDevice.Create(protocal, info);
                 DeviceItem item = new DeviceItem(endPoint, device.Information, device);

@@ -318,6 +318,23 @@ namespace Brivono.RCPlus.Tests
             }
         }
 
+        /// <summary>
+        /// A firmware update of a module whose port SerialPort.GetPortNames does not list fails
+        /// before anything is done: the module stays connected.
+        /// </summary>
+        [Fact]
+        public void FirmwareUpdateOfUnlistedPortKeepsTheModule()
+        {
+            using (var module = new SimulatedModule("onex"))
+            {
+                SoundDevice device = Connect(module);
+                var bw = new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true };
+                var error = Assert.ThrowsAny<Exception>(() => DeviceFactoryData.UpdateFirmware(new SimpleBackgroundWorker(bw), device, new byte[3000], device.Information.FirmwareVersion, true));
+                Assert.Contains(module.Port, error.Message);
+                Assert.Same(device, manager.OpenDevice(device.Information));
+            }
+        }
+
         // ---- the rules the jobs rest on ----
 
         /// <summary>A link that answers each request payload through a function.</summary>
