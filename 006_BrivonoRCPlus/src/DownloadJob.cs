@@ -39,7 +39,7 @@ namespace Brivono.RCPlus
             {
                 foreach (string item in cookieItems)
                 {
-                    string[] valueItems = item.Split(new char[] { '=' });
+                    string[] valueItems = item.Split(new char[] { '=' }, 2);
                     if (valueItems.Length >= 2)
                     {
                         try

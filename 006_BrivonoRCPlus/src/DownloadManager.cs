@@ -175,7 +175,7 @@ namespace Brivono.RCPlus
         {
             if (!Packages.ContainsKey(packageId))
             { return false; }
-            return File.Exists(Path.Combine(DownloadPath, packageId.ToString("N").ToLower() + ".rcx"));
+            return !checkFileExists || File.Exists(Path.Combine(DownloadPath, packageId.ToString("N").ToLower() + ".rcx"));
         }
 
         /// <summary>
@@ -444,7 +444,10 @@ namespace Brivono.RCPlus
                 {
                     LocalUserManager.Default.SaveUserData();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    log.Error("Failed to save the user's collection.", ex);
+                }
             }
 
         }

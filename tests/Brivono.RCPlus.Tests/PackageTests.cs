@@ -115,6 +115,17 @@ namespace Brivono.RCPlus.Tests
         }
 
         [Fact]
+        public void DownloadCookieValueKeepsItsEqualsSigns()
+        {
+            var url = new Uri(ResourceService.GetDownloadUrl(Guid.NewGuid()));
+            using (var job = new DownloadJob(DownloadManager.Default, Guid.NewGuid(), "title", url, "token=YWI=; a=b", "RCPlus-Test"))
+            {
+                Assert.Equal("YWI=", job.CookieContainer.GetCookies(url)["token"].Value);
+                Assert.Equal("b", job.CookieContainer.GetCookies(url)["a"].Value);
+            }
+        }
+
+        [Fact]
         public void DownloadWithWrongHashStoresNothing()
         {
             var id = Guid.NewGuid();
