@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Brivono.RCPlus.Devices;
 using Brivono.RCPlus.Packaging;
 using Brivono.RCPlus.Services;
@@ -129,6 +130,27 @@ namespace Brivono.RCPlus.Tests
             Assert.Equal(8, DeviceFactoryData.Load(model, bw).Revision);
             File.Delete(served);
             Assert.Equal(8, DeviceFactoryData.Load(model, bw).Revision);
+        }
+
+        [Fact]
+        public void SpeakerChannelsParseUnderCommaCulture()
+        {
+            var id = Guid.NewGuid();
+            File.WriteAllText(server.PathOf("http://update.example/rcplus/config/soundboxs.xml"),
+                "<soundboxs version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><soundbox id=\"" + id +
+                "\"><manufacturer>Acme</manufacturer><model>B1</model><leftChannel>0.5</leftChannel><rightChannel>1.25</rightChannel><description>x</description></soundbox></soundboxs>");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var box = ConfigService.Default.GetSoundBoxs()[id];
+                Assert.Equal(0.5f, box.LeftChannel);
+                Assert.Equal(1.25f, box.RightChannel);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

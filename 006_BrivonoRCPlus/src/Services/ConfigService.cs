@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Xml;
 using Common.Logging;
@@ -83,8 +84,11 @@ namespace Brivono.RCPlus.Services
         public IDictionary<Guid, SoundBoxInformation> GetSoundBoxs()
         {
             Uri url = new Uri(BaseUrl, "soundboxs.xml");
-            WebClient wc = new WebClient();
-            Byte[] data = wc.DownloadData(url);
+            Byte[] data;
+            using (WebClient wc = new WebClient())
+            {
+                data = wc.DownloadData(url);
+            }
 
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
@@ -132,11 +136,11 @@ namespace Brivono.RCPlus.Services
                 {
                     id = Guid.Empty;
                 }
-                if (!float.TryParse(_leftChannel, out leftChannel))
+                if (!float.TryParse(_leftChannel, NumberStyles.Float, CultureInfo.InvariantCulture, out leftChannel))
                 {
                     leftChannel = 0;
                 }
-                if (!float.TryParse(_rightChannel, out rightChannel))
+                if (!float.TryParse(_rightChannel, NumberStyles.Float, CultureInfo.InvariantCulture, out rightChannel))
                 {
                     rightChannel = 0;
                 }

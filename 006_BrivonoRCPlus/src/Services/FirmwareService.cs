@@ -54,8 +54,10 @@ namespace Brivono.RCPlus.Services
         public byte[] GetFirmware(FirmwareId productId, VersionHistory version)
         {
             Uri url = new Uri(BaseUrl, String.Format("{0:X4}/{1}", (int)productId, version.FileName));
-            System.Net.WebClient wc = new System.Net.WebClient();
-            return wc.DownloadData(url);
+            using (System.Net.WebClient wc = new System.Net.WebClient())
+            {
+                return wc.DownloadData(url);
+            }
         }
     }
 }
