@@ -133,6 +133,25 @@ namespace Brivono.RCPlus.Tests
         }
 
         [Fact]
+        public void ModelInformationFromVersionedPackageInDeviceFolder()
+        {
+            string model = "sim." + Guid.NewGuid().ToString("N");
+            string dir = Path.Combine(GlobalSettings.StartupPath, "data", "devices");
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, model + ".4.zip");
+            File.WriteAllBytes(file, Zip(new Dictionary<string, byte[]> { { "package.json", InformationJson(4, null) } }));
+            try
+            {
+                // Nothing on the server: the local file is the only source.
+                Assert.Equal(4, DeviceInformationData.LoadData(model).Package.Revision);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SpeakerChannelsParseUnderCommaCulture()
         {
             var id = Guid.NewGuid();
