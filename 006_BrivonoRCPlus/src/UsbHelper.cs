@@ -42,12 +42,15 @@ namespace Brivono.RCPlus
             {
                 log.Error("启动WMI服务失败。", ex);
             }
+            finally
+            {
+                test.Dispose();
+            }
             string[] serialPorts = SerialPort.GetPortNames();
             List<string> usbHubPorts = new List<string>();
-            // The ids are formatted as four lowercase hex digits, so vid 0x1A86 and pid 0x7523
-            // become "VID_1a86&PID_7523"; Contains compares case-sensitively against the instance
-            // name.
-            string filter = string.Format("VID_{0:x4}&PID_{1:x4}", vid, pid);
+            // The ids are formatted as four uppercase hex digits, as instance names write them, so
+            // vid 0x1A86 and pid 0x7523 become "VID_1A86&PID_7523".
+            string filter = string.Format("VID_{0:X4}&PID_{1:X4}", vid, pid);
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSSerial_PortName"))
             {
                 try
