@@ -33,9 +33,10 @@ namespace Brivono.RCPlus
 
         public DeviceEntry[] GetDeviceInforamtions()
         {
-            DeviceEntry[] ary = new DeviceEntry[dicDevices.Count];
+            ICollection<DeviceItem> values = dicDevices.Values;
+            DeviceEntry[] ary = new DeviceEntry[values.Count];
             int i = 0;
-            foreach (var item in dicDevices.Values)
+            foreach (var item in values)
             {
                 ary[i++] = item.Information;
             }

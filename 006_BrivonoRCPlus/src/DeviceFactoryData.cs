@@ -369,7 +369,7 @@ namespace Brivono.RCPlus
                 {
                     streamWriter = File.Create(destFilePath);
                     size = zEntry.Size;
-                    byte[] data = new byte[size];
+                    byte[] data = new byte[size < 0 ? 4096 : size];
                     while (true)
                     {
                         size = stream.Read(data, 0, data.Length);

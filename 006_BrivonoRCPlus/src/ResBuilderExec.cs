@@ -50,6 +50,8 @@ namespace Brivono.RCPlus
                 p = new Process { StartInfo = psi };
                 p.Start();
                 output = p.StandardOutput;
+                // Read while the builder runs, so that it never waits on a full pipe.
+                System.Threading.Tasks.Task<string> text = output.ReadToEndAsync();
 
                 if (timeout > 0)
                 {
@@ -58,7 +60,7 @@ namespace Brivono.RCPlus
                         p.Kill();
                     }
                 }
-                string[] outputs = output.ReadToEnd().Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] outputs = text.Result.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 string info = null;
                 bool isOk = false;
                 foreach (string output1 in outputs)

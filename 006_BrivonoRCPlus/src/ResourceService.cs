@@ -213,6 +213,7 @@ namespace Brivono.RCPlus
                 // A 404 becomes KeyNotFoundException; any other HTTP or connection failure is
                 // wrapped in a general Exception with the original attached.
                 HttpWebResponse response = wr ?? wex.Response as HttpWebResponse;
+                wr = response;
                 if (response != null)
                 {
                     HttpStatusCode ec = response.StatusCode;
