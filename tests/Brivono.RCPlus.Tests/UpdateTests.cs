@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Brivono.RCPlus.Devices;
 using Brivono.RCPlus.Packaging;
 using Brivono.RCPlus.Services;
@@ -129,6 +130,46 @@ namespace Brivono.RCPlus.Tests
             Assert.Equal(8, DeviceFactoryData.Load(model, bw).Revision);
             File.Delete(served);
             Assert.Equal(8, DeviceFactoryData.Load(model, bw).Revision);
+        }
+
+        [Fact]
+        public void ModelInformationFromVersionedPackageInDeviceFolder()
+        {
+            string model = "sim." + Guid.NewGuid().ToString("N");
+            string dir = Path.Combine(GlobalSettings.StartupPath, "data", "devices");
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, model + ".4.zip");
+            File.WriteAllBytes(file, Zip(new Dictionary<string, byte[]> { { "package.json", InformationJson(4, null) } }));
+            try
+            {
+                // Nothing on the server: the local file is the only source.
+                Assert.Equal(4, DeviceInformationData.LoadData(model).Package.Revision);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void SpeakerChannelsParseUnderCommaCulture()
+        {
+            var id = Guid.NewGuid();
+            File.WriteAllText(server.PathOf("http://update.example/rcplus/config/soundboxs.xml"),
+                "<soundboxs version=\"1.0\" xmlns=\"http://schemas.belvotec.com/rcplus/2014\"><soundbox id=\"" + id +
+                "\"><manufacturer>Acme</manufacturer><model>B1</model><leftChannel>0.5</leftChannel><rightChannel>1.25</rightChannel><description>x</description></soundbox></soundboxs>");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var box = ConfigService.Default.GetSoundBoxs()[id];
+                Assert.Equal(0.5f, box.LeftChannel);
+                Assert.Equal(1.25f, box.RightChannel);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
