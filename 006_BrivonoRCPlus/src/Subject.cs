@@ -10,6 +10,7 @@ using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
+using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using Common.Logging;
 
@@ -178,10 +179,8 @@ namespace Brivono.RCPlus
             Image image = null;
             try
             {
-                using (MemoryStream stream = new MemoryStream(data))
-                {
-                    image = Image.FromStream(stream);
-                }
+                // Not disposed: the image reads from its stream for as long as it lives.
+                image = Image.FromStream(new MemoryStream(data));
             }
             catch (Exception e)
             {
@@ -601,7 +600,7 @@ namespace Brivono.RCPlus
                 var data = new byte[entry.Size];
                 using (Stream stream = zip.GetInputStream(entry))
                 {
-                    stream.Read(data, 0, data.Length);
+                    StreamUtils.ReadFully(stream, data);
                 }
                 return data;
             }
@@ -734,7 +733,7 @@ namespace Brivono.RCPlus
                 var data = new byte[entry.Size];
                 using (Stream stream = zip.GetInputStream(entry))
                 {
-                    stream.Read(data, 0, data.Length);
+                    StreamUtils.ReadFully(stream, data);
                 }
                 return data;
             }
@@ -782,7 +781,7 @@ namespace Brivono.RCPlus
                     var data = new byte[entry.Size];
                     using (Stream stream = zf.GetInputStream(entry))
                     {
-                        stream.Read(data, 0, data.Length);
+                        StreamUtils.ReadFully(stream, data);
                     }
                     return data;
                 }
