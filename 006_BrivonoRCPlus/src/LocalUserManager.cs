@@ -45,7 +45,7 @@ namespace Brivono.RCPlus
                 {
                     data = UserData.FromXml(fileName);
                 }
-                catch (System.Exception)
+                catch (FileNotFoundException)
                 {
                     data = null;
                 }
@@ -58,7 +58,8 @@ namespace Brivono.RCPlus
             }
             catch (System.Exception)
             {
-                this.CurrentUser = new UserData(userId);
+                this.CurrentUser = null;
+                throw;
             }
         }
 
@@ -80,6 +81,7 @@ namespace Brivono.RCPlus
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 using System.Reflection;
@@ -204,12 +205,12 @@ namespace Brivono.RCPlus
             userData.IpLastLogon = XmlHelper.GetValueByInnerText(eleRoot, "m:ipLastLogon", nsm, "");
             userData.IsVIP = XmlHelper.GetValueByInnerTextBoolean(eleRoot, "m:isVIP", nsm, false);
             userData.DateExpiration = XmlHelper.GetValueByInnerTextDateTime(eleRoot, "m:dateExpiration", nsm, dtBase);
-            userData.AmountRMB = XmlHelper.GetValueByInnerTextInt32(eleRoot, "m:amountRMB", nsm, 0);
-            userData.AmountUSD = XmlHelper.GetValueByInnerTextInt32(eleRoot, "m:amountUSD", nsm, 0);
-            // The amount elements are read as whole numbers, so a value written with a fractional
-            // part by WriteXml (for example "12.5") does not parse as Int32 and the property falls
-            // back to 0.
-            userData.AmountEUR = XmlHelper.GetValueByInnerTextInt32(eleRoot, "m:amountEUR", nsm, 0);
+            float amount;
+            userData.AmountRMB = float.TryParse(XmlHelper.GetValueByInnerText(eleRoot, "m:amountRMB", nsm, ""), NumberStyles.Float, CultureInfo.InvariantCulture, out amount) ? amount : 0;
+            userData.AmountUSD = float.TryParse(XmlHelper.GetValueByInnerText(eleRoot, "m:amountUSD", nsm, ""), NumberStyles.Float, CultureInfo.InvariantCulture, out amount) ? amount : 0;
+            // The amounts keep their fractional part (for example "12.5"); text that does not
+            // parse falls back to 0.
+            userData.AmountEUR = float.TryParse(XmlHelper.GetValueByInnerText(eleRoot, "m:amountEUR", nsm, ""), NumberStyles.Float, CultureInfo.InvariantCulture, out amount) ? amount : 0;
             userData.Points = XmlHelper.GetValueByInnerTextInt32(eleRoot, "m:points", nsm, 0);
             userData.Email = XmlHelper.GetValueByInnerText(eleRoot, "m:email", nsm, "");
 
@@ -283,11 +284,10 @@ namespace Brivono.RCPlus
             // accepting that casing.
             XmlHelper.SetValueByInnerText(eleRoot, "isVIP", this.IsVIP.ToString());
             XmlHelper.SetValueByInnerText(eleRoot, "dateExpiration", this.DateExpiration.ToString());
-            // float.ToString follows the current culture, and FromXml reads these elements as
-            // Int32, so only whole amounts survive a round trip.
-            XmlHelper.SetValueByInnerText(eleRoot, "amountRMB", this.AmountRMB.ToString());
-            XmlHelper.SetValueByInnerText(eleRoot, "amountUSD", this.AmountUSD.ToString());
-            XmlHelper.SetValueByInnerText(eleRoot, "amountEUR", this.AmountEUR.ToString());
+            // Amounts are written in the invariant culture, as FromXml reads them.
+            XmlHelper.SetValueByInnerText(eleRoot, "amountRMB", this.AmountRMB.ToString(CultureInfo.InvariantCulture));
+            XmlHelper.SetValueByInnerText(eleRoot, "amountUSD", this.AmountUSD.ToString(CultureInfo.InvariantCulture));
+            XmlHelper.SetValueByInnerText(eleRoot, "amountEUR", this.AmountEUR.ToString(CultureInfo.InvariantCulture));
             XmlHelper.SetValueByInnerText(eleRoot, "points", this.Points.ToString());
             XmlHelper.SetValueByInnerText(eleRoot, "email", this.Email);
 

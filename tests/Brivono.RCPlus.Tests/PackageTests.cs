@@ -223,6 +223,7 @@ namespace Brivono.RCPlus.Tests
             user.IsVIP = true;
             user.Resources.Add(resourceId);
             user.Settings["volume"] = "7";
+            user.AmountRMB = 12.5f;
             LocalUserManager.Default.SaveUserData();
 
             LocalUserManager.Default.LoadUserData(1);
@@ -235,6 +236,14 @@ namespace Brivono.RCPlus.Tests
             Assert.True(user.IsVIP);
             Assert.Equal(new[] { resourceId }, user.Resources);
             Assert.Equal("7", user.Settings["volume"]);
+            Assert.Equal(12.5f, user.AmountRMB);
+
+            // A file that cannot be read fails the load and is kept, not replaced by a blank user.
+            string file = Path.Combine(GlobalSettings.Default.GetUserDataPath(userId), "UserData.xml");
+            File.WriteAllText(file, "<userData");
+            Assert.ThrowsAny<Exception>(() => LocalUserManager.Default.LoadUserData(userId));
+            LocalUserManager.Default.SaveUserData();
+            Assert.Equal("<userData", File.ReadAllText(file));
         }
 
         [Fact]
