@@ -225,18 +225,20 @@ namespace Brivono.RCPlus {
 			}
 
 			elemTemp = elemSkin.SelectSingleNode("m:buttons", nsmgr) as XmlElement;
-			var elemList = elemTemp.SelectNodes("m:button", nsmgr);
-			foreach(XmlElement el in elemList) {
-				var name = el.GetAttribute("name");
-				var image = el.GetAttribute("image");
-				if(!skin.images.ContainsKey(image))
-					skin.images.Add(image, null);
-				var imageSelected = el.GetAttribute("imageSelected");
-				if(!skin.images.ContainsKey(imageSelected))
-					skin.images.Add(imageSelected, null);
-				RectangleD bounds = RectangleD.Empty;
-				RectangleD.TryParse(el.GetAttribute("bounds"), out bounds);
-				skin.AddButton(name, image, imageSelected, new Rectangle((int)bounds.X - skin.BackgroundOffset.X, (int)bounds.Y - skin.BackgroundOffset.Y, (int)bounds.Width, (int)bounds.Height));
+			if(elemTemp != null) {
+				var elemList = elemTemp.SelectNodes("m:button", nsmgr);
+				foreach(XmlElement el in elemList) {
+					var name = el.GetAttribute("name");
+					var image = el.GetAttribute("image");
+					if(!skin.images.ContainsKey(image))
+						skin.images.Add(image, null);
+					var imageSelected = el.GetAttribute("imageSelected");
+					if(!skin.images.ContainsKey(imageSelected))
+						skin.images.Add(imageSelected, null);
+					RectangleD bounds = RectangleD.Empty;
+					RectangleD.TryParse(el.GetAttribute("bounds"), out bounds);
+					skin.AddButton(name, image, imageSelected, new Rectangle((int)bounds.X - skin.BackgroundOffset.X, (int)bounds.Y - skin.BackgroundOffset.Y, (int)bounds.Width, (int)bounds.Height));
+				}
 			}
 
 			foreach(var key in skin.images.Keys.ToArray()) {

@@ -217,7 +217,7 @@ namespace Brivono.RCPlus {
 
 			var elemAttachments = elemResource.SelectSingleNode("m:attachments", nsmgr) as System.Xml.XmlElement;
 			if(elemAttachments != null) {
-				foreach(System.Xml.XmlElement elemContent in elemAttachments.ChildNodes) {
+				foreach(System.Xml.XmlElement elemContent in elemAttachments.SelectNodes("*")) {
 					switch(elemContent.Name) {
 						case "content":
 							var content = ResourceContent.FromXml(elemContent, nsmgr);

@@ -94,7 +94,7 @@ namespace Brivono.RCPlus
 
         public override string ToString()
         {
-            return this.Version.ToString();
+            return this.Version?.ToString();
         }
 
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
@@ -322,6 +322,10 @@ namespace Brivono.RCPlus
                 SortedList<Version, VersionHistory> versions = new SortedList<Version, VersionHistory>();
                 foreach (VersionHistory info in doc)
                 {
+                    if (info.Version == null)
+                    {
+                        continue;
+                    }
                     if (versions.ContainsKey(info.Version))
                     {
                         versions[info.Version] = info;
