@@ -7,6 +7,7 @@ using Brivono.RCPlus.Communication;
 using Brivono.RCPlus.Tests;
 using Brivono.RCPlus.UI.Panels.Downloads;
 using Brivono.RCPlus.Win.Forms;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 using static Brivono.RCPlus.Tests.TestFiles;
 using static Brivono.RCPlus.Win.Tests.Gui;
@@ -183,6 +184,33 @@ namespace Brivono.RCPlus.Win.Tests
             Assert.StartsWith(UI.SR.ResourceImport_Error, ImportFromPage(page, file));
             Assert.Equal(before, Listed(page).Length);
             Assert.Empty(Directory.GetFiles(GlobalSettings.Default.AutomaticallyAddPath));
+        }
+
+        [Fact]
+        public void View_PackageWithFileInFolderWithoutFolderEntry_ShowsIt()
+        {
+            var id = Guid.NewGuid();
+            string file = Sound(id, "V8");
+            var zipped = new MemoryStream();
+            using (var zip = new ZipFile(file))
+            using (var output = new ZipOutputStream(zipped))
+            {
+                output.SetComment(zip.ZipFileComment);
+                output.PutNextEntry(new ZipEntry("docs/readme.txt"));
+                output.Write(Pcm, 0, 10);
+                foreach (ZipEntry entry in zip)
+                {
+                    output.PutNextEntry(new ZipEntry(entry.Name));
+                    zip.GetInputStream(entry).CopyTo(output);
+                }
+            }
+            File.WriteAllBytes(file, zipped.ToArray());
+
+            var form = new PackageViewForm(file);
+            form.Show();
+
+            Assert.True(Pump(() => Field<PictureBox>(form, "pictureBoxIcon").Image != null));
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(file), "cache", id.ToString("N"), "docs", "readme.txt")));
         }
 
         [Fact]

@@ -229,26 +229,34 @@ namespace Brivono.RCPlus.Win.Forms
                     continue;
                 }
 
+                // Zip tools may leave out the entries of a file's folders
+                Directory.CreateDirectory(Path.GetDirectoryName(outFilePath));
+
                 // Open file for write
                 FileStream str = File.Create(outFilePath);
 
-                long size = entry.Size;
-                // A block at a time: entries with data descriptors have no size here (-1).
-                byte[] buf = new byte[4096];
-
-                // Write blocks
-                while (true)
+                try
                 {
-                    size = stream.Read(buf, 0, buf.Length);
+                    long size = entry.Size;
+                    // A block at a time: entries with data descriptors have no size here (-1).
+                    byte[] buf = new byte[4096];
 
-                    if (size <= 0)
-                        break;
+                    // Write blocks
+                    while (true)
+                    {
+                        size = stream.Read(buf, 0, buf.Length);
 
-                    str.Write(buf, 0, (int)size);
+                        if (size <= 0)
+                            break;
+
+                        str.Write(buf, 0, (int)size);
+                    }
                 }
-
-                // Close file
-                str.Close();
+                finally
+                {
+                    // Close file
+                    str.Close();
+                }
             }
         }
 
