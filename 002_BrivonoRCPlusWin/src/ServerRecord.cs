@@ -47,7 +47,7 @@ namespace Brivono.RCPlus.Win
             resolver.TimeOut = 2;
             resolver.Retries = 3;
             var sw = new System.Diagnostics.Stopwatch();
-            Response response = resolver.Query("srv.service.example", QType.ANY, QClass.IN);
+            Response response = resolver.Query("srv.service.example", QType.SRV, QClass.IN);
             // An error or empty answer is only logged; the method then returns an empty array and
             // does not throw.
             if (!string.IsNullOrEmpty(response.Error) || response.Answers.Count < 1)

@@ -5,9 +5,10 @@ A plain UDP DNS server on a loopback port answering from a small zone file whose
     <name> SRV <priority> <weight> <port> <target>
 (blank lines and lines starting with ';' or '#' are skipped). SRV and ANY questions for a name
 are answered with its SRV records; another type for a known name gets an empty answer, an
-unknown name NXDOMAIN.
+unknown name NXDOMAIN. With --minimal-any an ANY question gets, as many resolvers give today
+(RFC 8482), one HINFO record "RFC8482" in place of the name's records.
 
-    python3 stubs/DnsServer/dnsserver.py --zone FILE --port N [--host 127.0.0.1]
+    python3 stubs/DnsServer/dnsserver.py --zone FILE --port N [--host 127.0.0.1] [--minimal-any]
 
 --port 0 takes a free port. The first line printed is "listening on HOST:PORT".
 """
@@ -15,7 +16,7 @@ import argparse
 import socket
 import struct
 
-TYPE_SRV, TYPE_ANY, CLASS_IN = 33, 255, 1
+TYPE_SRV, TYPE_ANY, TYPE_HINFO, CLASS_IN = 33, 255, 13, 1
 TTL = 60
 
 
@@ -56,7 +57,7 @@ def read_question(data):
     return '.'.join(labels), qtype, qclass, pos + 5
 
 
-def answer(data, zone):
+def answer(data, zone, minimal_any=False):
     qid, flags, qdcount = struct.unpack('>HHH', data[:6])
     if flags & 0x8000 or qdcount != 1:
         return None
@@ -65,7 +66,11 @@ def answer(data, zone):
     rcode = 3 if records is None else 0
     answers = b''
     count = 0
-    if records and qtype in (TYPE_SRV, TYPE_ANY) and qclass == CLASS_IN:
+    if records and qtype == TYPE_ANY and qclass == CLASS_IN and minimal_any:
+        rdata = b'\x07RFC8482\x00'
+        answers = b'\xc0\x0c' + struct.pack('>HHIH', TYPE_HINFO, CLASS_IN, TTL, len(rdata)) + rdata
+        count = 1
+    elif records and qtype in (TYPE_SRV, TYPE_ANY) and qclass == CLASS_IN:
         for prio, weight, port, target in records:
             rdata = struct.pack('>HHH', prio, weight, port) + encode_name(target)
             answers += (b'\xc0\x0c' + struct.pack('>HHIH', TYPE_SRV, CLASS_IN, TTL, len(rdata))
@@ -81,6 +86,8 @@ def main():
     parser.add_argument('--zone', required=True)
     parser.add_argument('--port', type=int, required=True)
     parser.add_argument('--host', default='127.0.0.1')
+    parser.add_argument('--minimal-any', action='store_true',
+                        help='answer ANY with one HINFO record (RFC 8482)')
     args = parser.parse_args()
     zone = load_zone(args.zone)
     sock = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
@@ -89,7 +96,7 @@ def main():
     while True:
         data, peer = sock.recvfrom(4096)
         try:
-            reply = answer(data, zone)
+            reply = answer(data, zone, args.minimal_any)
         except (IndexError, struct.error, UnicodeDecodeError):
             reply = None
         if reply:

@@ -20,6 +20,7 @@ namespace Brivono.RCPlus.Win.Tests
         private static readonly string DataPath = Path.Combine(Path.GetTempPath(), "rcplus-switch-" + Guid.NewGuid().ToString("N"));
         private readonly StandInWebServer web = new StandInWebServer();
         private Process dns;
+        private string dnsOptions = "";
 
         public ServerSwitchTests()
         {
@@ -30,7 +31,7 @@ namespace Brivono.RCPlus.Win.Tests
         {
             string file = Path.Combine(DataPath, "zone-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllLines(file, lines);
-            dns = StandInWebServer.Start("DnsServer/dnsserver.py", "--port 0 --zone \"" + file + "\"");
+            dns = StandInWebServer.Start("DnsServer/dnsserver.py", "--port 0 " + dnsOptions + " --zone \"" + file + "\"");
             Environment.SetEnvironmentVariable("RCPLUS_DNS_SERVER", dns.StandardOutput.ReadLine().Substring("listening on ".Length));
         }
 
@@ -116,6 +117,16 @@ namespace Brivono.RCPlus.Win.Tests
             Assert.Equal(new[] { "http://a.example:81/", "http://d.example:84/", "http://b.example:82/", "http://c.example:83/" },
                 servers.Select(r => r.BaseUrl));
             Assert.Equal(new ushort[] { 9, 1, 1, 1 }, servers.Select(r => r.Weight));
+        }
+
+        [Fact]
+        public void QueryServerList_DnsAnsweringAnyMinimally_ListsServers()
+        {
+            // RFC 8482: many resolvers answer a question for ANY with one HINFO record.
+            dnsOptions = "--minimal-any";
+            Zone("srv.service.example. SRV 10 5 8081 first.example.");
+
+            Assert.Equal(new[] { "http://first.example:8081/" }, ServerRecord.QueryServerList().Select(r => r.BaseUrl));
         }
 
         [Fact]
