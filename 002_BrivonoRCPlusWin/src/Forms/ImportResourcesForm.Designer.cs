@@ -19,6 +19,10 @@ namespace Brivono.RCPlus.Win.Forms
             {
                 components.Dispose();
             }
+            if (disposing && (timerClose != null))
+            {
+                timerClose.Dispose();
+            }
             base.Dispose(disposing);
         }
 
