@@ -20,6 +20,7 @@ namespace Brivono.RCPlus.UI
         private object requestResult;
         private Exception error;
         private BrowserCallBack callback;
+        private ApplicationContext browserLoop;
 
         public BrowserRequest()
         {
@@ -28,16 +29,18 @@ namespace Brivono.RCPlus.UI
         /// <summary>
         /// WebBrowser is a COM control that needs an STA thread with a message loop.
         /// Application.Run supplies the loop so DocumentCompleted can fire, and it runs until the
-        /// handler calls ExitThread.
+        /// handler calls ExitThread or the request times out; the browser is then disposed.
         /// </summary>
         private void runBrowserThread(Uri url, string targetFrameName, byte[] postData, string additionalHeaders)
         {
+            var loop = browserLoop = new ApplicationContext();
             var th = new Thread(() =>
             {
                 var br = new WebBrowser();
                 br.DocumentCompleted += browser_DocumentCompleted;
                 br.Navigate(url, targetFrameName, postData, additionalHeaders);
-                Application.Run();
+                Application.Run(loop);
+                br.Dispose();
             });
             th.SetApartmentState(ApartmentState.STA);
             th.Start();
@@ -78,6 +81,8 @@ namespace Brivono.RCPlus.UI
             this.callback = callback;
             this.requestResult = null;
             this.error = null;
+            // A request that timed out may have signalled since.
+            this.eventDocumentCompleted.Reset();
 
             byte[] postData;
 
@@ -105,9 +110,11 @@ namespace Brivono.RCPlus.UI
 
             runBrowserThread(url, null, postData, additionalHeaders);
 
-            // On timeout the exception is thrown at once, without waiting for the browser thread.
+            // On timeout the browser thread's loop is ended and the exception is thrown at once,
+            // without waiting for the browser thread.
             if (!eventDocumentCompleted.WaitOne(timeout))
             {
+                browserLoop.ExitThread();
                 throw new TimeoutException("RCPlus server connection timeout.");
             }
 

@@ -30,11 +30,19 @@ namespace Brivono.RCPlus.UI
             var content = browser.Document.Body.FirstChild;
             var hidden = (IHTMLElementRenderFixed)(mshtml.IHTMLImgElement)content.DomElement;
             var bitmap = new Bitmap(content.OffsetRectangle.Width, content.OffsetRectangle.Height);
-            var graphics = Graphics.FromImage(bitmap);
-            var hdc = graphics.GetHdc();
-            hidden.DrawToDC(hdc);
-            // The DC must be released before the bitmap is used anywhere else.
-            graphics.ReleaseHdc(hdc);
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                var hdc = graphics.GetHdc();
+                try
+                {
+                    hidden.DrawToDC(hdc);
+                }
+                finally
+                {
+                    // The DC must be released before the bitmap is used anywhere else.
+                    graphics.ReleaseHdc(hdc);
+                }
+            }
             return bitmap;
         }
 

@@ -39,17 +39,17 @@ namespace Brivono.RCPlus.UI
             // whose first child is an H5 title, followed by a DIV with class "content guery". Any
             // mismatch gives null instead of an exception.
             var bodyElem = browser.Document.Body.FirstChild;
-            if (bodyElem.TagName != "DIV" || (bodyElem.DomElement as mshtml.IHTMLElement).className != "showMsg")
+            if (bodyElem == null || bodyElem.TagName != "DIV" || (bodyElem.DomElement as mshtml.IHTMLElement).className != "showMsg")
             {
                 return null;
             }
             var titleElem = bodyElem.FirstChild;
-            if (titleElem.TagName != "H5")
+            if (titleElem == null || titleElem.TagName != "H5")
             {
                 return null;
             }
             var contentElem = titleElem.NextSibling;
-            if (contentElem.TagName != "DIV" || (contentElem.DomElement as mshtml.IHTMLElement).className != "content guery")
+            if (contentElem == null || contentElem.TagName != "DIV" || (contentElem.DomElement as mshtml.IHTMLElement).className != "content guery")
             {
                 return null;
             }
