@@ -71,7 +71,7 @@ namespace Brivono.RCPlus.ResourceBuilder.WinLite
 
         /// <summary>
         /// Stages all intermediate files in a fresh temp folder, builds the package, copies it to
-        /// the output file, then removes the folder.
+        /// the output file, then removes the folder, also when the build fails.
         /// </summary>
         public void Build()
         {
@@ -98,63 +98,69 @@ namespace Brivono.RCPlus.ResourceBuilder.WinLite
                 throw new Exception("Failed to create temp path.", ex);
             }
 
-            var audioRawTempFile = Path.Combine(rootPath, "custom.snd");
-
             try
             {
-                GetAudioRawFile(audioFile, audioRawTempFile);
+                var audioRawTempFile = Path.Combine(rootPath, "custom.snd");
+
+                try
+                {
+                    GetAudioRawFile(audioFile, audioRawTempFile);
+                }
+                catch (NAudio.MmException ex)
+                {
+                    throw new NotSupportedException("The audio format is not supported. ONLY support PCM audio.", ex);
+                }
+                catch (Exception ex)
+                {
+                    throw new Exception("Failed to convert audio to wav PCM data: " + ex.Message, ex);
+                }
+
+                var iconTempFile = Path.Combine(rootPath, "icon.png");
+                Properties.Resources.music_256.Save(iconTempFile, System.Drawing.Imaging.ImageFormat.Png);
+
+                var projectTempPath = Path.Combine(rootPath, "temp.rcproj");
+                var doc = ProjectDocument.NewDocument(projectTempPath);
+
+                var prop = doc.PropertyItems;
+                prop.PackageIcon = iconTempFile;
+                // The icon is also listed as a plain item so it is included with the project.
+                if (!string.IsNullOrEmpty(prop.PackageIcon))
+                {
+                    doc.ItemGroupNones.Add(new NoneItem(rootPath, prop.PackageIcon, null));
+                }
+                prop.TargetProductProfile = target;
+                prop.PackageName = Path.GetFileNameWithoutExtension(this.audioFile);
+
+                var sound = SoundComponentSource.Create(SoundComponentType.Custom) as CustomSoundComponentSource;
+                sound.RawAudios.Clear();
+                sound.RawAudios.Add(new AudioClip(new RawAudioData(audioRawTempFile)));
+                // The whole clip is played and looped; a loop count of 0 is paired with looping
+                // enabled.
+                sound.WholeSegment = true;
+                sound.LoopCount = 0;
+                sound.LoopEnabled = true;
+
+                var soundTempFile = Path.Combine(rootPath, "Components\\custom.xml");
+                if (!Directory.Exists(Path.GetDirectoryName(soundTempFile)))
+                    Directory.CreateDirectory(Path.GetDirectoryName(soundTempFile));
+                sound.Save(soundTempFile);
+
+                doc.ItemGroupCompiles.Add(new CompileItem(doc.BasePath, soundTempFile, @"tracks\custom"));
+
+                var srcFile = doc.BuildResourceSimple();
+                // An existing output file is replaced.
+                File.Copy(srcFile, outputFile, true);
             }
-            catch (NAudio.MmException ex)
+            finally
             {
-                throw new NotSupportedException("The audio format is not supported. ONLY support PCM audio.", ex);
+                try
+                {
+                    // Cleanup failures are ignored so a built package is still reported as success,
+                    // and a failed build's own error is the one thrown.
+                    Directory.Delete(rootPath, true);
+                }
+                catch (Exception) { }
             }
-            catch (Exception ex)
-            {
-                throw new Exception("Failed to convert audio to wav PCM data: " + ex.Message, ex);
-            }
-
-            var iconTempFile = Path.Combine(rootPath, "icon.png");
-            Properties.Resources.music_256.Save(iconTempFile, System.Drawing.Imaging.ImageFormat.Png);
-
-            var projectTempPath = Path.Combine(rootPath, "temp.rcproj");
-            var doc = ProjectDocument.NewDocument(projectTempPath);
-
-            var prop = doc.PropertyItems;
-            prop.PackageIcon = iconTempFile;
-            // The icon is also listed as a plain item so it is included with the project.
-            if (!string.IsNullOrEmpty(prop.PackageIcon))
-            {
-                doc.ItemGroupNones.Add(new NoneItem(rootPath, prop.PackageIcon, null));
-            }
-            prop.TargetProductProfile = target;
-            prop.PackageName = Path.GetFileNameWithoutExtension(this.audioFile);
-
-            var sound = SoundComponentSource.Create(SoundComponentType.Custom) as CustomSoundComponentSource;
-            sound.RawAudios.Clear();
-            sound.RawAudios.Add(new AudioClip(new RawAudioData(audioRawTempFile)));
-            // The whole clip is played and looped; a loop count of 0 is paired with looping
-            // enabled.
-            sound.WholeSegment = true;
-            sound.LoopCount = 0;
-            sound.LoopEnabled = true;
-
-            var soundTempFile = Path.Combine(rootPath, "Components\\custom.xml");
-            if (!Directory.Exists(Path.GetDirectoryName(soundTempFile)))
-                Directory.CreateDirectory(Path.GetDirectoryName(soundTempFile));
-            sound.Save(soundTempFile);
-
-            doc.ItemGroupCompiles.Add(new CompileItem(doc.BasePath, soundTempFile, @"tracks\custom"));
-
-            var srcFile = doc.BuildResourceSimple();
-            // An existing output file is replaced.
-            File.Copy(srcFile, outputFile, true);
-
-            try
-            {
-                // Cleanup failures are ignored so a built package is still reported as success.
-                Directory.Delete(rootPath, true);
-            }
-            catch (Exception) { }
         }
     }
 }
