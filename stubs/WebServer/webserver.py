@@ -1,11 +1,16 @@
 #!/usr/bin/env python3
 """Stand-in for the vendor's web servers (resource download server, update server, service API).
 
-One plain HTTP server. The program reaches it without any host name in the code changing: it
-is the HTTP proxy that Mono's WebRequest.DefaultWebProxy takes from the http_proxy environment
+One HTTP server. The program reaches it without any host name in the code changing: it is the
+HTTP proxy that Mono's WebRequest.DefaultWebProxy takes from the http_proxy environment
 variable (http_proxy=http://127.0.0.1:PORT), so a request for http://downloads.example/x arrives
 here in proxy form and is answered from ROOT/downloads.example/x. Plain (non-proxy) requests
-are mapped the same way by their Host header.
+are mapped the same way by their Host header. A request for https://downloads.example/x comes
+as CONNECT downloads.example:443: the stand-in answers it, speaks TLS on the tunnel with a
+certificate for downloads.example signed by its test CA, and answers the request inside from
+the same ROOT/downloads.example/x. The test CA (ca.pem, with its key and the host certificates)
+is made with the openssl command the first time, in the folder --ca (default: ca/ beside this
+script); a client trusts it as a root, under Mono with `cert-sync --user CA/ca.pem`.
 
 GET/HEAD serve files from ROOT/<host>/<path>; missing files give 404. A served file that is an
 .rcx package (a zip holding package.xml) also carries the object-store metadata headers that
@@ -20,20 +25,27 @@ object of header name to value) adds to or overrides the headers of <path>. A re
 attachment <name> of the package <host>/resource/<id>.
 
 PUT and POST are recorded, one JSON line each ({time, method, host, path, headers, body}),
-in ROOT/requests.log and answered 200 with "{}".
+in ROOT/requests.log and answered 200 with "{}". Every request answered is also noted in
+ROOT/access.log, one line each: "http|https METHOD HOST/PATH STATUS".
 
-    python3 stubs/WebServer/webserver.py --root DIR --port N [--host 127.0.0.1]
+    python3 stubs/WebServer/webserver.py --root DIR --port N [--host 127.0.0.1] [--ca DIR]
 
---port 0 takes a free port. The first line printed is "listening on HOST:PORT".
+--port 0 takes a free port. The first line printed is "listening on HOST:PORT", the second
+"ca CA/ca.pem".
 """
 import argparse
 import base64
 import datetime
 import email.utils
+import fcntl
 import hashlib
 import json
 import os
 import posixpath
+import re
+import ssl
+import subprocess
+import tempfile
 import threading
 import urllib.parse
 import xml.etree.ElementTree as ET
@@ -42,6 +54,39 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 META = 'x-oss-meta-'
 log_lock = threading.Lock()
+contexts = {}
+
+
+def openssl(*args):
+    subprocess.run(('openssl',) + args, check=True, stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL)
+
+
+def certificate(folder, host=None):
+    """The test CA's certificate file (host None), or the key and certificate file of host signed
+    by it; each is made the first time, under a lock that other stand-ins on the folder share."""
+    os.makedirs(folder, exist_ok=True)
+    ca, ca_key, key = (os.path.join(folder, name) for name in ('ca.pem', 'ca.key', 'host.key'))
+    target = ca if host is None else os.path.join(folder, host + '.pem')
+    with open(os.path.join(folder, '.lock'), 'w') as lock:
+        fcntl.flock(lock, fcntl.LOCK_EX)
+        if not os.path.isfile(ca):
+            openssl('req', '-x509', '-newkey', 'rsa:2048', '-nodes', '-days', '3650', '-sha256',
+                    '-subj', '/CN=Web stand-in test CA', '-addext', 'basicConstraints=critical,CA:TRUE',
+                    '-addext', 'keyUsage=critical,keyCertSign,cRLSign', '-keyout', ca_key, '-out', ca + '.tmp')
+            openssl('genrsa', '-out', key, '2048')
+            os.replace(ca + '.tmp', ca)
+        if not os.path.isfile(target):
+            with tempfile.TemporaryDirectory() as tmp:
+                csr, ext, crt = (os.path.join(tmp, name) for name in ('host.csr', 'host.ext', 'host.crt'))
+                with open(ext, 'w') as f:
+                    f.write('subjectAltName=DNS:%s\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n' % host)
+                openssl('req', '-new', '-key', key, '-subj', '/CN=' + host, '-out', csr)
+                openssl('x509', '-req', '-in', csr, '-CA', ca, '-CAkey', ca_key, '-days', '825', '-sha256',
+                        '-set_serial', str(int.from_bytes(os.urandom(8), 'big')), '-extfile', ext, '-out', crt)
+                with open(key) as k, open(crt) as c, open(target + '.tmp', 'w') as f:
+                    f.write(k.read() + c.read())
+                os.replace(target + '.tmp', target)
+    return target
 
 
 def package_headers(path, data):
@@ -85,6 +130,8 @@ def package_headers(path, data):
 
 class Handler(BaseHTTPRequestHandler):
     root = '.'
+    ca = None
+    tls = False
 
     def target(self):
         """(host, path) of the request, in proxy form or plain form."""
@@ -136,6 +183,32 @@ class Handler(BaseHTTPRequestHandler):
     def do_HEAD(self):
         self.do_GET(head=True)
 
+    def do_CONNECT(self):
+        """Opens the tunnel to HOST:443 and speaks TLS on it as HOST; the requests inside are served as the others."""
+        host = self.path.rsplit(':', 1)[0].lower()
+        if not re.fullmatch(r'[a-z0-9][a-z0-9.-]*', host):
+            return self.send(400, b'Bad Request', ctype='text/plain')
+        with log_lock:
+            if host not in contexts:
+                contexts[host] = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
+                contexts[host].load_cert_chain(certificate(self.ca, host))
+        self.send_response(200, 'Connection established')
+        self.end_headers()
+        try:
+            self.connection = contexts[host].wrap_socket(self.connection, server_side=True)
+        except (ssl.SSLError, OSError):
+            self.close_connection = True
+            return
+        self.rfile = self.connection.makefile('rb')
+        self.wfile = self.connection.makefile('wb')
+        self.tls = True
+        self.close_connection = False
+
+    def finish(self):
+        super().finish()
+        if self.tls:
+            self.connection.close()
+
     def read_body(self):
         if 'chunked' in (self.headers.get('Transfer-Encoding') or '').lower():
             body = b''
@@ -164,6 +237,12 @@ class Handler(BaseHTTPRequestHandler):
 
     do_POST = do_PUT
 
+    def log_request(self, code='-', size='-'):
+        if self.command:
+            host, path = (self.path, '') if self.command == 'CONNECT' else self.target()
+            with log_lock, open(os.path.join(self.root, 'access.log'), 'a', encoding='utf-8') as f:
+                f.write('%s %s %s%s %s\n' % ('https' if self.tls else 'http', self.command, host, path, int(code)))
+
     def log_message(self, fmt, *args):
         pass
 
@@ -173,11 +252,15 @@ def main():
     ap.add_argument('--root', required=True)
     ap.add_argument('--port', type=int, required=True)
     ap.add_argument('--host', default='127.0.0.1')
+    ap.add_argument('--ca', default=os.path.join(os.path.dirname(os.path.abspath(__file__)), 'ca'))
     args = ap.parse_args()
     Handler.root = os.path.abspath(args.root)
+    Handler.ca = os.path.abspath(args.ca)
+    ca = certificate(Handler.ca)
     os.makedirs(Handler.root, exist_ok=True)
     server = ThreadingHTTPServer((args.host, args.port), Handler)
     print('listening on %s:%d' % server.server_address[:2], flush=True)
+    print('ca ' + ca, flush=True)
     try:
         server.serve_forever()
     except KeyboardInterrupt:

@@ -13,10 +13,13 @@ namespace Brivono.RCPlus.Tests
 {
     /// <summary>
     /// The HTTP stand-in (stubs/WebServer/webserver.py) on a free localhost port, reached as the
-    /// http_proxy, the way the program reaches its servers. Files go under Root/&lt;host&gt;/&lt;path&gt;.
+    /// http_proxy, the way the program reaches its servers. Files go under Root/&lt;host&gt;/&lt;path&gt;,
+    /// served over http and, through the proxy's tunnel, over https with its test CA, which Mono's
+    /// user trust store is made to hold.
     /// </summary>
     public sealed class StandInWebServer : IDisposable
     {
+        private static string trusted;
         private readonly Process process;
 
         public string Root { get; private set; }
@@ -26,6 +29,15 @@ namespace Brivono.RCPlus.Tests
             Root = Path.Combine(Path.GetTempPath(), "rcplus-www-" + Guid.NewGuid().ToString("N"));
             process = Start("WebServer/webserver.py", "--port 0 --root \"" + Root + "\"");
             Environment.SetEnvironmentVariable("http_proxy", "http://" + process.StandardOutput.ReadLine().Substring("listening on ".Length) + "/");
+            string ca = process.StandardOutput.ReadLine().Substring("ca ".Length);
+            if (ca != trusted)
+            {
+                using (var sync = Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + ca + "\"") { UseShellExecute = false }))
+                {
+                    sync.WaitForExit();
+                }
+                trusted = ca;
+            }
             WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
         }
 
@@ -44,6 +56,7 @@ namespace Brivono.RCPlus.Tests
             });
         }
 
+        /// <summary>The file served for url, over http or https alike; its folder is made.</summary>
         public string PathOf(string url)
         {
             var uri = new Uri(url);
