@@ -420,7 +420,7 @@ namespace Brivono.RCPlus
                     log.Error("Failed to load model file " + factoryFile, ex);
                 }
             }
-            Uri address = new Uri("http://update.example/rcplus/model/" + modelName + ".zip");
+            Uri address = new Uri("https://update.example/rcplus/model/" + modelName + ".zip");
             WebClient wc = new WebDownload(10000);
             AutoResetEvent eventReceived = new AutoResetEvent(false);
             wc.DownloadProgressChanged += (sender, eventArgs) =>

@@ -162,7 +162,7 @@ namespace Brivono.RCPlus
 
         static DeviceInformationData LoadFromWeb(string modelName)
         {
-            string rootUrl = "http://update.rcplus.example/rcplus/model/" + modelName + "/";
+            string rootUrl = "https://update.rcplus.example/rcplus/model/" + modelName + "/";
             Uri requestUrl = new Uri(rootUrl + "package.json");
 
             string data = null;

@@ -15,7 +15,7 @@ namespace Brivono.RCPlus
         /// <summary>
         /// RCP 服务器。
         /// </summary>
-        protected const string URL = "http://downloads.example/";
+        protected const string URL = "https://downloads.example/";
         /// <summary>
         /// RCP 服务器的资源包名称前缀。
         /// </summary>

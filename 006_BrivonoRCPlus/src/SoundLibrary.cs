@@ -198,7 +198,7 @@ namespace Brivono.RCPlus {
 		/// <param name="timestamp"></param>
 		/// <returns></returns>
 		public static SoundListDocument FromWeb(out Guid packageId, out string name, out string desc, out string publisher, out int revision, out DateTime timestamp) {
-            Uri uri = new Uri("http://update.vendor.example/rcplus/sound/list.json");
+            Uri uri = new Uri("https://update.vendor.example/rcplus/sound/list.json");
 			string json = null;
 			try {
 				var wc = new WebDownload(10000);

@@ -177,7 +177,7 @@ namespace Brivono.RCPlus.Tests
         {
             var id = Guid.NewGuid();
             string url = ResourceService.GetDownloadUrl(id);
-            Assert.Equal("http://downloads.example/resource/" + id.ToString("N"), url);
+            Assert.Equal("https://downloads.example/resource/" + id.ToString("N"), url);
             Sound(id, "Server 声音", server.PathOf(url));
 
             var pkg = ResourceService.Default.GetResource(id);
@@ -196,7 +196,7 @@ namespace Brivono.RCPlus.Tests
 
             Assert.Equal(3, ResourceService.Default.GetResourceFromServive(id).Resource.Revision);
             Assert.Equal(License, ResourceService.Default.GetResourceContent(id, "license"));
-            Assert.Equal("http://downloads.example/resource.cache/" + id.ToString("N") + "/preview", ResourceService.GetPreviewUrl(id));
+            Assert.Equal("https://downloads.example/resource.cache/" + id.ToString("N") + "/preview", ResourceService.GetPreviewUrl(id));
         }
 
         [Fact]

@@ -37,6 +37,12 @@ namespace Brivono.RCPlus.Tests
             this.server = server;
         }
 
+        /// <summary>Whether the stand-in served the file (host/path) through its TLS tunnel.</summary>
+        private bool ServedOverTls(string file)
+        {
+            return File.ReadAllLines(Path.Combine(server.Root, "access.log")).Contains("https GET " + file + " 200");
+        }
+
         [Fact]
         public void SoundListFromFileAndWeb()
         {
@@ -69,6 +75,7 @@ namespace Brivono.RCPlus.Tests
                 Assert.Equal("V8", loaded.Categories.Single().DicItems[itemId].Name);
                 Assert.Equal("低音", loaded.DicItems[itemId].Description);
             }
+            Assert.True(ServedOverTls("update.vendor.example/rcplus/sound/list.json"));
         }
 
         private string ServeFactoryZip(string model, int revision)
@@ -92,6 +99,7 @@ namespace Brivono.RCPlus.Tests
             File.WriteAllBytes(server.PathOf(root + "skin.zip"), SkinZip());
 
             var info = DeviceInformationData.LoadData(model);
+            Assert.True(ServedOverTls("update.rcplus.example/rcplus/model/" + model + "/package.json"));
             Assert.Equal(3, info.Package.Revision);
             Assert.Equal(0x10u, info.FactoryData.Model.Id);
             Assert.Equal(new Size(5, 2), info.GetIcon().Size);
@@ -111,6 +119,7 @@ namespace Brivono.RCPlus.Tests
             string served = ServeFactoryZip(model, 3);
             var bw = new BackgroundWorker { WorkerReportsProgress = true };
             var package = DeviceFactoryData.Load(model, bw);
+            Assert.True(ServedOverTls("update.example/rcplus/model/" + model + ".zip"));
             Assert.Equal(3, package.Revision);
             File.Delete(served);
             // Second load comes from the cache.
@@ -177,6 +186,16 @@ namespace Brivono.RCPlus.Tests
             Assert.Single(new RcxServices(new Uri("http://api.example/rcplus/")).GetVersions(FirmwareId.EssPro2, new CultureInfo("fr-FR")));
             var error = Assert.Throws<Exception>(() => FirmwareService.Default.GetVersions(FirmwareId.EssOne));
             Assert.Contains("NotFound", error.Message);
+        }
+
+        [Fact]
+        public void FirmwareImageComesOverTls()
+        {
+            File.WriteAllText(server.PathOf(FirmwareUrl + "0003/history.xml"), History(Item("1.2.0.0")));
+            File.WriteAllBytes(server.PathOf(FirmwareUrl + "0003/fw-1.2.0.0.bin"), Pcm);
+            var version = FirmwareService.Default.GetLastedVersion(FirmwareId.EssOneX);
+            Assert.Equal(Pcm, FirmwareService.Default.GetFirmware(FirmwareId.EssOneX, version));
+            Assert.True(ServedOverTls("update.example/rcplus/firmware/0003/fw-1.2.0.0.bin"));
         }
 
         /// <summary>Connects a module as DeviceManager connects a serial port.</summary>

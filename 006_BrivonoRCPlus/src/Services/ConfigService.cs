@@ -58,7 +58,7 @@ namespace Brivono.RCPlus.Services
         const string NamespaceURI = "http://schemas.belvotec.com/rcplus/2014";
 
         private static ConfigService instance = null;
-        private static readonly Uri BaseUrl = new Uri("http://update.example/rcplus/config/");
+        private static readonly Uri BaseUrl = new Uri("https://update.example/rcplus/config/");
 
         public static ConfigService Default
         {

@@ -16,7 +16,7 @@ namespace Brivono.RCPlus.Services
 
         private static FirmwareService instance = null;
 
-        private static readonly Uri BaseUrl = new Uri("http://update.example/rcplus/firmware/");
+        private static readonly Uri BaseUrl = new Uri("https://update.example/rcplus/firmware/");
 
         public static FirmwareService Default
         {
