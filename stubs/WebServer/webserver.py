@@ -70,8 +70,11 @@ def certificate(folder, host=None):
     with open(os.path.join(folder, '.lock'), 'w') as lock:
         fcntl.flock(lock, fcntl.LOCK_EX)
         if not os.path.isfile(ca):
+            # A name of its own: Mono's trust store files a CA under its name's hash, so a CA made
+            # again (another folder, a fresh clone) would share the file of the one trusted before,
+            # and cert-sync, removing that one, would remove the new one with it.
             openssl('req', '-x509', '-newkey', 'rsa:2048', '-nodes', '-days', '3650', '-sha256',
-                    '-subj', '/CN=Web stand-in test CA', '-addext', 'basicConstraints=critical,CA:TRUE',
+                    '-subj', '/CN=Web stand-in test CA ' + os.urandom(4).hex(), '-addext', 'basicConstraints=critical,CA:TRUE',
                     '-addext', 'keyUsage=critical,keyCertSign,cRLSign', '-keyout', ca_key, '-out', ca + '.tmp')
             openssl('genrsa', '-out', key, '2048')
             os.replace(ca + '.tmp', ca)
