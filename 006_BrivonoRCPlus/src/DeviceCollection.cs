@@ -1,4 +1,3 @@
-using Brivono.RCPlus.Comms;
 using Brivono.RCPlus.Devices;
 using System;
 using System.Collections.Concurrent;

@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Threading;
-using Brivono.RCPlus.Crc;
 using Brivono.RCPlus.Devices.EssVersion1;
 using Common.Logging;
 using Brivono.RCPlus.Protocals.Messaging;
