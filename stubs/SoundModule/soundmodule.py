@@ -2,8 +2,8 @@
 """Stand-in for the sound module hardware (the engine-sound controller the program configures).
 
 A simulated module on a pseudo-terminal: it answers the serial frames that the device classes
-send (005 IO/SerialPortDevice.cs, Protocal.cs, Protocals/Messaging; 007 SoundDevice*.cs and the
-message and action classes of the three protocol generations) for generation 1, 2 or 3, chosen
+send (Brivono.RCPlus: IO/SerialPortDevice.cs, Protocal.cs, Protocals/Messaging, Devices/SoundDevice*.cs
+and the message and action classes of the three protocol generations) for generation 1, 2 or 3, chosen
 by --model, and keeps what is written in memory so that reads give it back.
 
     python3 soundmodule.py --model pro|one|onex|pro2 --link /tmp/rcmodule0 [--accept-licence]
@@ -39,7 +39,7 @@ import tty
 import uuid
 
 # Models: key (last part of the model key) -> (protocol generation, product id, name shown in
-# 4A/4D). Product ids = FirmwareId values (005 DeviceSystemInfo.cs; product table in 007
+# 4A/4D). Product ids = FirmwareId values (DeviceSystemInfo.cs; product table in
 # DeviceModel.cs); --product-id overrides.
 MODELS = {
     'pro': (1, 0x0001, 'SIM-PRO'),
@@ -48,12 +48,12 @@ MODELS = {
     'pro2': (3, 0x0004, 'SIM-PRO2'),
 }
 
-# ErrorCodeEnum values (005 DeviceException.cs), u16 after id 29. BaseProtocal raises
+# ErrorCodeEnum values (DeviceException.cs), u16 after id 29. BaseProtocal raises
 # APIIsNotLicensed as DeviceLicenseException, InvalidRequest as DeviceException.
 ERR_INVALID_REQUEST = 0x0001
 ERR_API_NOT_LICENSED = 0x0002
 
-# DeviceConfigVersion.Version1 (= _v1 = Ver1, 007 DeviceEnums.cs), u32 in the firmware info (4D).
+# DeviceConfigVersion.Version1 (= _v1 = Ver1, DeviceEnums.cs), u32 in the firmware info (4D).
 CONFIG_VERSION = 1
 
 ERROR_ID = 0x29

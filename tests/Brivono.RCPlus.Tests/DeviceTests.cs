@@ -318,7 +318,7 @@ namespace Brivono.RCPlus.Tests
         }
 
         /// <summary>
-        /// A firmware update (006 DeviceFactoryData.UpdateFirmware) cancelled while the module restarts
+        /// A firmware update (DeviceFactoryData.UpdateFirmware) cancelled while the module restarts
         /// into its bootloader: it stays there, nothing written. The module's port is one
         /// SerialPort.GetPortNames lists.
         /// </summary>

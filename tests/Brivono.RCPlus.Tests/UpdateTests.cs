@@ -15,7 +15,7 @@ using static Brivono.RCPlus.Tests.TestFiles;
 namespace Brivono.RCPlus.Tests
 {
     /// <summary>
-    /// Update services and model data (006): firmware histories, the sound list, factory and
+    /// Update services and model data: firmware histories, the sound list, factory and
     /// information data of a model, product skins. The device page tests (MainFormTests) drive the
     /// version check event, the firmware download and update, and the speaker list.
     /// </summary>
