@@ -13,10 +13,10 @@ namespace Brivono.RCPlus.Themes
 
         public ResourceHelper(string typeName)
         {
-            const string name = "Brivono.RCPlus.Themes.Galrilor";
+            const string themeAssemblyName = "Brivono.RCPlus.Themes.Galrilor";
 
             // An unknown typeName makes GetType return null, and the next line then throws.
-            Type type = Assembly.Load(name).GetType(name + "." + typeName);
+            Type type = Assembly.Load(themeAssemblyName).GetType(themeAssemblyName + "." + typeName);
 
             resourceMan = new global::System.Resources.ResourceManager(type.FullName, type.Assembly);
         }
