@@ -1,7 +1,7 @@
 namespace Brivono.Editors
 {
     /// <summary>
-    /// Tipo del tema del as aplicaci髇.
+    /// Tipo del tema del as aplicación.
     /// </summary>
     public enum AppThemeType
     {
