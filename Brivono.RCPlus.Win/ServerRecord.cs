@@ -46,7 +46,6 @@ namespace Brivono.RCPlus.Win
             // Two-second timeout, three retries, no cache, so every call asks DNS again.
             resolver.TimeOut = 2;
             resolver.Retries = 3;
-            var sw = new System.Diagnostics.Stopwatch();
             Response response = resolver.Query("srv.service.example", QType.SRV, QClass.IN);
             // An error or empty answer is only logged; the method then returns an empty array and
             // does not throw.
