@@ -287,7 +287,6 @@ namespace Brivono.RCPlus.Win
             }
             else if (e.Url is ResourceNavigateUrl)
             {
-                var sysUrl = e.Url as ResourceNavigateUrl;
                 detailsPanel = this.GetLocalResourcePanel();
             }
             else if (e.Url is SystemNavigateUrl)
@@ -595,7 +594,6 @@ namespace Brivono.RCPlus.Win
             }
             else if (args.Url is ResourceNavigateUrl)
             {
-                var sysUrl = args.Url as ResourceNavigateUrl;
                 detailsPanel = this.GetLocalResourcePanel();
             }
             else if (args.Url is SystemNavigateUrl)
