@@ -39,7 +39,7 @@ namespace Brivono.RCPlus.Win
         private readonly Dictionary<string, ModuleData> dicDeviceModules;
         public Dictionary<string, ModuleData> Panels { get { return this.dicDeviceModules; } }
         private LocalResourceModule moduleResources;
-        private SoundListModule modelSounds;
+        private SoundListModule moduleSounds;
         private SettingsModule moduleSettings;
 
         private readonly Stack<NavigateUrl> stackPrev;
@@ -186,9 +186,9 @@ namespace Brivono.RCPlus.Win
 
         private ModuleBase GetSoundListPanel()
         {
-            if (this.modelSounds != null)
+            if (this.moduleSounds != null)
             {
-                return this.modelSounds;
+                return this.moduleSounds;
             }
             try
             {
@@ -207,8 +207,8 @@ namespace Brivono.RCPlus.Win
                     }
                     RCPlusSubject.MainForm.WriteAudio(e.Data.Id);
                 };
-                this.modelSounds = panel;
-                return this.modelSounds;
+                this.moduleSounds = panel;
+                return this.moduleSounds;
             }
                 catch (Exception ex)
             {
