@@ -101,7 +101,7 @@ namespace Brivono.RCPlus.Win.Forms
 
             byte identifier = 0;
 
-            WriteAudioForm.WriteAudio(this, settings, device, identifier, fileName, (byte)0x00, true);
+            WriteAudioForm.WriteAudio(this, settings, device, identifier, fileName, 0x00, true);
         }
 
         protected override void OnShown(EventArgs e)
