@@ -546,9 +546,9 @@ namespace Brivono.RCPlus.Win.Forms
         {
             if (msg.Msg == WM_DEVICECHANGE)
             {
-                IntPtr prt = msg.WParam;
+                IntPtr wParam = msg.WParam;
 
-                switch (prt.ToInt32())
+                switch (wParam.ToInt32())
                 {
                     case DBT_DEVICEARRIVAL:
                         // Insertted
