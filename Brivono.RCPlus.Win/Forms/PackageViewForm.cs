@@ -101,7 +101,7 @@ namespace Brivono.RCPlus.Win.Forms
 
             byte identifier = 0;
 
-            WriteAudioForm.WriteAudio(this, settings, device, identifier, fileName, (byte)0x00, true);
+            WriteAudioForm.WriteAudio(this, settings, device, identifier, fileName, 0x00, true);
         }
 
         protected override void OnShown(EventArgs e)
@@ -546,9 +546,9 @@ namespace Brivono.RCPlus.Win.Forms
         {
             if (msg.Msg == WM_DEVICECHANGE)
             {
-                IntPtr prt = msg.WParam;
+                IntPtr wParam = msg.WParam;
 
-                switch (prt.ToInt32())
+                switch (wParam.ToInt32())
                 {
                     case DBT_DEVICEARRIVAL:
                         // Insertted
