@@ -248,27 +248,9 @@ namespace Brivono.RCPlus
         ProduceCommandRequest = ProduceCommand,
         ProduceCommandResponse = ProduceCommand_Resp,
 
-        // Decimal-named ids of the generation 2/3 messages.
-        _48write_audio_data = WriteAudioData,
-        _50write_audio_finished = WriteAudioFinished,
-        _51write_audio_start = WriteAudioStart,
-        _60read_flash_space = ReadFlashSpace,
-        _61read_audio_info = ReadAudioInfo,
-        _70read_system_config = ReadSystemConfig,
-        _72read_audio_config = ReadAudioConfig,
+        // Decimal-named ids the generation 2 licence messages use.
         _115write_license = WriteLicense,
-        _122flash_format = FlashFormat,
-        _123produce_command_generic = ProduceCommand,
-        _176write_audio_data_response = WriteAudioData_Resp,
-        _178write_audio_finished_response = WriteAudioFinished_Resp,
-        _179write_audio_start_response = WriteAudioStart_Resp,
-        _188read_flash_space_response = ReadFlashSpace_Resp,
-        _189read_audio_info_response = ReadAudioInfo_Resp,
-        _198read_system_config_response = ReadSystemConfig_Resp,
-        _200read_audio_config_response = ReadAudioConfig_Resp,
         _243write_license_response = WriteLicense_Resp,
-        _250flash_format_response = FlashFormat_Resp,
-        _251produce_command_generic_response = ProduceCommand_Resp,
 
         #endregion
     }

@@ -8,7 +8,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
     public class FlashFormatRequestMessage : RequestMessage
     {
         public FlashFormatRequestMessage()
-            : base(MessageIds._122flash_format, MessageIds._250flash_format_response)
+            : base(MessageIds.FlashFormat, MessageIds.FlashFormat_Resp)
         {
         }
 

@@ -5,7 +5,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
     public class FlashFormatResponseMessage : ResponseMessage
     {
         public FlashFormatResponseMessage()
-            : base(MessageIds._250flash_format_response)
+            : base(MessageIds.FlashFormat_Resp)
         {
         }
 

@@ -10,7 +10,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
 		/// The body is just the 4-byte delay, written by the shared formatter.
 		/// </summary>
 		public ProduceCommandRequestMessage(uint delay)
-			: base(MessageIds._123produce_command_generic, MessageIds._251produce_command_generic_response)
+			: base(MessageIds.ProduceCommand, MessageIds.ProduceCommand_Resp)
 		{
 			Delay = delay;
 		}

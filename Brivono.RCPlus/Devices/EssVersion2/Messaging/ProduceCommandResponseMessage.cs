@@ -5,7 +5,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
 	public class ProduceCommandResponseMessage : ResponseMessage
 	{
 		public ProduceCommandResponseMessage()
-			: base(MessageIds._251produce_command_generic_response)
+			: base(MessageIds.ProduceCommand_Resp)
 		{
 		}
 

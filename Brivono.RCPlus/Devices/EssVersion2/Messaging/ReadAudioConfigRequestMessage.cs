@@ -10,7 +10,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         public byte VehicleId { get; set; }
 
         public ReadAudioConfigRequestMessage(byte vehicleId)
-            : base(MessageIds._72read_audio_config, MessageIds._200read_audio_config_response)
+            : base(MessageIds.ReadAudioConfig, MessageIds.ReadAudioConfig_Resp)
         {
             VehicleId = vehicleId;
         }

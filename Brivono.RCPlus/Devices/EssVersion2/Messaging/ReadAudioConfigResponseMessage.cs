@@ -6,7 +6,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
     public class ReadAudioConfigResponseMessage : ResponseMessage
     {
         public ReadAudioConfigResponseMessage()
-            : base(MessageIds._200read_audio_config_response)
+            : base(MessageIds.ReadAudioConfig_Resp)
         {
         }
 

@@ -9,7 +9,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         public byte VehicleId { get; set; }
 
         public ReadAudioInfoRequestMessage(byte vehicleId, AudioType audioType)
-            : base(MessageIds._61read_audio_info, MessageIds._189read_audio_info_response)
+            : base(MessageIds.ReadAudioInfo, MessageIds.ReadAudioInfo_Resp)
         {
             AudioType = audioType;
             VehicleId = vehicleId;

@@ -10,7 +10,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         private static readonly BitFormatter formatter = new BitFormatter(false);
 
         public ReadAudioInfoResponseMessage()
-            : base(MessageIds._189read_audio_info_response)
+            : base(MessageIds.ReadAudioInfo_Resp)
         {
         }
 

@@ -8,7 +8,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
     public class ReadFlashSpaceRequestMessage : RequestMessage
     {
         public ReadFlashSpaceRequestMessage()
-            : base(MessageIds._60read_flash_space, MessageIds._188read_flash_space_response)
+            : base(MessageIds.ReadFlashSpace, MessageIds.ReadFlashSpace_Resp)
         {
         }
 

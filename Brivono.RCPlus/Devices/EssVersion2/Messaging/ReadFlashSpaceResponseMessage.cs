@@ -7,7 +7,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         private const int ARRAY_LENGTH = 16;
 
         public ReadFlashSpaceResponseMessage()
-            : base(MessageIds._188read_flash_space_response)
+            : base(MessageIds.ReadFlashSpace_Resp)
         {
         }
 

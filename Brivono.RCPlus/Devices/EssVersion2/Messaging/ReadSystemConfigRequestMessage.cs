@@ -8,7 +8,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
     public class ReadSystemConfigRequestMessage : RequestMessage
     {
         public ReadSystemConfigRequestMessage()
-            : base(MessageIds._70read_system_config, MessageIds._198read_system_config_response)
+            : base(MessageIds.ReadSystemConfig, MessageIds.ReadSystemConfig_Resp)
         {
         }
 

@@ -6,7 +6,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
     public class ReadSystemConfigResponseMessage : ResponseMessage
     {
         public ReadSystemConfigResponseMessage()
-            : base(MessageIds._198read_system_config_response)
+            : base(MessageIds.ReadSystemConfig_Resp)
         {
         }
 

@@ -14,7 +14,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         public int DataLength { get; set; }
 
         public WriteAudioDataRequestMessage(ushort index, byte[] dataBuffer, int dataOffset, int dataLength)
-            : base(MessageIds._48write_audio_data, MessageIds._176write_audio_data_response)
+            : base(MessageIds.WriteAudioData, MessageIds.WriteAudioData_Resp)
         {
             Index = index;
             DataBuffer = dataBuffer;

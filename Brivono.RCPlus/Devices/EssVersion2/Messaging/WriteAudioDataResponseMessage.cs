@@ -5,7 +5,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
     public class WriteAudioDataResponseMessage : ResponseMessage
     {
         public WriteAudioDataResponseMessage()
-            : base(MessageIds._176write_audio_data_response)
+            : base(MessageIds.WriteAudioData_Resp)
         {
         }
 

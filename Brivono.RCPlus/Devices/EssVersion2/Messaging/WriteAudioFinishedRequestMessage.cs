@@ -13,7 +13,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         }
 
         public WriteAudioFinishedRequestMessage()
-            : this(MessageIds._50write_audio_finished, MessageIds._178write_audio_finished_response)
+            : this(MessageIds.WriteAudioFinished, MessageIds.WriteAudioFinished_Resp)
         {
         }
 

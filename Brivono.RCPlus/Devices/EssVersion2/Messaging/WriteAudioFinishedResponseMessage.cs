@@ -14,7 +14,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         }
 
         public WriteAudioFinishedResponseMessage()
-            : this(MessageIds._178write_audio_finished_response)
+            : this(MessageIds.WriteAudioFinished_Resp)
         {
         }
 

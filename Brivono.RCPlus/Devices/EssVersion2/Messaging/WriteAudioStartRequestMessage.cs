@@ -22,7 +22,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         public string AudioName { get; set; }
 
         public WriteAudioStartRequestMessage(byte vehicleId, AudioType audioType, Guid audioGuid, uint audioLength, string audioName)
-            : base(MessageIds._51write_audio_start, MessageIds._179write_audio_start_response)
+            : base(MessageIds.WriteAudioStart, MessageIds.WriteAudioStart_Resp)
         {
             VehicleId = vehicleId;
             AudioType = audioType;

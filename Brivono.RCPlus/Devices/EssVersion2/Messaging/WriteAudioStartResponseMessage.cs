@@ -8,7 +8,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         private static readonly BitFormatter formatter = new BitFormatter(false);
 
         public WriteAudioStartResponseMessage()
-            : base(MessageIds._179write_audio_start_response)
+            : base(MessageIds.WriteAudioStart_Resp)
         {
         }
 
