@@ -179,7 +179,6 @@ namespace Brivono.RCPlus
         SetBaudRateResponse = SetBaudRate_Resp,
         ReadFirmwareInfoResp = ReadFirmwareInfo_Resp,
         ReadFirmwareInfoResponse = ReadFirmwareInfo_Resp,
-        GetDeviceInfoReply = ReadFirmwareInfo_Resp,
         ReadHardwareInfoResp = ReadHardwareInfo_Resp,
         ReadHardwareInfoResponse = ReadHardwareInfo_Resp,
         FilesetMessageId_Request = ReadDeviceInfo,

@@ -22,7 +22,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
         }
 
         public ReadFirmwareInfoResponseMessage()
-            : base(MessageIds.GetDeviceInfoReply)
+            : base(MessageIds.ReadFirmwareInfoResponse)
         {
         }
 
