@@ -18,7 +18,5 @@ namespace Brivono.RCPlus
         Read = LargeRead,
         Write = LargeWrite,
         Bench = Normal,
-        Option0 = Normal,
-        Option2 = LargeWrite,
     }
 }

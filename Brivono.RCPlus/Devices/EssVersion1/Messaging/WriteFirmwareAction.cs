@@ -32,7 +32,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 request = new WriteFirmwareStartRequestMessage((uint)firmware.Length);
                 // The device gets 20 s to answer the start request, which is longer than the
                 // per-packet timeout. Any response of an unexpected type aborts the upload.
-                AbstractResponseMessage response = context.Request(RequestType.Option0, request, 20000);
+                AbstractResponseMessage response = context.Request(RequestType.Normal, request, 20000);
                 if ((response as WriteFirmwareStartResponseMessage) == null)
                 {
                     throw new Exception("Response Error.");
@@ -65,7 +65,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                         try
                         {
                             request = new WriteFirmwareDataRequestMessage(packetPos, buff);
-                            response = context.Request(RequestType.Option2, request, 5000);
+                            response = context.Request(RequestType.LargeWrite, request, 5000);
                             exp = null;
                             break; 
                         }
@@ -88,7 +88,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                     throw new Exception("Tranmit Failed!!");
 
                 request = new WriteFirmwareFinishedRequestMessage();
-                response = context.Request(RequestType.Option0, request, 5000);
+                response = context.Request(RequestType.Normal, request, 5000);
                 if ((response as WriteFirmwareFinishedResponseMessage) == null)
                 {
                     throw new Exception("Response Error.");
