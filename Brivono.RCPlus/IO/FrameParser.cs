@@ -29,7 +29,7 @@ namespace Brivono.RCPlus.IO
         /// </summary>
         private const byte FRAME_MIN_LENGTH = 6;
 
-        private const int FRAME_MEX_LENGTH = 600;
+        private const int FRAME_MAX_LENGTH = 600;
 
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -118,13 +118,13 @@ namespace Brivono.RCPlus.IO
                 {
                     cache.FrameLength += b;
 
-                    if (cache.FrameLength < FRAME_MIN_LENGTH || cache.FrameLength > FRAME_MEX_LENGTH)
+                    if (cache.FrameLength < FRAME_MIN_LENGTH || cache.FrameLength > FRAME_MAX_LENGTH)
                     {
                         log.ErrorFormat(
                             "Incomplete frame data, FrameLength={0}(0x{0:X4}) (MIN={1},MAX={2}). Offset={3}\r\n{4}",
                             cache.FrameLength,
                             FRAME_MIN_LENGTH,
-                            FRAME_MEX_LENGTH,
+                            FRAME_MAX_LENGTH,
                             pos - v_offset,
                             BitConverter.ToString(data, v_offset, v_length));
 
