@@ -182,14 +182,14 @@ namespace Brivono.RCPlus.Protocals.Messaging
 
                     var request = new MultiWriteRequestMessage(sessionId, (ushort)offset, requestData, offset, blockLength);
                     int length = request.WriteTo(this.sendBuffer);
-                    var responseRawData = this.Request(serialPort, this.sendBuffer, length, timeOut, retryCount);
-                    if (!(responseRawData is MultiWriteResponseMessage)) throw new Exception("Response Error: RESP=" + responseRawData.Id);
+                    var blockResponse = this.Request(serialPort, this.sendBuffer, length, timeOut, retryCount);
+                    if (!(blockResponse is MultiWriteResponseMessage)) throw new Exception("Response Error: RESP=" + blockResponse.Id);
 
                     #region [Compatible MultiWriteResponseMessage]
                     {
                         // A block reply is empty until the last block; that one wraps the complete
                         // inner response packet, which is parsed with this instance's type table.
-                        var commResp = (responseRawData as MultiWriteResponseMessage).Response;
+                        var commResp = (blockResponse as MultiWriteResponseMessage).Response;
                         response = (commResp == null || commResp.Length == 0) ? null : this.FromBuffer(commResp, commResp.Length);
                         ThrowIfError(response);
                     }
@@ -233,7 +233,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
 
             try
             {
-                byte[] array = null;
+                byte[] responsePacket = null;
                 using (MemoryStream ms = new MemoryStream())
                 {
                     // Only the first block carries the wrapped request. Later blocks ask for the
@@ -253,10 +253,10 @@ namespace Brivono.RCPlus.Protocals.Messaging
                         }
 
                         length = request.WriteTo(this.sendBuffer);
-                        var responseRawData = this.Request(serialPort, this.sendBuffer, length, timeOut, retryCount);
-                        if (!(responseRawData is MultiReadResponseMessage)) throw new Exception("Response Error: RESP=" + responseRawData.Id);
+                        var blockResponse = this.Request(serialPort, this.sendBuffer, length, timeOut, retryCount);
+                        if (!(blockResponse is MultiReadResponseMessage)) throw new Exception("Response Error: RESP=" + blockResponse.Id);
 
-                        var data = (responseRawData as MultiReadResponseMessage).Data;
+                        var data = (blockResponse as MultiReadResponseMessage).Data;
 
                         if (data != null) ms.Write(data, 0, data.Length);
                         // A missing or short block marks the end, so data that is an exact
@@ -264,11 +264,11 @@ namespace Brivono.RCPlus.Protocals.Messaging
                         if (data == null || data.Length < blockSize) break;
                     }
 
-                    array = ms.ToArray();
+                    responsePacket = ms.ToArray();
                 }
 
                 // The joined bytes form a full response packet: the id byte, then the body.
-                response = this.FromBuffer(array, array.Length);
+                response = this.FromBuffer(responsePacket, responsePacket.Length);
                 ThrowIfError(response);
             }
             catch (Exception ex)
