@@ -161,9 +161,8 @@ namespace Brivono.RCPlus.Protocals.Messaging
         {
             // Read and increment are separate steps, so concurrent transfers could get the same
             // session id.
-            var latestSessionId = this.latestSessionId;
-            this.latestSessionId = (byte)(latestSessionId + 1);
-            byte sessionId = latestSessionId;
+            byte sessionId = this.latestSessionId;
+            this.latestSessionId = (byte)(sessionId + 1);
 
             AbstractResponseMessage response = null;
             try
@@ -224,9 +223,8 @@ namespace Brivono.RCPlus.Protocals.Messaging
         /// <returns></returns>
         public AbstractResponseMessage MultiRead(IBaseDevice serialPort, ushort blockSize, byte[] requestData, int requestDataLength, int timeOut, int retryCount = 0)
         {
-            var latestSessionId = this.latestSessionId;
-            this.latestSessionId = (byte)(latestSessionId + 1);
-            byte sessionId = latestSessionId;
+            byte sessionId = this.latestSessionId;
+            this.latestSessionId = (byte)(sessionId + 1);
 
             AbstractResponseMessage response = null;
             AbstractRequestMessage request = null;
