@@ -144,8 +144,8 @@ namespace Brivono.RCPlus.IO
         {
             //Reset send buffer.
             Array.Clear(writeBuffer, 0, writeBuffer.Length);
-            writeBuffer[0] = (byte)0xF1;
-            writeBuffer[1] = (byte)0x0E;
+            writeBuffer[0] = 0xF1;
+            writeBuffer[1] = 0x0E;
 
             // The length field counts the payload plus 6 bytes. It is stored high byte first.
             writeBuffer[2] = (byte)(((DataCnt + 6) >> 8) & 0xFF);
@@ -168,7 +168,7 @@ namespace Brivono.RCPlus.IO
             {
                 Checksum = (byte)(Checksum ^ writeBuffer[t]);
             }
-            writeBuffer[DataCnt + 5] = (byte)Checksum;
+            writeBuffer[DataCnt + 5] = Checksum;
             // The five 0x0D bytes mark the end of the frame. The reader looks for this run to know
             // a complete reply is present.
             writeBuffer[DataCnt + 6] = 0x0D;

@@ -59,10 +59,10 @@ namespace Brivono.RCPlus.Protocals.Messaging
             else
             {
                 version = new Version(
-                    (int)buffer[offset++],
-                    (int)buffer[offset++],
-                    (int)buffer[offset++],
-                    (int)buffer[offset++]);
+                    buffer[offset++],
+                    buffer[offset++],
+                    buffer[offset++],
+                    buffer[offset++]);
                 // Trailing NULs are padding and are removed.
                 deviceName = Encoding.UTF8.GetString(buffer, offset, 12).TrimEnd('\0');
 
