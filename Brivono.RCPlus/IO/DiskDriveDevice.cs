@@ -157,7 +157,7 @@ namespace Brivono.RCPlus.IO
             }
 
             // The id byte is always 0 here, matching PackSendId.
-            writeBuffer[DataCnt + 4] = 0x00;//Id  暂时设置为0
+            writeBuffer[DataCnt + 4] = PackSendId;//Id  暂时设置为0
 
             //Caculate checksum.
             byte Checksum = 0;
