@@ -472,7 +472,7 @@ namespace Brivono.RCPlus
             {
                 byte[] requestRawData = { (byte)MessageIds.GetWorkingProgramReq };
                 AbstractResponseMessage response;
-                lock (this.sendBuffer) response = this.baseProtocal.MultiRead(this.serialPort, MAX_BLOCK_LENGTH, requestRawData, requestRawData.Length, 5000, 0); ;
+                lock (this.sendBuffer) response = this.baseProtocal.MultiRead(this.serialPort, MAX_BLOCK_LENGTH, requestRawData, requestRawData.Length, 5000, 0);
                 if (!(response is GetWorkingProgramResponseMessage)) throw new Exception("Response Error: RESP=" + response.Id);
                 return true;
             }

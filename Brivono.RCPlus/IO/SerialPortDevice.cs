@@ -502,7 +502,7 @@ namespace Brivono.RCPlus.IO
 
                 // Zero bytes read, or any non-timeout read error, aborts the wait immediately
                 // instead of retrying.
-                if (!(read >= 1))
+                if (read < 1)
                     throw new Exception("drive response is empty.");
 
                 while (parser.Frames.Count > 0)
