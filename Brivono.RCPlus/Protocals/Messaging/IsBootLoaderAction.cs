@@ -32,9 +32,7 @@ namespace Brivono.RCPlus.Protocals.Messaging
             var response = context.Request(RequestType.Normal, request, 5000);
             if (!(response is GetWorkingProgramResponseMessage)) throw new Exception("Response Error: RESP=" + response.Id);
 
-            var resp = response as GetWorkingProgramResponseMessage;
-
-            return resp.IsBootLoader;
+            return (response as GetWorkingProgramResponseMessage).IsBootLoader;
         }
     }
 }
