@@ -64,9 +64,9 @@ namespace Brivono.RCPlus
             {
                 foreach (DeviceEntry device in list)
                 {
-                    if (!ids.Contains((uint)device.RegionId))
+                    if (!ids.Contains(device.RegionId))
                     {
-                        ids.Add((uint)device.RegionId);
+                        ids.Add(device.RegionId);
                     }
                 }
             }
