@@ -1169,9 +1169,7 @@ namespace Brivono.RCPlus
                                 break;
                             case SoundConfigKeys.BrakeVolume:
                                 {
-                                    int? value1 = config2.BrakeVolume;
-                                    int? value2 = (byte?)kv1.Value.Value;
-                                    if (value1.GetValueOrDefault() != value2.GetValueOrDefault() || value1.HasValue != value2.HasValue)
+                                    if (config2.BrakeVolume != (byte?)kv1.Value.Value)
                                     {
                                         throw new Exception("配置项 BrakeVolume 跟预期不一致。");
                                     }
@@ -1179,9 +1177,7 @@ namespace Brivono.RCPlus
                                 break;
                             case SoundConfigKeys.TurboVolume:
                                 {
-                                    int? value1 = config2.TurboVolume;
-                                    int? value2 = (byte?)kv1.Value.Value;
-                                    if (value1.GetValueOrDefault() != value2.GetValueOrDefault() || value1.HasValue != value2.HasValue)
+                                    if (config2.TurboVolume != (byte?)kv1.Value.Value)
                                     {
                                         throw new Exception("配置项 TurboVolume 跟预期不一致。");
                                     }
@@ -1189,9 +1185,7 @@ namespace Brivono.RCPlus
                                 break;
                             case SoundConfigKeys.CustomVolume:
                                 {
-                                    int? value1 = config2.CustomVolume;
-                                    int? value2 = (byte?)kv1.Value.Value;
-                                    if (value1.GetValueOrDefault() != value2.GetValueOrDefault() || value1.HasValue != value2.HasValue)
+                                    if (config2.CustomVolume != (byte?)kv1.Value.Value)
                                     {
                                         throw new Exception("配置项 CustomVolume 跟预期不一致。");
                                     }
