@@ -882,7 +882,7 @@ namespace Brivono.RCPlus
                 byte[] buf = null;
                 if (deviceType == ProtocalVersion.Version1)
                 {
-                    buf = (new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal)).ReadAudioConfigRaw((int)vehicleId);
+                    buf = (new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal)).ReadAudioConfigRaw(vehicleId);
                 }
                 else if (deviceType == ProtocalVersion.Version2)
                 {
