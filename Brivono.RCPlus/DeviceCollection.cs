@@ -137,7 +137,7 @@ namespace Brivono.RCPlus
         /// </summary>
         public void Dispose()
         {
-            if (Device != null && Device != null)
+            if (Device != null)
             {
                 Device.Dispose();
             }
