@@ -150,7 +150,6 @@ namespace Brivono.RCPlus
             try
             {
                 Package package = Package.FromZip(strFile);
-                var factory = package.Payload;
                 return new DeviceInformationData(package);
             }
             catch (Exception ex)
@@ -192,7 +191,6 @@ namespace Brivono.RCPlus
             }
 
             Package package = new Package(new Http2PackageStore(rootUrl, 0, null, DateTime.Now), MessageFactory.Default.ParseMessage(data));
-            var payload = package.Payload;
             return new DeviceInformationData(package);
         }
     }

@@ -63,7 +63,6 @@ namespace Brivono.RCPlus {
 				foreach(var item in value) {
 					if(item == null)
 						continue;
-					var id = item.Id;
 					if(this.dicItems.ContainsKey(item.Id))
 						this.dicItems[item.Id] = item;
 					else
@@ -121,7 +120,6 @@ namespace Brivono.RCPlus {
 				foreach(var item in value) {
 					if(item == null)
 						continue;
-					var id = item.Id;
 					if(this.dicItems.ContainsKey(item.Id))
 						this.dicItems[item.Id] = item;
 					else
@@ -183,8 +181,7 @@ namespace Brivono.RCPlus {
 			publisher = msg.Header.Publisher;
 			revision = msg.Header.Revision;
 			timestamp = msg.Header.Timestamp;
-			var doc = msg.Payload as SoundListDocument;
-			return doc;
+			return msg.Payload as SoundListDocument;
 		}
 
 		/// <summary>
@@ -224,8 +221,7 @@ namespace Brivono.RCPlus {
 			publisher = msg.Header.Publisher;
 			revision = msg.Header.Revision;
 			timestamp = msg.Header.Timestamp;
-			var doc = msg.Payload as SoundListDocument;
-			return doc;
+			return msg.Payload as SoundListDocument;
 		}
 
 		private static readonly Common.Logging.ILog log = Common.Logging.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
