@@ -200,10 +200,10 @@ namespace Brivono.RCPlus
                     CheckFile(this.downloadTempFileName, this.packageLength, this.packageHash, this.packageTimestamp);
 
                     Guid packageId;
-                    string title;
+                    string type;
                     int revision;
                     DateTime timestamp;
-                    ResourcePackage.ParseZipComment(this.downloadTempFileName, out packageId, out title, out revision, out timestamp);
+                    ResourcePackage.ParseZipComment(this.downloadTempFileName, out packageId, out type, out revision, out timestamp);
                     this.owner.Packages[this.PackageId] = DownloadManager.Default.AddPackageFile(this.PackageId, this.downloadTempFileName, true);
                     if (LocalUserManager.Default.CurrentUser != null && !LocalUserManager.Default.CurrentUser.Resources.Contains(this.PackageId))
                     {

@@ -392,10 +392,10 @@ namespace Brivono.RCPlus
                         throw new NotSupportedException();
 
                     Guid id;
-                    string title;
-                    int length;
-                    DateTime ts;
-                    ResourcePackage.ParseZipComment(file, out id, out title, out length, out ts);
+                    string type;
+                    int revision;
+                    DateTime timestamp;
+                    ResourcePackage.ParseZipComment(file, out id, out type, out revision, out timestamp);
                     try
                     {
                         ResourcePackage package = AddPackageFile(id, file, true);
