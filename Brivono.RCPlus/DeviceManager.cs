@@ -73,7 +73,7 @@ namespace Brivono.RCPlus
         /// 设备到达失败事件。
         /// </summary>
         /// <param name="e">参数。</param>
-        protected virtual void OnDeviceDeviceAddFailed(DeviceAddFailedEventArgs e)
+        protected virtual void OnDeviceAddFailed(DeviceAddFailedEventArgs e)
         {
             try
             {
@@ -651,7 +651,7 @@ namespace Brivono.RCPlus
             DeviceSystemInfo info = null;
             try
             {
-                DeviceArrivalEventArgs e2 = null;
+                DeviceArrivalEventArgs arrival = null;
                 if (endPoint.Type == DeviceEndPointType.UsbDisk)
                 {
                     protocal = new Protocal(endPoint);
@@ -673,13 +673,13 @@ namespace Brivono.RCPlus
                     throw new DeviceException(ErrorCodeEnum.BadConnect, new Exception("Failed to get device info."));
                 }
                 info = new DeviceSystemInfo(systemInfo.ProductId, systemInfo.DeviceISN, systemInfo.RegionId, systemInfo.BootloaderVersion, systemInfo.HardwareVersion);
-                e2 = new DeviceArrivalEventArgs(endPoint, info.ProductId, info.DeviceISN);
-                dicConnecting[e2.EndPoint.Id] = e2;
-                this.OnDeviceArrival(e2);
+                arrival = new DeviceArrivalEventArgs(endPoint, info.ProductId, info.DeviceISN);
+                dicConnecting[arrival.EndPoint.Id] = arrival;
+                this.OnDeviceArrival(arrival);
                 device = Brivono.RCPlus.Devices.SoundDevice.Create(protocal, info);
                 DeviceItem item = new DeviceItem(endPoint, device.Information, device);
                 dicDevices.Add(item);
-                dicConnecting.TryRemove(endPoint.Id, out e2);
+                dicConnecting.TryRemove(endPoint.Id, out arrival);
                 log.Debug(string.Format("Device Added. ID={0}]; EndPoint={1}.", device.Id, device.EndPoint));
                 this.OnDeviceAdded(new DeviceAddedEventArgs(device.Information, DateTime.Now));
             }
@@ -700,24 +700,24 @@ namespace Brivono.RCPlus
                 log.Error("Failed to add device. EndPoint=" + endPoint.Id + ".", ex);
 
                 // 移除正在连接队列。
-                DeviceArrivalEventArgs dummy;
-                dicConnecting.TryRemove(endPoint.Id, out dummy);
+                DeviceArrivalEventArgs connecting;
+                dicConnecting.TryRemove(endPoint.Id, out connecting);
 
                 // 新增失败列表。
                 DeviceAddFailedEventArgs failedEntry = null;
-                if (dummy == null)
+                if (connecting == null)
                 {
                     failedEntry = new DeviceAddFailedEventArgs(endPoint, 0, Guid.Empty, ex.Message);
                 }
                 else
                 {
-                    failedEntry = new DeviceAddFailedEventArgs(endPoint, dummy.ProductId, dummy.DeviceISN, ex.Message);
+                    failedEntry = new DeviceAddFailedEventArgs(endPoint, connecting.ProductId, connecting.DeviceISN, ex.Message);
                 }
                 if (!dicFailed.ContainsKey(failedEntry.EndPoint.Id))
                 {
                     dicFailed.TryAdd(failedEntry.EndPoint.Id, failedEntry);
                     // 反馈失败事件。
-                    this.OnDeviceDeviceAddFailed(failedEntry);
+                    this.OnDeviceAddFailed(failedEntry);
                 }
 
                 // 断开通信。
