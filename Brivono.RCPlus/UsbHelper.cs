@@ -28,14 +28,14 @@ namespace Brivono.RCPlus
             // WMI must be running for the query below; a failure to start it is logged and the
             // query is still tried.
             string targetServiceName = "winmgmt";
-            ServiceController test = new ServiceController(targetServiceName);
+            ServiceController wmiService = new ServiceController(targetServiceName);
             try
             {
-                if (test.Status != ServiceControllerStatus.Running)
+                if (wmiService.Status != ServiceControllerStatus.Running)
                 {
-                    log.Warn("WMI服务未在运行中，尝试启动: " + test.Status);
-                    test.Start();
-                    log.Warn("WMI服务状态: " + test.Status);
+                    log.Warn("WMI服务未在运行中，尝试启动: " + wmiService.Status);
+                    wmiService.Start();
+                    log.Warn("WMI服务状态: " + wmiService.Status);
                 }
             }
             catch (Exception ex)
@@ -44,7 +44,7 @@ namespace Brivono.RCPlus
             }
             finally
             {
-                test.Dispose();
+                wmiService.Dispose();
             }
             string[] serialPorts = SerialPort.GetPortNames();
             List<string> usbHubPorts = new List<string>();
