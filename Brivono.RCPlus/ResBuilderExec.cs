@@ -23,7 +23,7 @@ namespace Brivono.RCPlus
             return Regex.Replace(escaped, @"(\\+)$", "$1$1");
         }
 
-        private static string ExecuteRsaCommand 
+        private static string ExecuteBuilder 
             (string audioName, string audioFileName, VehicleTypes target, string outputFileName, int timeout = 0)
         {
             string arguments =
@@ -63,22 +63,22 @@ namespace Brivono.RCPlus
                 string[] outputs = text.Result.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 string info = null;
                 bool isOk = false;
-                foreach (string output1 in outputs)
+                foreach (string line in outputs)
                 {
-                    if (output1.StartsWith("ERROR"))
+                    if (line.StartsWith("ERROR"))
                     {
                         isOk = false;
-                        throw new ResBuilderExecException(output1.Substring(5).TrimStart(':').Trim());
+                        throw new ResBuilderExecException(line.Substring(5).TrimStart(':').Trim());
                     }
-                    else if (output1.StartsWith("OK"))
+                    else if (line.StartsWith("OK"))
                     {
                         isOk = true;
-                        info = output1.Substring(2).TrimStart(':').Trim();
+                        info = line.Substring(2).TrimStart(':').Trim();
                         break;
                     }
                     else
                     {
-                        info = output1;
+                        info = line;
                     }
                 }
                 if (!isOk)
@@ -108,7 +108,7 @@ namespace Brivono.RCPlus
         }
         public static string Build(string audioName, string audioFileName, VehicleTypes target, string outputFileName)
         { 
-           return ExecuteRsaCommand(audioName,audioFileName, target, outputFileName, 5000);
+           return ExecuteBuilder(audioName,audioFileName, target, outputFileName, 5000);
            
         }
     }
