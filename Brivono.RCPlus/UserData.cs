@@ -159,7 +159,7 @@ namespace Brivono.RCPlus
             {
                 throw new FileNotFoundException("未找到指定的数据文件。", fileName);
             }
-            string dllOrExe = Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName));
+            string basePath = Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName));
             XmlDocument doc = new XmlDocument();
             XmlNamespaceManager nsm = new XmlNamespaceManager(doc.NameTable);
             nsm.AddNamespace("m", NamespaceURI);
@@ -256,7 +256,7 @@ namespace Brivono.RCPlus
         /// <param name="fileName">文件名。</param>
         public virtual void WriteXml(string fileName)
         {
-            string dllOrExe = Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName));
+            string basePath = Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName));
             XmlDocument doc = new XmlDocument();
             XmlDeclaration decXml = doc.CreateXmlDeclaration("1.0", "utf-8", null);
             doc.AppendChild(decXml);
