@@ -283,7 +283,7 @@ namespace Brivono.RCPlus {
 			var xmlDeclaration = doc.CreateXmlDeclaration("1.0", "utf-8", null);
 			doc.AppendChild(xmlDeclaration);
 
-			var elemSkin = doc.CreateElement("skin", NamespaceURI) as XmlElement;
+			var elemSkin = doc.CreateElement("skin", NamespaceURI);
 			elemSkin.SetAttribute("xmlns", NamespaceURI);
 			doc.AppendChild(elemSkin);
 
@@ -299,15 +299,15 @@ namespace Brivono.RCPlus {
 		/// <param name="elemSkin"></param>
 		public virtual void WriteXml(string basePath, XmlElement elemSkin) {
 			XmlDocument doc = elemSkin.OwnerDocument;
-			XmlElement elemBkg = doc.CreateElement("background", NamespaceURI) as XmlElement;
+			XmlElement elemBkg = doc.CreateElement("background", NamespaceURI);
 			elemBkg.SetAttribute("image", this.Background);
 			elemBkg.SetAttribute("offset", this.BackgroundOffset.ToString());
 			elemSkin.AppendChild(elemBkg);
 
-			XmlElement elemButtons = doc.CreateElement("buttons", NamespaceURI) as XmlElement;
+			XmlElement elemButtons = doc.CreateElement("buttons", NamespaceURI);
 			elemSkin.AppendChild(elemButtons);
 			foreach(var button in this.Buttons) {
-				var elemButton = doc.CreateElement("button", NamespaceURI) as XmlElement;
+				var elemButton = doc.CreateElement("button", NamespaceURI);
 				elemButton.SetAttribute("name", button.Name);
 				elemButton.SetAttribute("image", button.ImageKey);
 				elemButton.SetAttribute("imageSelected", button.CheckedImageKey);
