@@ -203,7 +203,6 @@ namespace Brivono.RCPlus {
 		public static ProductSkin FromXml(string fileName, XmlElement elemSkin, XmlNamespaceManager nsmgr) {
 			if(elemSkin == null || elemSkin.Name != "skin")
 				throw new System.Exception("手机外观文件格式不正确。");
-			var doc = elemSkin.OwnerDocument;
 
 			var skin = new ProductSkin();
 			var dir = System.IO.Path.GetDirectoryName(fileName);
