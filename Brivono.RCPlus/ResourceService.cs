@@ -133,8 +133,8 @@ namespace Brivono.RCPlus
             HttpWebResponse wr = null;
             try
             {
-                HttpWebRequest hwr1 = WebRequest.Create(new Uri(baseUrl, keyName)) as HttpWebRequest;
-                wr = hwr1.GetResponse() as HttpWebResponse;
+                HttpWebRequest request = WebRequest.Create(new Uri(baseUrl, keyName)) as HttpWebRequest;
+                wr = request.GetResponse() as HttpWebResponse;
                 IDictionary<string, string> metadata = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 // Both the "x-oss-meta-" and "x-amz-meta-" header forms are accepted, and the
                 // prefix is stripped, so "x-oss-meta-PackageHash" becomes "PackageHash".
@@ -156,14 +156,14 @@ namespace Brivono.RCPlus
                 string mime = wr.ContentType;
                 // ContentLength is -1 when the server sends no length, and that value reaches both
                 // the progress callback and Size.
-                long lgth = wr.ContentLength;
+                long contentLength = wr.ContentLength;
                 string hash = wr.Headers["ETag"];
                 if (hash != null)
                 {
                     // ETag values usually arrive quoted, so "\"abc\"" becomes abc.
                     hash = hash.Trim(new char[] { '"', '\'' });
                 }
-                DateTime dat = wr.LastModified;
+                DateTime lastModified = wr.LastModified;
                 byte[] datContent = null;
                 if (downloadContent)
                 {
@@ -189,7 +189,7 @@ namespace Brivono.RCPlus
                                         if (progressChanged != null)
                                         {
                                             progressChanged(this,
-                                                new TransferProgressEventArgs(ms.Length, lgth));
+                                                new TransferProgressEventArgs(ms.Length, contentLength));
                                         }
                                     }
                                     catch (Exception) { }
@@ -201,7 +201,7 @@ namespace Brivono.RCPlus
                     }
                 }
                 obj = new StorageObject("", keyName,
-                    mime, lgth, hash, dat);
+                    mime, contentLength, hash, lastModified);
                 foreach (var item in metadata)
                 {
                     obj.Metadata.Add(item.Key, item.Value);
