@@ -159,7 +159,7 @@ namespace Brivono.RCPlus
             node = elem.SelectSingleNode("m:version", nsmgr) as XmlElement;
             String versionString = node == null ? "" : node.InnerText;
             node = elem.SelectSingleNode("m:stage", nsmgr) as XmlElement;
-            String typeString = node == null ? "" : node.InnerText;
+            String stageString = node == null ? "" : node.InnerText;
             node = elem.SelectSingleNode("m:description", nsmgr) as XmlElement;
             String desc = node == null ? "" : node.InnerText;
             node = elem.SelectSingleNode("m:fileName", nsmgr) as XmlElement;
@@ -168,17 +168,17 @@ namespace Brivono.RCPlus
             String timestampS = node == null ? "" : node.InnerText;
 
             // 处理
-            VersionStage type;
-            if (!VersionStage.TryParse(typeString, out type))
+            VersionStage stage;
+            if (!VersionStage.TryParse(stageString, out stage))
             {
-                type = VersionStage.Release;
+                stage = VersionStage.Release;
             }
             DateTime timestamp;
             if (!DateTime.TryParse(timestampS, out timestamp))
             {
                 timestamp = new DateTime(1970, 1, 1);
             }
-            VersionHistory info = new VersionHistory(new Version(versionString), type, desc, fileName, timestamp);
+            VersionHistory info = new VersionHistory(new Version(versionString), stage, desc, fileName, timestamp);
 
             // 读取节点
             var logs = elem.SelectNodes("m:changeLogs/m:log", nsmgr);
