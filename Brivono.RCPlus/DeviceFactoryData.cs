@@ -495,10 +495,10 @@ namespace Brivono.RCPlus
             return downloaded;
         }
 
-        public static void RebootDevice(IBackgroundWorker bw, DevicePort port, DeviceModel model, Brivono.RCPlus.Protocal oldProtocal, Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions oldProtocal2, out Brivono.RCPlus.Protocal protocal, out Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions protocal2, bool toBootloader)
+        public static void RebootDevice(IBackgroundWorker bw, DevicePort port, DeviceModel model, Brivono.RCPlus.Protocal oldProtocal, Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions oldActions, out Brivono.RCPlus.Protocal protocal, out Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions actions, bool toBootloader)
         {
             protocal = oldProtocal;
-            protocal2 = oldProtocal2;
+            actions = oldActions;
             DeviceState stateTarget = toBootloader ? DeviceState.Bootloader : DeviceState.Normal;
             if (protocal.IsBootLoader() == toBootloader)
             {
@@ -506,11 +506,11 @@ namespace Brivono.RCPlus
             }
             if (toBootloader)
             {
-                protocal2.RunToBootLoader();
+                actions.RunToBootLoader();
             }
             else
             {
-                protocal2.RunToApplication();
+                actions.RunToApplication();
             }
             protocal.Dispose();
             protocal = null;
@@ -562,7 +562,7 @@ namespace Brivono.RCPlus
                 protocal = new Brivono.RCPlus.Protocal(port.EndPoint);
             }
             SoundDevice.UpdateProtocal(model.DeviceType, protocal);
-            protocal2 = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
+            actions = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
             protocal.IsSupportedMultiRW = protocal.CheckSupportedMultiRW();
             if (protocal.IsBootLoader() != toBootloader)
             {
@@ -577,19 +577,19 @@ namespace Brivono.RCPlus
                 return;
             }
             Brivono.RCPlus.Protocal protocal = null;
-            Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions protocal2 = null;
+            Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions actions = null;
             try
             {
                 System.Threading.Thread.Sleep(1000);
                 protocal = new Brivono.RCPlus.Protocal(port.EndPoint);
                 SoundDevice.UpdateProtocal(model.DeviceType, protocal);
-                protocal2 = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
+                actions = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
                 protocal.IsSupportedMultiRW = protocal.CheckSupportedMultiRW();
                 if (!overwriteEnabled)
                 {
                     try
                     {
-                        Brivono.RCPlus.Devices.EssVersion1.Messaging.FirmwareInfo info = protocal2.GetFirmwareInfo();
+                        Brivono.RCPlus.Devices.EssVersion1.Messaging.FirmwareInfo info = actions.GetFirmwareInfo();
                         if (info != null)
                         {
                             if (info.FirmwareVersion >= firmwareVersion)
@@ -603,12 +603,12 @@ namespace Brivono.RCPlus
                     }
                 }
                 bw.ReportProgress(0, "正在刷写固件");
-                RebootDevice(bw, port, model, protocal, protocal2, out protocal, out protocal2, true);
+                RebootDevice(bw, port, model, protocal, actions, out protocal, out actions, true);
                 if (bw.CancellationPending)
                 {
                     return;
                 }
-                protocal2.WriteFirmwareFileToDevice(bw, firmwareData);
+                actions.WriteFirmwareFileToDevice(bw, firmwareData);
                 protocal.Dispose();
                 protocal = null;
                 if (bw.CancellationPending)
