@@ -247,7 +247,7 @@ namespace Brivono.RCPlus
         {
             if (GetResource(packageId) == null)
             { throw new KeyNotFoundException("未找到指定的资源。"); }
-            string file = Path.Combine(ResourceCachePath, packageId.ToString("N").ToLower(), "preview");
+            string file = Path.Combine(ResourceCachePath, packageId.ToString("N").ToLower(), AudioResource.KEY_PREVIEW);
             if (File.Exists(file))
                 return file;
             return null;
@@ -270,7 +270,7 @@ namespace Brivono.RCPlus
             {
                 throw new Exception("下载的文件格式不正确。", ex);
             }
-            string metaData = Path.Combine(temp, "package.xml");
+            string metaData = Path.Combine(temp, Resource.KEY_PACKAGE);
             if (!File.Exists(metaData))
             {
                 throw new System.FormatException("PACKAGE 描述文件不存在。");

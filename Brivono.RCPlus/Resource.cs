@@ -202,7 +202,7 @@ namespace Brivono.RCPlus {
 			var timestamp = Brivono.Utils.XmlHelper.GetValueByInnerTextDateTime(elemResource, "m:timestamp", nsmgr, new DateTime(1970, 1, 1));
 			var desc = Brivono.Utils.XmlHelper.GetValueByInnerText(elemResource, "m:description", nsmgr, "");
 			Resource resource = null;
-            if (type == "ESSAUDIO1")
+            if (type == AudioResource.PackageType)
             {
                 resource = new AudioResource(id, name, author, revision, timestamp, desc);
             }

@@ -175,7 +175,7 @@ namespace Brivono.RCPlus
 
         public Image GetIconImage()
         {
-            byte[] data = this.store.GetData("icon");
+            byte[] data = this.store.GetData(Resource.KEY_ICON);
             Image image = null;
             try
             {
@@ -336,7 +336,7 @@ namespace Brivono.RCPlus
                 using (ZipFile zf = new ZipFile(memStream))
                 {
                     string packageXmlText = null;
-                    ZipEntry packageXmlEntry = zf.GetEntry("package.xml");
+                    ZipEntry packageXmlEntry = zf.GetEntry(Resource.KEY_PACKAGE);
                     if (packageXmlEntry == null)
                         throw new FormatException("Format error: not contain package.xml.");
                     using (Stream s = zf.GetInputStream(packageXmlEntry))
@@ -384,7 +384,7 @@ namespace Brivono.RCPlus
 
                 zf = new ZipFile(fileName);
                 string packageXmlText = null;
-                ZipEntry packageXmlEntry = zf.GetEntry("package.xml");
+                ZipEntry packageXmlEntry = zf.GetEntry(Resource.KEY_PACKAGE);
                 if (packageXmlEntry == null)
                     throw new FormatException("Format error: not contain package.xml.");
                 using (Stream s = zf.GetInputStream(packageXmlEntry))
@@ -484,7 +484,7 @@ namespace Brivono.RCPlus
             string comment = ResourcePackage.FormatZipComment(this.resource.Id, this.resource.Type, this.resource.Revision, this.resource.Timestamp);
             zf.SetComment(comment);
 
-            zf.PutNextEntry(new ZipEntry("package.xml"));
+            zf.PutNextEntry(new ZipEntry(Resource.KEY_PACKAGE));
             using (MemoryStream stream = new MemoryStream())
             {
                 this.ToXml(stream);

@@ -302,7 +302,7 @@ namespace Brivono.RCPlus
             string resourceType = userMetadata["ResourceType"];
             // "ESSAUDIO1" packages become AudioResource objects; every other type is kept as a
             // plain Resource that carries its type string.
-            if (resourceType == "ESSAUDIO1")
+            if (resourceType == AudioResource.PackageType)
             {
                 resource = new AudioResource(Guid.Parse(userMetadata["ResourceId"]),
                     encoding.GetString(Convert.FromBase64String(userMetadata["ResourceName"])),
