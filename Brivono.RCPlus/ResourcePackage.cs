@@ -856,8 +856,7 @@ namespace Brivono.RCPlus
                     HttpWebResponse resp = webEx.Response as HttpWebResponse;
                     if (resp != null)
                     {
-                        HttpStatusCode code = resp.StatusCode;
-                        if (code == HttpStatusCode.NotFound)
+                        if (resp.StatusCode == HttpStatusCode.NotFound)
                         {
                             throw new KeyNotFoundException(String.Format("Can't found item '{0}'.", contentName));
                         }

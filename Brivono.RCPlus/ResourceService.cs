@@ -216,8 +216,7 @@ namespace Brivono.RCPlus
                 wr = response;
                 if (response != null)
                 {
-                    HttpStatusCode ec = response.StatusCode;
-                    switch (ec)
+                    switch (response.StatusCode)
                     {
                         case HttpStatusCode.NotFound:
                             throw new KeyNotFoundException(string.Format("Can't found item '{0}'.", keyName));
@@ -264,8 +263,7 @@ namespace Brivono.RCPlus
                 HttpWebResponse response = wex.Response as HttpWebResponse;
                 if (response != null)
                 {
-                    HttpStatusCode ec = response.StatusCode;
-                    switch (ec)
+                    switch (response.StatusCode)
                     {
                         case HttpStatusCode.NotFound:
                             throw new KeyNotFoundException(string.Format("Can't found item '{0}'.", resourceId));
