@@ -98,7 +98,7 @@ namespace Brivono.RCPlus
             }
             if (data != null)
             {
-                dicCache.AddOrUpdate(modelName, data, new Func<string, DeviceInformationData, DeviceInformationData>((key, oldValue) => data));
+                dicCache.AddOrUpdate(modelName, data, (key, oldValue) => data);
             }
 
             return data;
