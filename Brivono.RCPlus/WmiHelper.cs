@@ -110,19 +110,19 @@ namespace Brivono.RCPlus
             try
             {
                 List<string> lstPorts = new List<string>();
-                ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("select * from Win32_USBHub Where DeviceID Like '%VID_0409&PID_0050%'");
-                foreach (ManagementObject mo in searcher1.Get())
+                ManagementObjectSearcher hubSearcher = new ManagementObjectSearcher("select * from Win32_USBHub Where DeviceID Like '%VID_0409&PID_0050%'");
+                foreach (ManagementObject hub in hubSearcher.Get())
                 {
-                    string s1 = mo["DeviceID"].ToString();
-                    foreach (ManagementObject mo1 in mo.GetRelated("Win32_USBController"))
+                    string hubId = hub["DeviceID"].ToString();
+                    foreach (ManagementObject controller in hub.GetRelated("Win32_USBController"))
                     {
-                        String s2 = mo1["DeviceID"].ToString();
-                        ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(@"ASSOCIATORS OF {Win32_USBController.DeviceID='" + mo1["PNPDeviceID"].ToString() + "'}");
-                        foreach (ManagementObject mo2 in searcher2.Get())
+                        String controllerId = controller["DeviceID"].ToString();
+                        ManagementObjectSearcher deviceSearcher = new ManagementObjectSearcher(@"ASSOCIATORS OF {Win32_USBController.DeviceID='" + controller["PNPDeviceID"].ToString() + "'}");
+                        foreach (ManagementObject device in deviceSearcher.Get())
                         {
-                            if (mo2.ToString().Contains("DeviceID"))
+                            if (device.ToString().Contains("DeviceID"))
                             {
-                                lstPorts.Add(mo2["DeviceID"].ToString());
+                                lstPorts.Add(device["DeviceID"].ToString());
                             }
                         }
                     }
