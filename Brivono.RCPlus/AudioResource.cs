@@ -98,20 +98,20 @@ namespace Brivono.RCPlus
                 // Tracks are stored as enum names joined by '|'. A missing or empty value means no
                 // tracks.
                 if (!Metadata.ContainsKey("tracks")) return new SoundComponentType[0];
-                String d = Metadata["tracks"];
-                if (String.IsNullOrEmpty(d)) return new SoundComponentType[0];
+                String text = Metadata["tracks"];
+                if (String.IsNullOrEmpty(text)) return new SoundComponentType[0];
                 List<SoundComponentType> types = new List<SoundComponentType>();
-                foreach (String ts in d.Split('|'))
+                foreach (String name in text.Split('|'))
                 {
                     // Empty segments, as from "||" or a trailing '|', are skipped.
-                    if (String.IsNullOrEmpty(ts)) continue;
+                    if (String.IsNullOrEmpty(name)) continue;
                     try
                     {
                         // Names that fail to parse are dropped silently. A repeated name is kept
                         // once, in first-seen order.
-                        SoundComponentType t = (SoundComponentType)EnumHelper.Parse(typeof(SoundComponentType), ts);
-                        if (types.Contains(t)) continue;
-                        types.Add(t);
+                        SoundComponentType type = (SoundComponentType)EnumHelper.Parse(typeof(SoundComponentType), name);
+                        if (types.Contains(type)) continue;
+                        types.Add(type);
                     }
                     catch (Exception)
                     {
