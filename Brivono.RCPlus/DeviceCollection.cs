@@ -33,28 +33,28 @@ namespace Brivono.RCPlus
         public DeviceEntry[] GetDeviceInforamtions()
         {
             ICollection<DeviceItem> values = dicDevices.Values;
-            DeviceEntry[] ary = new DeviceEntry[values.Count];
+            DeviceEntry[] entries = new DeviceEntry[values.Count];
             int i = 0;
             foreach (var item in values)
             {
-                ary[i++] = item.Information;
+                entries[i++] = item.Information;
             }
-            return ary;
+            return entries;
         }
 
         public bool TryRemove(Guid deviceISN, out DeviceItem value)
         {
             value = null;
-            DeviceItem v;
+            DeviceItem item;
             // Removes from the ISN map first, then finds the endpoint entry through the removed
             // item's EndPoint.
-            var ok = dicISN.TryRemove(deviceISN, out v);
+            var ok = dicISN.TryRemove(deviceISN, out item);
             if (!ok) return false;
-            if (v == null)
+            if (item == null)
             {
                 return false;
             }
-            return dicDevices.TryRemove(v.EndPoint, out value);
+            return dicDevices.TryRemove(item.EndPoint, out value);
         }
 
         public void Add(DeviceItem item)
