@@ -484,15 +484,15 @@ namespace Brivono.RCPlus
         private void CheckSerialDeviceInternal(params SerialPortEndPoint[] currentPorts)
         {
             Dictionary<string, DevicePort> dicCurrent = new Dictionary<string, DevicePort>();
-            foreach (SerialPortEndPoint key in currentPorts)
+            foreach (SerialPortEndPoint endPoint in currentPorts)
             {
-                if (dicCurrent.ContainsKey(key.PortName))
+                if (dicCurrent.ContainsKey(endPoint.PortName))
                 {
-                    dicCurrent[key.PortName].EndPoint = key;
+                    dicCurrent[endPoint.PortName].EndPoint = endPoint;
                 }
                 else
                 {
-                    dicCurrent.Add(key.PortName, new DevicePort(key));
+                    dicCurrent.Add(endPoint.PortName, new DevicePort(endPoint));
                 }
             }
             this.RefreshDeviceListInternal(dicCurrent, DeviceEndPointType.SerialPort);
