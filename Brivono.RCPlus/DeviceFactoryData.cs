@@ -957,9 +957,9 @@ namespace Brivono.RCPlus
             {
                 return;
             }
-            foreach (ResourceInstallItem vehicle in packages)
+            foreach (ResourceInstallItem item in packages)
             {
-                ResourcePackage pkg = vehicle.Resource;
+                ResourcePackage pkg = item.Resource;
                 try
                 {
                     AudioResource res = null;
@@ -1005,7 +1005,7 @@ namespace Brivono.RCPlus
                             soundConfig = new SoundConfigFile();
                             soundConfig.FromBytes(configData, 0, configData.Length);
                         }
-                        device.WriteAudio(context, vehicle.VehicleId, 0, licenseData, sound, soundConfig);
+                        device.WriteAudio(context, item.VehicleId, 0, licenseData, sound, soundConfig);
                     }
                     catch (Exception ex)
                     {
