@@ -182,10 +182,10 @@ namespace Brivono.RCPlus
 
             // 读取节点
             var logs = elem.SelectNodes("m:changeLogs/m:log", nsmgr);
-            foreach (XmlElement log in logs)
+            foreach (XmlElement logElement in logs)
             {
-                String logType = log.GetAttribute("type");
-                String logContent = log.InnerText;
+                String logType = logElement.GetAttribute("type");
+                String logContent = logElement.InnerText;
                 ChangeType changeType;
                 if (!ChangeType.TryParse(logType, out changeType))
                 {
