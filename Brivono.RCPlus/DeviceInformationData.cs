@@ -98,7 +98,7 @@ namespace Brivono.RCPlus
             }
             if (data != null)
             {
-                dicCache.AddOrUpdate(modelName, data, new Func<string, DeviceInformationData, DeviceInformationData>((key, oldValue) => data));
+                dicCache.AddOrUpdate(modelName, data, (key, oldValue) => data);
             }
 
             return data;
@@ -150,7 +150,6 @@ namespace Brivono.RCPlus
             try
             {
                 Package package = Package.FromZip(strFile);
-                var factory = package.Payload;
                 return new DeviceInformationData(package);
             }
             catch (Exception ex)
@@ -192,7 +191,6 @@ namespace Brivono.RCPlus
             }
 
             Package package = new Package(new Http2PackageStore(rootUrl, 0, null, DateTime.Now), MessageFactory.Default.ParseMessage(data));
-            var payload = package.Payload;
             return new DeviceInformationData(package);
         }
     }
