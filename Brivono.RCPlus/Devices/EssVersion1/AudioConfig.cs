@@ -253,25 +253,25 @@ namespace Brivono.RCPlus.Devices.EssVersion1
             {
                 return (UInt16)10000;
             }
-            double ation = 0;
+            double scale = 0;
 
 
             if (factor < 100)
             {
-                ation = Math.Max(factor - 20, 0);
-                ation /= 100;
-                ation = Math.Log10(ation);
-                ation = -ation;
-                ation = 1 / ation;
-                ation /= 10;
+                scale = Math.Max(factor - 20, 0);
+                scale /= 100;
+                scale = Math.Log10(scale);
+                scale = -scale;
+                scale = 1 / scale;
+                scale /= 10;
             }
             else
             {
-                ation = (factor - 100) / 100F;
-                ation = Math.Pow(10, ation);
+                scale = (factor - 100) / 100F;
+                scale = Math.Pow(10, scale);
             }
-            ation *= 10000;
-            return (UInt16)Math.Min(ation, UInt16.MaxValue);
+            scale *= 10000;
+            return (UInt16)Math.Min(scale, UInt16.MaxValue);
 
 
         }
