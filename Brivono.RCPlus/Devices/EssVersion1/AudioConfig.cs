@@ -251,7 +251,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
         {
             if (factor == 100)
             {
-                return (UInt16)10000;
+                return 10000;
             }
             double scale = 0;
 
@@ -404,9 +404,9 @@ namespace Brivono.RCPlus.Devices.EssVersion1
             TorqueDelay = buffer[offset++] == 1 ? new byte?(buffer[offset++]) : null;
 
             // A stored 0xFF, as found in erased flash, is replaced by the neutral factor 100.
-            if ((int?)TorqueDelay == 0xFF)
+            if (TorqueDelay == 0xFF)
             {
-                TorqueDelay = (byte)100;
+                TorqueDelay = 100;
             }
             #endregion
 

@@ -401,7 +401,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
 
             offset = tempOffset + 88;
             buffer[offset] = (byte)config.BatteryType; offset += 1;
-            buffer[offset] = (byte)config.BatteryCellCount; offset += 1;
+            buffer[offset] = config.BatteryCellCount; offset += 1;
             buffer[offset] = (byte)(config.BatteryLowVoltageAlarmEnabled ? 1 : 0); offset += 2;
 
             offset = tempOffset + 92;

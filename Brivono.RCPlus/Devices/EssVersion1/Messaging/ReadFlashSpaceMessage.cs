@@ -40,7 +40,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             // 01 02 03 04 give 0x01020304.
             for (int i = 0; i < ARRAY_LENGTH; ++i)
             {
-                array[i] = ((uint)buffer[offset + 4 * i] << 24) | ((uint)buffer[offset + 4 * i + 1] << 16) | (uint)((uint)buffer[offset + 4 * i + 2] << 8) | buffer[offset + 4 * i + 3];
+                array[i] = ((uint)buffer[offset + 4 * i] << 24) | ((uint)buffer[offset + 4 * i + 1] << 16) | ((uint)buffer[offset + 4 * i + 2] << 8) | buffer[offset + 4 * i + 3];
             }
 
             // Only the first twelve words are mapped; the last four are read but not stored.

@@ -64,7 +64,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             // short name; it does nothing when the name fills all 40 bytes.
             for (int i = audioName.Length; i < NAME_MAXLENGTH; ++i)
             {
-                buffer[offset + i] = (byte)0;
+                buffer[offset + i] = 0;
             }
 
             offset += NAME_MAXLENGTH;
