@@ -359,7 +359,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
             if (buffer[offset] == 0xFF)
                 config.SelectedSoundBoxName = "";
             else
-                config.SelectedSoundBoxName = Encoding.UTF8.GetString(buffer, offset, 30).TrimEnd('\0'); ;
+                config.SelectedSoundBoxName = Encoding.UTF8.GetString(buffer, offset, 30).TrimEnd('\0');
             offset += 30;
 
             offset = tempOffset + 450;

@@ -47,7 +47,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 throw new ArgumentException();
             }
 
-            buffer[offset++] = (this.AudioIndex);
+            buffer[offset++] = this.AudioIndex;
             Array.Copy(this.Config, 0, buffer, offset, 512);
 
             offset += 512;
