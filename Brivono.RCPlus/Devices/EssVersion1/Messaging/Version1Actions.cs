@@ -44,16 +44,16 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
         {
             SoundComponentItem audio = null;
 
-            ReadAudioInfoRequestMessage receq = null;
+            ReadAudioInfoRequestMessage request = null;
             AbstractResponseMessage resp = null;
 
             try
             {
                 // Reads slot 1 of the given audio type; the second argument is the audio number,
                 // which is 1-based on the device.
-                receq = new ReadAudioInfoRequestMessage(audioType, 1);
+                request = new ReadAudioInfoRequestMessage(audioType, 1);
 
-                resp = context.Request(RequestType.Read, receq, 5000);
+                resp = context.Request(RequestType.Read, request, 5000);
                 // Any other response type, including a device error reply, aborts the read;
                 // resp.Id is put in the message to identify what came back.
                 if (!(resp is ReadAudioInfoResponseMessage))
@@ -68,7 +68,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             }
             finally
             {
-                receq = null;
+                request = null;
                 resp = null;
 
                 // Every Internal method nulls its locals and forces a collection when it finishes,
@@ -160,13 +160,13 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 // sent as slot 3.
                 reqMsg = new ReadAudioConfigRequestMessage((byte)((int)arguments[0] + 1));
 
-                AbstractResponseMessage e = context.Request(RequestType.Read, reqMsg, 5000);
-                if (!(e is ReadAudioConfigResponseMessage))
+                AbstractResponseMessage resp = context.Request(RequestType.Read, reqMsg, 5000);
+                if (!(resp is ReadAudioConfigResponseMessage))
                 {
                     throw new Exception("Response Error.");
                 }
 
-                config = (e as ReadAudioConfigResponseMessage).Config;
+                config = (resp as ReadAudioConfigResponseMessage).Config;
             }
             finally
             {
