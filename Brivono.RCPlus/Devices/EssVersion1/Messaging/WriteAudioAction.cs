@@ -77,9 +77,9 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
         {
             // IsUART selects the slower link profile: one block per packet and shorter per-packet
             // timeouts.
-            var isRFDevice = context.IsUART;
+            var isUart = context.IsUART;
             var buffer = new byte[2048];
-            var shortBuf = new byte[2048];
+            var packet = new byte[2048];
             // 1. Initiate session
             context.ReportProgress(5, "Create session...");
             try
@@ -105,12 +105,12 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             // 2. Send write-start message
             try
             {
-                var track_sizes = new Dictionary<Guid, UInt32>();
-                track_sizes.Add(track.Id, (UInt32)track.Data.Length);
+                var trackSizes = new Dictionary<Guid, UInt32>();
+                trackSizes.Add(track.Id, (UInt32)track.Data.Length);
                 RequestMessage reqMsg = null;
                 // The array form fixes the order in which track sizes go into the start message.
                 // With one track it holds a single entry, such as {Id, 70000}.
-                var sizes = track_sizes.ToArray();      // force order
+                var sizes = trackSizes.ToArray();      // force order
                 switch (audioType)
                 {
                     case AudioType.Standard:
@@ -181,10 +181,10 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             // Each packet is a one-byte message id followed by blockPerPacket entries of a 2-byte
             // block number and 512 data bytes. That is 1 + 3*514 = 1543 bytes on a wired link and
             // 515 bytes on UART, which fits the 2048-byte buffer.
-            int blockPerPacket = isRFDevice ? 1 : 3;
-            int dataSendTimeout = isRFDevice ? 300 : 20000;
+            int blockPerPacket = isUart ? 1 : 3;
+            int dataSendTimeout = isUart ? 300 : 20000;
 
-            bool visualBandwidth = context.BandwidthVisible;
+            bool bandwidthVisible = context.BandwidthVisible;
             Stopwatch packetTimer = new Stopwatch();
             long bytesSend = 0;
 
@@ -203,7 +203,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
 
                 int offset = 0;
 
-                shortBuf[offset] = (byte)dataSendId;
+                packet[offset] = (byte)dataSendId;
                 offset += 1;
 
                 for (int blockInPack = 0; blockInPack < blockPerPacket; blockInPack++)
@@ -214,13 +214,13 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                         // always have a fixed length. Only the first min(512, remaining) bytes of
                         // a slot are copied; the rest of the 512 keeps whatever the buffer held
                         // from the previous packet.
-                        offset += formatter.FormatInt16(shortBuf, offset, -1);
+                        offset += formatter.FormatInt16(packet, offset, -1);
                         offset += 512;
                     }
                     else
                     {
-                        offset += formatter.FormatInt16(shortBuf, offset, (short)block);
-                        Array.Copy(track.Data, block * 512, shortBuf, offset, Math.Min(512, track.Data.Length - block * 512));
+                        offset += formatter.FormatInt16(packet, offset, (short)block);
+                        Array.Copy(track.Data, block * 512, packet, offset, Math.Min(512, track.Data.Length - block * 512));
                         offset += 512;
                     }
 
@@ -238,7 +238,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                         int timeout = 0;
                         // block has already been advanced past this packet here, so on UART only
                         // the first packet gets the 1 s timeout and later ones get 300 ms.
-                        if (isRFDevice && block <= 1)
+                        if (isUart && block <= 1)
                         {
                             timeout = 1000;
                         }
@@ -247,7 +247,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                             timeout = dataSendTimeout;
                         }
 
-                        context.RequestLargeWrite(shortBuf, dataLen, timeout);
+                        context.RequestLargeWrite(packet, dataLen, timeout);
                         lastError = null;
                     }
                     catch (Exception e)
@@ -276,7 +276,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 if (elapsed.TotalMilliseconds > 200)
                 {
                     string message = null;
-                    if (visualBandwidth)
+                    if (bandwidthVisible)
                     {
                         // The rate counts only bytes sent since the last report, because bytesSend
                         // and the timer are reset together.
