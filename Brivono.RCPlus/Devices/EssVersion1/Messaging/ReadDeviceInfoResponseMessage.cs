@@ -37,17 +37,17 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             uint regionId = formatter.GetUInt32(buffer, offset);
             offset += 4;
 
-            byte[] bytes = new byte[16];
-            System.Array.Copy(buffer, offset, bytes, 0, bytes.Length);
+            byte[] isnBytes = new byte[16];
+            System.Array.Copy(buffer, offset, isnBytes, 0, isnBytes.Length);
             offset += 16;
-            var isn = new Guid(bytes);
+            var isn = new Guid(isnBytes);
             
             // Each text field has a fixed width on the wire and is padded with zero bytes, which
             // are trimmed off here.
             var manufacturer = Encoding.UTF8.GetString(buffer, offset, MANUFACTURER_MAX_LENGTH).TrimEnd((char)0);
             offset += MANUFACTURER_MAX_LENGTH;
             
-            var modelName = Encoding.UTF8.GetString(buffer, offset, MODEL_MAX_LENGTH).TrimEnd((char)0);
+            var modelFriendlyName = Encoding.UTF8.GetString(buffer, offset, MODEL_MAX_LENGTH).TrimEnd((char)0);
             offset += MODEL_MAX_LENGTH;
             
             var sn = Encoding.UTF8.GetString(buffer, offset, SN_MAX_LENGTH).TrimEnd((char)0);
@@ -60,7 +60,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             DateTime? timestamp = ticks != 0 ? (DateTime?)DateTime.FromBinary(ticks) : null;
 
             uint? modelId = null;
-            string modelName2 = null;
+            string modelName = null;
             VehicleTypes? vehicleType = null;
             string defaultLanguage = null;
             
@@ -75,7 +75,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 modelId = formatter.GetUInt32(buffer, offset);
                 offset += 4;
                 
-                modelName2 = Encoding.UTF8.GetString(buffer, offset, MODEL_MAX_LENGTH).TrimEnd((char)0);
+                modelName = Encoding.UTF8.GetString(buffer, offset, MODEL_MAX_LENGTH).TrimEnd((char)0);
                 offset += MODEL_MAX_LENGTH;
                 
                 vehicleType = (VehicleTypes)formatter.GetUInt16(buffer, offset);
@@ -86,9 +86,9 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             }
             
             // Create a new DeviceInfo object.
-            var device = new DeviceInfo(isn, manufacturer, modelName, regionId, sn, timestamp);
+            var device = new DeviceInfo(isn, manufacturer, modelFriendlyName, regionId, sn, timestamp);
             device.ModelId = modelId;
-            device.ModelName = modelName2;
+            device.ModelName = modelName;
             device.VehicleType = vehicleType;
             // An unknown or missing language name makes GetCultureInfo throw; the error is logged
             // and the language left null so the rest of the info still loads.

@@ -51,8 +51,8 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
             Array.Clear(buffer, offset, MODEL_MAX_LENGTH);
             // ModelFriendlyName fills the first model field and ModelName the second; the read
             // side gives the first one to the constructor's model name.
-            var modelName = Encoding.UTF8.GetBytes(device.ModelFriendlyName ?? "");
-            Array.Copy(modelName, 0, buffer, offset, Math.Min(modelName.Length, MODEL_MAX_LENGTH));
+            var modelFriendlyName = Encoding.UTF8.GetBytes(device.ModelFriendlyName ?? "");
+            Array.Copy(modelFriendlyName, 0, buffer, offset, Math.Min(modelFriendlyName.Length, MODEL_MAX_LENGTH));
             offset += MODEL_MAX_LENGTH;
 
             Array.Clear(buffer, offset, SN_MAX_LENGTH);
@@ -70,15 +70,15 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                 offset += formatter.FormatUInt32(buffer, offset, device.ModelId.Value);
 
                 Array.Clear(buffer, offset, MODEL_MAX_LENGTH);
-                var modelName2 = Encoding.UTF8.GetBytes(device.ModelName ?? "");
-                Array.Copy(modelName2, 0, buffer, offset, Math.Min(modelName2.Length, MODEL_MAX_LENGTH));
+                var modelName = Encoding.UTF8.GetBytes(device.ModelName ?? "");
+                Array.Copy(modelName, 0, buffer, offset, Math.Min(modelName.Length, MODEL_MAX_LENGTH));
                 offset += MODEL_MAX_LENGTH;
 
                 offset += formatter.FormatUInt16(buffer, offset, (ushort)device.VehicleType.Value);
 
                 Array.Clear(buffer, offset, LANGUAGE_MAX_LENGTH);
-                var defaultLangauge = Encoding.UTF8.GetBytes(device.DefaultLanguage ?? "");
-                Array.Copy(defaultLangauge, 0, buffer, offset, Math.Min(defaultLangauge.Length, LANGUAGE_MAX_LENGTH));
+                var defaultLanguage = Encoding.UTF8.GetBytes(device.DefaultLanguage ?? "");
+                Array.Copy(defaultLanguage, 0, buffer, offset, Math.Min(defaultLanguage.Length, LANGUAGE_MAX_LENGTH));
                 offset += LANGUAGE_MAX_LENGTH;
             }
 
