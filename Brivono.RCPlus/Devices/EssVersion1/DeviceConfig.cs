@@ -231,15 +231,15 @@ namespace Brivono.RCPlus.Devices.EssVersion1
         /// </summary>
         public byte[] ToBytes(DeviceConfigVersion version)
         {
-            byte[] array = this.RawData;
+            byte[] buffer = this.RawData;
             int offset = 0;
-            formatter.FormatUInt32(array, offset, (uint)version);
+            formatter.FormatUInt32(buffer, offset, (uint)version);
             if (!dicWriteHandlers.ContainsKey(version))
                 throw new NotSupportedException("不支持的配置版本：" + version);
 
-            dicWriteHandlers[version].Invoke(this, array, ref offset);
+            dicWriteHandlers[version].Invoke(this, buffer, ref offset);
 
-            return array;
+            return buffer;
         }
 
         /// <summary>

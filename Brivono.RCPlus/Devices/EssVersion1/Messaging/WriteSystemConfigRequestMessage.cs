@@ -31,14 +31,14 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
         protected override int WriteBody(byte[] buffer, int offset)
         {
             // A null Config sends 512 zero bytes.
-            byte[] bytes = Config == null ?
+            byte[] configBytes = Config == null ?
                 new byte[512] : Config.ToBytes(Version);
 
-            // Copies bytes.Length bytes but always advances by 512, so the caller's buffer needs
+            // Copies configBytes.Length bytes but always advances by 512, so the caller's buffer needs
             // 512 bytes free from offset.
-            for (int i = 0; i < bytes.Length; i++)
+            for (int i = 0; i < configBytes.Length; i++)
             {
-                buffer[offset + i] = bytes[i];
+                buffer[offset + i] = configBytes[i];
             }
 
             return offset + 512;
