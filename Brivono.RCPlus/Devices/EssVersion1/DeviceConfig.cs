@@ -231,15 +231,15 @@ namespace Brivono.RCPlus.Devices.EssVersion1
         /// </summary>
         public byte[] ToBytes(DeviceConfigVersion version)
         {
-            byte[] array = this.RawData;
+            byte[] buffer = this.RawData;
             int offset = 0;
-            formatter.FormatUInt32(array, offset, (uint)version);
+            formatter.FormatUInt32(buffer, offset, (uint)version);
             if (!dicWriteHandlers.ContainsKey(version))
                 throw new NotSupportedException("不支持的配置版本：" + version);
 
-            dicWriteHandlers[version].Invoke(this, array, ref offset);
+            dicWriteHandlers[version].Invoke(this, buffer, ref offset);
 
-            return array;
+            return buffer;
         }
 
         /// <summary>
@@ -359,7 +359,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
             if (buffer[offset] == 0xFF)
                 config.SelectedSoundBoxName = "";
             else
-                config.SelectedSoundBoxName = Encoding.UTF8.GetString(buffer, offset, 30).TrimEnd('\0'); ;
+                config.SelectedSoundBoxName = Encoding.UTF8.GetString(buffer, offset, 30).TrimEnd('\0');
             offset += 30;
 
             offset = tempOffset + 450;
@@ -401,7 +401,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1
 
             offset = tempOffset + 88;
             buffer[offset] = (byte)config.BatteryType; offset += 1;
-            buffer[offset] = (byte)config.BatteryCellCount; offset += 1;
+            buffer[offset] = config.BatteryCellCount; offset += 1;
             buffer[offset] = (byte)(config.BatteryLowVoltageAlarmEnabled ? 1 : 0); offset += 2;
 
             offset = tempOffset + 92;
