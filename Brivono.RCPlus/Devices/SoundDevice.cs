@@ -37,7 +37,7 @@ namespace Brivono.RCPlus.Devices
         /// Second channel over the same Protocal. Firmware, config, bootloader, storage and
         /// device-info calls in this class go through it.
         /// </summary>
-        internal readonly Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions protocal2;
+        internal readonly Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions version1Actions;
 
         // 设备配置。
         protected readonly IDeviceConfig config;
@@ -277,8 +277,8 @@ namespace Brivono.RCPlus.Devices
 
             this.deviceType = deviceType;
             this.protocal = protocal;
-            // Must be created before RefreshFirmwareInfo, which reads through protocal2.
-            this.protocal2 = new Version1Actions(protocal);
+            // Must be created before RefreshFirmwareInfo, which reads through version1Actions.
+            this.version1Actions = new Version1Actions(protocal);
 
             string friendlyName = "";
 
@@ -418,7 +418,7 @@ namespace Brivono.RCPlus.Devices
                 else
                 {
                     // 1.1 获取设备固件参数。
-                    firmwareInfo = protocal2.GetFirmwareInfo();
+                    firmwareInfo = version1Actions.GetFirmwareInfo();
                     log.DebugFormat("SoundEngineDevice: 固件版本 {0}...", firmwareInfo.FirmwareVersion);
                 }
             }
@@ -459,7 +459,7 @@ namespace Brivono.RCPlus.Devices
         /// </summary>
         private void RunToBootLoader()
         {
-            protocal2.RunToBootLoader();
+            version1Actions.RunToBootLoader();
             // Waits 10 seconds for the device to switch modes and re-enumerate, which blocks the
             // calling thread.
             System.Threading.Thread.Sleep(10 * 1000);
@@ -470,7 +470,7 @@ namespace Brivono.RCPlus.Devices
         /// </summary>
         private void RunToApplication()
         {
-            protocal2.RunToApplication();
+            version1Actions.RunToApplication();
             System.Threading.Thread.Sleep(10 * 1000);
         }
 
@@ -523,37 +523,37 @@ namespace Brivono.RCPlus.Devices
 
         public ushort GetThrottlePosition(byte channelId)
         {
-            return protocal2.GetThrottlePosition(channelId);
+            return version1Actions.GetThrottlePosition(channelId);
         }
         public void SetStorageWriteProtected(bool writeProtected)
         {
-            protocal2.SetStorageWriteProtected(writeProtected);
+            version1Actions.SetStorageWriteProtected(writeProtected);
         }
 
         public bool GetStorageWriteProtected()
         {
-            return protocal2.GetStorageWriteProtected();
+            return version1Actions.GetStorageWriteProtected();
         }
 
         public HardwareInfo GetHardwareInfo()
         {
-            return protocal2.GetHardwareInfo();
+            return version1Actions.GetHardwareInfo();
         }
 
         public void WriteDeviceInfo(DeviceInfo information)
         {
-            protocal2.WriteDeviceInfo(information);
+            version1Actions.WriteDeviceInfo(information);
         }
 
         public static DeviceInfo ReadDeviceInfo(Protocal protocal)
         {
             if (protocal.BaseDevice is DiskDriveDevice)
             {
-                DiskDrive dd = (protocal.BaseDevice as DiskDriveDevice).Drive;
+                DiskDrive drive = (protocal.BaseDevice as DiskDriveDevice).Drive;
 
                 // Without a mounted logical disk there is no path to device.xml, so no info is
                 // returned.
-                if (dd.LogicalDisk == null || dd.LogicalDisk.Length < 1)
+                if (drive.LogicalDisk == null || drive.LogicalDisk.Length < 1)
                 {
                     return null;
                 }
@@ -563,7 +563,7 @@ namespace Brivono.RCPlus.Devices
                 {
                     // Reads device.xml from the root of the first logical disk of the drive. A
                     // missing or invalid file gives null.
-                    deviceInfo = DeviceInfo.FromXml(System.IO.Path.Combine(dd.LogicalDisk[0] + @"\", "device.xml"));
+                    deviceInfo = DeviceInfo.FromXml(System.IO.Path.Combine(drive.LogicalDisk[0] + @"\", "device.xml"));
                 }
                 catch (Exception)
                 {

@@ -9,7 +9,7 @@ using Brivono.RCPlus.Devices.EssVersion1.Messaging;
 namespace Brivono.RCPlus.Devices
 {
     /// <summary>
-    /// Sound device for protocol generation 1. Most calls go through protocal2 methods rather than
+    /// Sound device for protocol generation 1. Most calls go through version1Actions rather than
     /// action classes, and only vehicle 0 can be saved.
     /// </summary>
     public class SoundDeviceV1 : SoundDevice
@@ -67,16 +67,16 @@ namespace Brivono.RCPlus.Devices
 
         /// <summary>
         /// configVersion is only used when writing a default. If the device has no config, a new
-        /// DeviceConfig is written through protocal2 and returned.
+        /// DeviceConfig is written through version1Actions and returned.
         /// </summary>
         protected override IDeviceConfig ReadDeviceConfig(DeviceConfigVersion configVersion)
         {
-            var conf = protocal2.ReadConfig<DeviceConfig>();
+            var conf = version1Actions.ReadConfig<DeviceConfig>();
             if (conf == null)
             {
                 log.Error("读取到的设备配置为空，准备写入默认配置。");
                 conf = new DeviceConfig();
-                protocal2.WriteConfig(configVersion, conf);
+                version1Actions.WriteConfig(configVersion, conf);
             }
             return conf;
         }
@@ -85,7 +85,7 @@ namespace Brivono.RCPlus.Devices
         {
             // Reads into the EssVersion1 AudioConfig layout. The vehicle id is passed through;
             // only saving rejects a nonzero id.
-            return protocal2.ReadAudioConfig<EssVersion1.AudioConfig>(vehicleId);
+            return version1Actions.ReadAudioConfig<EssVersion1.AudioConfig>(vehicleId);
         }
 
         public override IDeviceFlashInfo GetFlashSpaceInfo()
@@ -99,12 +99,12 @@ namespace Brivono.RCPlus.Devices
         /// </summary>
         public SoundComponentItem GetAudioInfo(AudioType audioType)
         {
-            return protocal2.ReadAudioGuid(audioType);
+            return version1Actions.ReadAudioGuid(audioType);
         }
 
         public override SoundComponentItem[] GetAudioInfos(byte vehicleId)
         {
-            return protocal2.ReadAudioList(information.Model, vehicleId);
+            return version1Actions.ReadAudioList(information.Model, vehicleId);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Brivono.RCPlus.Devices
         {
             if (vehicle.Id != 0)
                 throw new System.ArgumentOutOfRangeException("vehicle.Id", "vehicleId must be zero.");
-            protocal2.WriteAudioConfig(vehicle.Config, 0);
+            version1Actions.WriteAudioConfig(vehicle.Config, 0);
         }
 
         /// <summary>
@@ -128,11 +128,11 @@ namespace Brivono.RCPlus.Devices
         }
 
         /// <summary>
-        /// Writes through protocal2 and raises no change event, unlike the newer generations.
+        /// Writes through version1Actions and raises no change event, unlike the newer generations.
         /// </summary>
         public override void SaveConfig()
         {
-            protocal2.WriteConfig(information.ConfigVersion, config);
+            version1Actions.WriteConfig(information.ConfigVersion, config);
         }
 
         /// <summary>
