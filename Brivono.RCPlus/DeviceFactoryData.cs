@@ -561,7 +561,7 @@ namespace Brivono.RCPlus
                 }
                 protocal = new Brivono.RCPlus.Protocal(port.EndPoint);
             }
-            SoundDevice.UpdateProtocal(model.DeviceType, protocal);
+            SoundDevice.UpdateProtocal(model.ProtocalVersion, protocal);
             protocal2 = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
             protocal.IsSupportedMultiRW = protocal.CheckSupportedMultiRW();
             if (protocal.IsBootLoader() != toBootloader)
@@ -582,7 +582,7 @@ namespace Brivono.RCPlus
             {
                 System.Threading.Thread.Sleep(1000);
                 protocal = new Brivono.RCPlus.Protocal(port.EndPoint);
-                SoundDevice.UpdateProtocal(model.DeviceType, protocal);
+                SoundDevice.UpdateProtocal(model.ProtocalVersion, protocal);
                 protocal2 = new Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions(protocal);
                 protocal.IsSupportedMultiRW = protocal.CheckSupportedMultiRW();
                 if (!overwriteEnabled)
@@ -916,7 +916,7 @@ namespace Brivono.RCPlus
             {
                 if (GlobalSettings.Default.DebugMode)
                 {
-                    WriteConfigData(device.Protocal as Brivono.RCPlus.Protocal, device.Information.ISN, device.DeviceType, i, "-format-before");
+                    WriteConfigData(device.Protocal as Brivono.RCPlus.Protocal, device.Information.ISN, device.ProtocalVersion, i, "-format-before");
                 }
 
                 if (audioDatas.ContainsKey(i))
@@ -950,7 +950,7 @@ namespace Brivono.RCPlus
             {
                 for (byte i = 0; i < vehicleCount; i++)
                 {
-                    WriteConfigData(device.Protocal as Brivono.RCPlus.Protocal, device.Information.ISN, device.DeviceType, i, "-format-after");
+                    WriteConfigData(device.Protocal as Brivono.RCPlus.Protocal, device.Information.ISN, device.ProtocalVersion, i, "-format-after");
                 }
             }
             if (packages == null || packages.Count < 1)
@@ -1050,7 +1050,7 @@ namespace Brivono.RCPlus
                 }
                 configSVC.Add(vehicleId, svcFile);
             }
-            if (device.Information.Model.DeviceType == ProtocalVersion.Version2)
+            if (device.Information.Model.ProtocalVersion == ProtocalVersion.Version2)
             {
                 Brivono.RCPlus.Devices.EssVersion2.DeviceConfig config = device.Config as Brivono.RCPlus.Devices.EssVersion2.DeviceConfig;
                 if (configData.BatteryHighVoltageLimit.HasValue)
@@ -1072,7 +1072,7 @@ namespace Brivono.RCPlus
                 }
                 device.SaveConfig();
             }
-            else if (device.Information.Model.DeviceType == ProtocalVersion.Version3)
+            else if (device.Information.Model.ProtocalVersion == ProtocalVersion.Version3)
             {
                 Brivono.RCPlus.Devices.EssVersion2.DeviceConfig config = device.Config as Brivono.RCPlus.Devices.EssVersion2.DeviceConfig;
                 if (configData.BatteryHighVoltageLimit.HasValue)
@@ -1100,7 +1100,7 @@ namespace Brivono.RCPlus
             foreach (Vehicle vehicle in device.Vehicles)
             {
                 vehicle.ReloadConfig();
-                if (device.Information.Model.DeviceType == ProtocalVersion.Version2)
+                if (device.Information.Model.ProtocalVersion == ProtocalVersion.Version2)
                 {
                     Brivono.RCPlus.Devices.EssVersion2.AudioConfig config = vehicle.Config as Brivono.RCPlus.Devices.EssVersion2.AudioConfig;
                     GearboxConfig gbc = config.Gearbox;
@@ -1118,7 +1118,7 @@ namespace Brivono.RCPlus
                     }
                     vehicle.SaveConfig();
                 }
-                else if (device.Information.Model.DeviceType == ProtocalVersion.Version3)
+                else if (device.Information.Model.ProtocalVersion == ProtocalVersion.Version3)
                 {
                     Brivono.RCPlus.Devices.EssVersion2.AudioConfig config = vehicle.Config as Brivono.RCPlus.Devices.EssVersion2.AudioConfig;
                     GearboxConfig gbc = config.Gearbox;
@@ -1152,7 +1152,7 @@ namespace Brivono.RCPlus
             {
                 byte vehicleId = kv.Key;
                 SoundConfigFile vehicleSVC = kv.Value;
-                if (device.Information.Model.DeviceType == ProtocalVersion.Version2)
+                if (device.Information.Model.ProtocalVersion == ProtocalVersion.Version2)
                 {
                     Brivono.RCPlus.Devices.EssVersion2.AudioConfig config2 = device.Vehicles[vehicleId].Config as Brivono.RCPlus.Devices.EssVersion2.AudioConfig;
                     foreach (KeyValuePair<SoundConfigKeys, Brivono.RCPlus.Devices.SoundConfigItem> kv1 in vehicleSVC.Items)

@@ -19,11 +19,11 @@ namespace Brivono.RCPlus
             new DeviceModel(FirmwareId.EssPro2, "ess.vehicle.pro2", ProtocalVersion.Version3, RCPlus.DeviceType.Series3, VehicleTypes.Car),
         };
 
-        private DeviceModel(FirmwareId productId, string modelName, ProtocalVersion deviceType, DeviceType series, VehicleTypes vehicleType)
+        private DeviceModel(FirmwareId productId, string modelName, ProtocalVersion protocalVersion, DeviceType series, VehicleTypes vehicleType)
         {
             this.ProductId = productId;
             this.ModelName = modelName;
-            this.DeviceType = deviceType;
+            this.ProtocalVersion = protocalVersion;
             this.Series = series;
             this.VehicleType = vehicleType;
         }
@@ -35,7 +35,7 @@ namespace Brivono.RCPlus
         /// </summary>
         public string ModelName { get; private set; }
 
-        public ProtocalVersion DeviceType { get; private set; }
+        public ProtocalVersion ProtocalVersion { get; private set; }
 
         public DeviceType Series { get; private set; }
 
@@ -55,7 +55,7 @@ namespace Brivono.RCPlus
             {
                 throw new NotSupportedException(string.Format("Unknown product 0x{0:X4} ({1}).", (ushort)productId, modelName));
             }
-            return new DeviceModel(row.ProductId, string.IsNullOrEmpty(modelName) ? row.ModelName : modelName, row.DeviceType, row.Series,
+            return new DeviceModel(row.ProductId, string.IsNullOrEmpty(modelName) ? row.ModelName : modelName, row.ProtocalVersion, row.Series,
                 vehicleType.HasValue && vehicleType.Value != VehicleTypes.None ? vehicleType.Value : row.VehicleType);
         }
 

@@ -46,8 +46,8 @@ namespace Brivono.RCPlus.Devices
         protected readonly Vehicle[] vehicles;
         // Flash 空间信息。
         protected readonly IDeviceFlashInfo flashInfo;
-        // 设备类型。
-        protected readonly ProtocalVersion deviceType;
+        // 协议版本。
+        protected readonly ProtocalVersion protocalVersion;
 
         #endregion // Fields
 
@@ -106,9 +106,9 @@ namespace Brivono.RCPlus.Devices
                 deviceInfo == null ? null : deviceInfo.VehicleType, deviceInfo == null ? null : deviceInfo.DefaultLanguage);
 
             DeviceBase result = null;
-            // For a DeviceType other than Version1 to Version3, no case matches and null is
+            // For a ProtocalVersion other than Version1 to Version3, no case matches and null is
             // returned, so callers must check the result.
-            switch (model.DeviceType)
+            switch (model.ProtocalVersion)
             {
                 case ProtocalVersion.Version1:
                     // The version-specific protocol update runs before the multi read/write probe,
@@ -137,9 +137,9 @@ namespace Brivono.RCPlus.Devices
         /// Applies the same version-specific protocol update as Create, without probing multi
         /// read/write or building a device. An unknown version leaves the protocol unchanged.
         /// </summary>
-        public static void UpdateProtocal(ProtocalVersion deviceType, Protocal protocal)
+        public static void UpdateProtocal(ProtocalVersion protocalVersion, Protocal protocal)
         {
-            switch (deviceType)
+            switch (protocalVersion)
             {
                 case ProtocalVersion.Version1:
                     SoundDeviceV1.UpdateProtocal(protocal);
@@ -159,11 +159,11 @@ namespace Brivono.RCPlus.Devices
             // Version2 and Version3 share the EssVersion2 write path, which also takes the
             // vehicle, custom id, config file and model. Every other version uses the EssVersion1
             // path, which takes only the license and sound data.
-            if (modelInfo.DeviceType == ProtocalVersion.Version2)
+            if (modelInfo.ProtocalVersion == ProtocalVersion.Version2)
             {
                 Brivono.RCPlus.Devices.EssVersion2.Messaging.WriteAudioAction.Execute(protocal, context, licenseData, vehicleId, customId, resourceData, configFile, modelInfo);
             }
-            else if (modelInfo.DeviceType == ProtocalVersion.Version3)
+            else if (modelInfo.ProtocalVersion == ProtocalVersion.Version3)
             {
                 Brivono.RCPlus.Devices.EssVersion2.Messaging.WriteAudioAction.Execute(protocal, context, licenseData, vehicleId, customId, resourceData, configFile, modelInfo);
             }
@@ -177,13 +177,13 @@ namespace Brivono.RCPlus.Devices
         /// Only Version2 and Version3 are formatted. Other versions do nothing. A failed format
         /// throws to the caller.
         /// </summary>
-        public static void FormatFlash(ProtocalVersion deviceType, Protocal protocal)
+        public static void FormatFlash(ProtocalVersion protocalVersion, Protocal protocal)
         {
-            if (deviceType == ProtocalVersion.Version2)
+            if (protocalVersion == ProtocalVersion.Version2)
             {
                 FlashFormatAction.Execute(protocal);
             }
-            else if(deviceType == ProtocalVersion.Version3)
+            else if(protocalVersion == ProtocalVersion.Version3)
             { 
                 FlashFormatAction.Execute(protocal);
             }
@@ -262,11 +262,11 @@ namespace Brivono.RCPlus.Devices
         /// <summary>
         /// 声音系统控制器的构造方法。
         /// </summary>
-        /// <param name="deviceType">设备类型。</param>
+        /// <param name="protocalVersion">协议版本。</param>
         /// <param name="protocal">协议对象。</param>
         /// <param name="systemInfo">设备系统信息。</param>
         /// <param name="deviceInfo">设备信息。</param>
-        internal SoundDevice(ProtocalVersion deviceType,
+        internal SoundDevice(ProtocalVersion protocalVersion,
             Protocal protocal, DeviceSystemInfo systemInfo, 
             DeviceInfo deviceInfo, DeviceModel model)
             : base(protocal.EndPoint)
@@ -275,7 +275,7 @@ namespace Brivono.RCPlus.Devices
             // every vehicle's audio config, so building an instance can be slow.
             log.Debug("SoundEngineDevice: 开始连接设备...");
 
-            this.deviceType = deviceType;
+            this.protocalVersion = protocalVersion;
             this.protocal = protocal;
             // Must be created before RefreshFirmwareInfo, which reads through version1Actions.
             this.version1Actions = new Version1Actions(protocal);
@@ -379,11 +379,11 @@ namespace Brivono.RCPlus.Devices
 
         #region Properties
 
-        public ProtocalVersion DeviceType
+        public ProtocalVersion ProtocalVersion
         {
             get
             {
-                return deviceType;
+                return protocalVersion;
             }
         }
 

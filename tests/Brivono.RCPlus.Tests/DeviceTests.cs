@@ -135,7 +135,7 @@ namespace Brivono.RCPlus.Tests
                 DeviceEntry entry = Connect(module, out failure);
                 Assert.Null(failure);
                 Assert.Equal(key, entry.Model.ModelName);
-                Assert.Equal(generation, entry.Model.DeviceType);
+                Assert.Equal(generation, entry.Model.ProtocalVersion);
                 Assert.Contains(entry, manager.GetDevices());
                 var device = (SoundDevice)manager.OpenDevice(entry);
                 Assert.Same(entry, device.Information);
