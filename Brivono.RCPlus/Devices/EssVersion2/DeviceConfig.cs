@@ -162,13 +162,13 @@ namespace Brivono.RCPlus.Devices.EssVersion2
         /// </summary>
         public void FromBytes(byte[] buffer, int offset)
         {
-            uint uInt = formatter.GetUInt32(buffer, offset);
+            uint rawVersion = formatter.GetUInt32(buffer, offset);
             // All-zero and all-0xFF version words are treated as a block that was never written.
-            if (uInt == 0 || uInt == uint.MaxValue)
+            if (rawVersion == 0 || rawVersion == uint.MaxValue)
             {
                 throw new NotSupportedException("Flash尚未初始化。");
             }
-            DeviceConfigVersion deviceConfigVersion = (DeviceConfigVersion)(int)uInt;
+            DeviceConfigVersion deviceConfigVersion = (DeviceConfigVersion)rawVersion;
             if (!dicReadHandlers.ContainsKey(deviceConfigVersion))
             {
                 throw new NotSupportedException("不支持的配置版本：" + deviceConfigVersion);
@@ -177,17 +177,17 @@ namespace Brivono.RCPlus.Devices.EssVersion2
         }
 
         /// <summary>
-        /// Each field sits at a fixed distance from the block start, so offset is reset to num plus
-        /// a constant before each group, whatever the earlier reads advanced.
+        /// Each field sits at a fixed distance from the block start, so offset is reset to position
+        /// plus a constant before each group, whatever the earlier reads advanced.
         /// </summary>
         private static void Read_v1(DeviceConfig config, byte[] buffer, ref int offset)
         {
-            int num = offset;
-            offset = num;
+            int position = offset;
+            offset = position;
             formatter.GetUInt32(buffer, offset);
-            offset = num + 12;
+            offset = position + 12;
             config.CurrentVehicleId = buffer[offset++];
-            offset = num + 44;
+            offset = position + 44;
             // Volume takes one byte of a 4-byte slot, bytes 44-47; the boosts start at 48.
             config.Volume = buffer[offset];
             offset += 4;
@@ -199,7 +199,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             offset += 4;
             config.SoundEffect = formatter.GetUInt32(buffer, offset);
             offset += 4;
-            offset = num + 68;
+            offset = position + 68;
             // The three throttle values are 2 bytes each with a 2-byte gap after each: bytes 68,
             // 72 and 76.
             config.ThrottleMaximum = formatter.GetUInt16(buffer, offset);
@@ -210,7 +210,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             offset += 2;
             config.ThrottleMinimum = formatter.GetUInt16(buffer, offset);
             offset += 2;
-            offset = num + 88;
+            offset = position + 88;
             config.BatteryType = (BatteryType)buffer[offset];
             offset++;
             config.BatteryCellCount = buffer[offset];
@@ -218,27 +218,27 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             config.BatteryLowVoltageAlarmEnabled = buffer[offset] != 0;
             offset++;
             offset++;
-            offset = num + 92;
+            offset = position + 92;
             // Voltages are stored in hundredths of a volt; a raw 600 reads as 6.0 V.
             config.BatteryLowVoltageThreshold = (float)(int)formatter.GetUInt16(buffer, offset) * 0.01f;
             offset += 2;
             config.BatteryHighVoltageThreshold = (float)(int)formatter.GetUInt16(buffer, offset) * 0.01f;
             offset += 2;
-            offset = num + 96;
-            ushort uInt = formatter.GetUInt16(buffer, offset);
+            offset = position + 96;
+            ushort rawLimit = formatter.GetUInt16(buffer, offset);
             offset += 2;
             // A raw 65535 means the limit is off and is read back as null.
-            config.BatteryHighVoltageLimit = ((uInt == 65535) ? null : new float?((float)(int)uInt * 0.01f));
+            config.BatteryHighVoltageLimit = ((rawLimit == 65535) ? null : new float?(rawLimit * 0.01f));
             offset += 2;
-            offset = num + 112;
+            offset = position + 112;
             config.LeftVolumePercent = buffer[offset];
             offset++;
             config.RightVolumePercent = buffer[offset];
             offset++;
-            offset = num + 120;
+            offset = position + 120;
             config.AgingTestEnabled = buffer[offset] != 0;
             offset++;
-            offset = num + 450;
+            offset = position + 450;
             // A first byte of 0xFF marks an unwritten name and reads as empty. Otherwise 30 UTF-8
             // bytes are read and trailing NULs are trimmed.
             config.FriendlyName = ((buffer[offset] == byte.MaxValue) ? "" : Encoding.UTF8.GetString(buffer, offset, 30).TrimEnd(new char[1]));
@@ -250,24 +250,24 @@ namespace Brivono.RCPlus.Devices.EssVersion2
         /// </summary>
         private static void Write_v1(DeviceConfig config, byte[] buffer, ref int offset)
         {
-            int num = offset;
-            offset = num;
-            offset = num + 12;
+            int position = offset;
+            offset = position;
+            offset = position + 12;
             buffer[offset++] = config.CurrentVehicleId;
-            offset = num + 44;
+            offset = position + 44;
             buffer[offset] = config.Volume;
             offset += 4;
             offset += formatter.FormatUInt32(buffer, offset, config.BassBoost);
             offset += formatter.FormatUInt32(buffer, offset, config.MiddleBoost);
             offset += formatter.FormatUInt32(buffer, offset, config.TrebleBoost);
             offset += formatter.FormatUInt32(buffer, offset, config.SoundEffect);
-            offset = num + 68;
+            offset = position + 68;
             offset += formatter.FormatUInt16(buffer, offset, config.ThrottleMaximum);
             offset += 2;
             offset += formatter.FormatUInt16(buffer, offset, config.ThrottleNeutralPoint);
             offset += 2;
             offset += formatter.FormatUInt16(buffer, offset, config.ThrottleMinimum);
-            offset = num + 88;
+            offset = position + 88;
             buffer[offset] = (byte)config.BatteryType;
             offset++;
             buffer[offset] = config.BatteryCellCount;
@@ -275,20 +275,20 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             buffer[offset] = (config.BatteryLowVoltageAlarmEnabled ? ((byte)1) : ((byte)0));
             offset++;
             offset++;
-            offset = num + 92;
+            offset = position + 92;
             // Rounded to hundredths, so a value read back is written back unchanged; values above
             // 655.35 V overflow.
             offset += formatter.FormatUInt16(buffer, offset, (ushort)Math.Round(config.BatteryLowVoltageThreshold / 0.01f));
             offset += formatter.FormatUInt16(buffer, offset, (ushort)Math.Round(config.BatteryHighVoltageThreshold / 0.01f));
-            offset = num + 96;
+            offset = position + 96;
             // A null limit is written as 65535, the same value Read_v1 treats as off.
             offset += formatter.FormatUInt16(buffer, offset, (!config.BatteryHighVoltageLimit.HasValue) ? ((ushort)65535) : ((ushort)Math.Round(config.BatteryHighVoltageLimit.Value / 0.01f)));
-            offset = num + 112;
+            offset = position + 112;
             buffer[offset++] = config.LeftVolumePercent;
             buffer[offset++] = config.RightVolumePercent;
-            offset = num + 120;
+            offset = position + 120;
             buffer[offset++] = (byte)(config.AgingTestEnabled ? 1u : 0u);
-            offset = num + 450;
+            offset = position + 450;
             // The name is cut to 30 bytes with zero padding; the cut moves back before a multi-byte
             // UTF-8 character it would split (one whose next byte is a 10xxxxxx continuation).
             byte[] bytes = Encoding.UTF8.GetBytes(config.FriendlyName ?? "");
