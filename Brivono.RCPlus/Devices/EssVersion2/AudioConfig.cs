@@ -601,7 +601,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2
                         value = (byte)audio.CustomAudioTriggerMode;
                         break;
                     case SoundConfigKeys.CustomAudioTriggerThreshold:
-                        value = (float)audio.CustomAudioTriggerThreshold;
+                        value = audio.CustomAudioTriggerThreshold;
                         break;
                     case SoundConfigKeys.CustomAudioTriggerReversed:
                         value = audio.CustomAudioTriggerReversed;
@@ -651,7 +651,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2
                         value = audio.ThrottleResponseSpeedFactor;
                         break;
                     case SoundConfigKeys.ThrottleResponseSpeed:
-                        value = (float)audio.ThrottleResponseSpeed;
+                        value = audio.ThrottleResponseSpeed;
                         break;
                     case SoundConfigKeys.GearboxEnabled:
                         value = gearbox.Enabled;

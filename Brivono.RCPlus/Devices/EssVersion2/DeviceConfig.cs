@@ -220,9 +220,9 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             offset++;
             offset = position + 92;
             // Voltages are stored in hundredths of a volt; a raw 600 reads as 6.0 V.
-            config.BatteryLowVoltageThreshold = (float)(int)formatter.GetUInt16(buffer, offset) * 0.01f;
+            config.BatteryLowVoltageThreshold = formatter.GetUInt16(buffer, offset) * 0.01f;
             offset += 2;
-            config.BatteryHighVoltageThreshold = (float)(int)formatter.GetUInt16(buffer, offset) * 0.01f;
+            config.BatteryHighVoltageThreshold = formatter.GetUInt16(buffer, offset) * 0.01f;
             offset += 2;
             offset = position + 96;
             ushort rawLimit = formatter.GetUInt16(buffer, offset);
@@ -241,7 +241,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             offset = position + 450;
             // A first byte of 0xFF marks an unwritten name and reads as empty. Otherwise 30 UTF-8
             // bytes are read and trailing NULs are trimmed.
-            config.FriendlyName = ((buffer[offset] == byte.MaxValue) ? "" : Encoding.UTF8.GetString(buffer, offset, 30).TrimEnd(new char[1]));
+            config.FriendlyName = ((buffer[offset] == byte.MaxValue) ? "" : Encoding.UTF8.GetString(buffer, offset, 30).TrimEnd('\0'));
             offset += 30;
         }
 

@@ -200,7 +200,7 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             // is not used here. Instead, the speed is recomputed from the factor each time.
             ushort result = CalAccelerateArray((ushort)responseSpeedPresent);
 
-            offset += formatter.FormatUInt16(buffer, offset, (ushort)result);
+            offset += formatter.FormatUInt16(buffer, offset, result);
             #endregion
 
             #region Set Offset 232 - 255
@@ -428,7 +428,7 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             ThrottleResponseSpeedFactor = buffer[offset++] == 1 ? (byte?)buffer[offset++] : null;
             // A stored factor of 255 is normalised to 100, which is the neutral factor that
             // CalAccelerateArray maps to 10000.
-            if ((int?)ThrottleResponseSpeedFactor == 255)
+            if (ThrottleResponseSpeedFactor == 255)
             {
                 ThrottleResponseSpeedFactor = 100;
             }
@@ -926,7 +926,7 @@ namespace Brivono.RCPlus.Devices.EssVersion3
                         value = (Byte)rhs.CustomAudioTriggerMode;
                         break;
                     case SoundConfigKeys.CustomAudio_TriggerThreshold:
-                        value = (float)rhs.CustomAudioTriggerThreshold;
+                        value = rhs.CustomAudioTriggerThreshold;
                         break;
                     case SoundConfigKeys.CustomAudio_TriggerReversed:
                         value = rhs.CustomAudioTriggerReversed;
@@ -978,7 +978,7 @@ namespace Brivono.RCPlus.Devices.EssVersion3
                         value = rhs.ThrottleResponseSpeedFactor;
                         break;
                     case SoundConfigKeys.Misc_ResponseSpeed:
-                        value = (float)rhs.ThrottleResponseSpeed;
+                        value = rhs.ThrottleResponseSpeed;
                         break;
                     case SoundConfigKeys.Gearbox_Enabled:
                         value = gearbox.Enabled;

@@ -459,13 +459,13 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             #region ThrottleMaximum, ThrottleNeutralPoint, ThrottleMinimum	
             offset = oldOffset + 68;
 
-            offset += formatter.FormatUInt16(buffer, offset, (UInt16)config.ThrottleMaximum);
+            offset += formatter.FormatUInt16(buffer, offset, config.ThrottleMaximum);
             offset += 2; //预留空间
 
-            offset += formatter.FormatUInt16(buffer, offset, (UInt16)config.ThrottleNeutralPoint);
+            offset += formatter.FormatUInt16(buffer, offset, config.ThrottleNeutralPoint);
             offset += 2; //预留空间
 
-            offset += formatter.FormatUInt16(buffer, offset, (UInt16)config.ThrottleMinimum);
+            offset += formatter.FormatUInt16(buffer, offset, config.ThrottleMinimum);
             #endregion
 
             #region BatteryType, BatteryCellCount, BatteryLowVoltageAlarmEnabled, BatteryLowVoltageThreshold, BatteryHighVoltageThreshold

@@ -26,7 +26,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
             // Uses the Guid byte-array constructor, matching ToByteArray on the write side.
             audioInfoItem.AudioGuid = new Guid(array);
             offset += 16;
-            audioInfoItem.AudioName = Encoding.UTF8.GetString(buffer, offset, 40).TrimEnd(new char[1]);
+            audioInfoItem.AudioName = Encoding.UTF8.GetString(buffer, offset, 40).TrimEnd('\0');
             offset += 40;
             audioInfoItem.FileSize = formatter.GetUInt32(buffer, offset);
             offset += 4;
