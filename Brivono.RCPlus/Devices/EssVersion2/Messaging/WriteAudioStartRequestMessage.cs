@@ -41,13 +41,13 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
             Array.Copy(AudioGuid.ToByteArray(), 0, buffer, offset, 16);
             offset += 16;
             offset += formatter.FormatUInt32(buffer, offset, AudioLength);
-            byte[] bytes = Encoding.UTF8.GetBytes((AudioName == null) ? "" : AudioName);
+            byte[] nameBytes = Encoding.UTF8.GetBytes((AudioName == null) ? "" : AudioName);
             // A name longer than 40 bytes is cut, and may split a UTF-8 character. A shorter one
             // is zero-padded to 40.
-            int num = Math.Min(40, bytes.Length);
-            Array.Copy(bytes, 0, buffer, offset, num);
-            offset += num;
-            for (int i = num; i < 40; i++)
+            int nameLength = Math.Min(NAME_MAXLENGTH, nameBytes.Length);
+            Array.Copy(nameBytes, 0, buffer, offset, nameLength);
+            offset += nameLength;
+            for (int i = nameLength; i < NAME_MAXLENGTH; i++)
             {
                 buffer[offset++] = 0;
             }
