@@ -19,10 +19,10 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
             base.Data = null;
             try
             {
-                byte[] array = new byte[512];
-                Array.Copy(buffer, offset, array, 0, array.Length);
+                byte[] configData = new byte[512];
+                Array.Copy(buffer, offset, configData, 0, configData.Length);
                 offset += 512;
-                base.Data = array;
+                base.Data = configData;
             }
             catch (NotSupportedException)
             {

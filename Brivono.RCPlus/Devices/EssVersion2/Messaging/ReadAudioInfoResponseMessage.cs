@@ -21,10 +21,10 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         public override int ReadBody(byte[] buffer, int offset, int length)
         {
             AudioInfoItem audioInfoItem = new AudioInfoItem();
-            byte[] array = new byte[16];
-            Array.Copy(buffer, offset, array, 0, 16);
+            byte[] guidBytes = new byte[16];
+            Array.Copy(buffer, offset, guidBytes, 0, 16);
             // Uses the Guid byte-array constructor, matching ToByteArray on the write side.
-            audioInfoItem.AudioGuid = new Guid(array);
+            audioInfoItem.AudioGuid = new Guid(guidBytes);
             offset += 16;
             audioInfoItem.AudioName = Encoding.UTF8.GetString(buffer, offset, 40).TrimEnd('\0');
             offset += 40;

@@ -17,19 +17,19 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         /// </summary>
         public override int ReadBody(byte[] buffer, int offset, int length)
         {
-            DeviceFlashInfo value = new DeviceFlashInfo
+            DeviceFlashInfo flashInfo = new DeviceFlashInfo
             {
                 VehicleCount = buffer[offset++]
             };
-            value.FileSystemSize = formatter.GetUInt32(buffer, offset);
+            flashInfo.FileSystemSize = formatter.GetUInt32(buffer, offset);
             offset += 4;
-            value.FileSystemFreeSize = formatter.GetUInt32(buffer, offset);
+            flashInfo.FileSystemFreeSize = formatter.GetUInt32(buffer, offset);
             offset += 4;
-            value.FlashSize = formatter.GetUInt32(buffer, offset);
+            flashInfo.FlashSize = formatter.GetUInt32(buffer, offset);
             offset += 4;
-            value.FlashFreeAreaSize = formatter.GetUInt32(buffer, offset);
+            flashInfo.FlashFreeAreaSize = formatter.GetUInt32(buffer, offset);
             offset += 4;
-            base.Data = value;
+            base.Data = flashInfo;
             // The trailing 16 bytes are not decoded, only stepped over.
             offset += ARRAY_LENGTH;
             return offset;

@@ -22,9 +22,9 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
                 deviceConfig.FromBytes(buffer, 0);
                 return deviceConfig;
             }
-            catch (Exception value)
+            catch (Exception ex)
             {
-                log.Error(value);
+                log.Error(ex);
                 return null;
             }
         }

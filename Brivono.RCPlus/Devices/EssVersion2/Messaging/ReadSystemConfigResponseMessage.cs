@@ -17,9 +17,9 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         {
             try
             {
-                byte[] array = new byte[512];
-                Array.Copy(buffer, offset, array, 0, array.Length);
-                base.Data = array;
+                byte[] configData = new byte[512];
+                Array.Copy(buffer, offset, configData, 0, configData.Length);
+                base.Data = configData;
             }
             catch (NotSupportedException)
             {
