@@ -111,17 +111,17 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
         /// Reads the device's current settings block, overlays the file's values on it and writes
         /// the whole block back, so fields the file does not carry keep their device values.
         /// </summary>
-        void WriteAudioConfig(CommContext context, byte vehicleId, SoundConfigFile audioConfig)
+        void WriteAudioConfig(CommContext context, byte vehicleId, SoundConfigFile configFile)
         {
-            if (audioConfig == null)
+            if (configFile == null)
             {
                 return;
             }
             var readConfigData = context.LargeRead<byte[]>(new ReadAudioConfigRequestMessage(vehicleId), 5000);
-            AudioConfig config1 = new AudioConfig();
-            config1.FromBytes(readConfigData, 0);
-            config1.CopyFrom(audioConfig);
-            config1.ToBytes(readConfigData, 0);
+            AudioConfig audioConfig = new AudioConfig();
+            audioConfig.FromBytes(readConfigData, 0);
+            audioConfig.CopyFrom(configFile);
+            audioConfig.ToBytes(readConfigData, 0);
             context.LargeWrite(new WriteAudioConfigRequestMessage(vehicleId, readConfigData), 5000);
         }
 
@@ -204,7 +204,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
             context.ReportProgress(10, "Begin writing...");
             bool isReportBandWidth = context.BandwidthVisible;
             Stopwatch stopwatch = new Stopwatch();
-            long writenBytes = 0;
+            long writtenBytes = 0;
             stopwatch.Start();
             // Rounds up so a partial tail still gets a packet, e.g. 1300 bytes give 3 packets:
             // 512, 512 and 276.
@@ -239,7 +239,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
 
                 // Counts a full 512 per packet, padded tail included, so the rate shown includes
                 // padding.
-                writenBytes += 512;
+                writtenBytes += 512;
                 var span = stopwatch.Elapsed;
                 // Progress is reported no more often than about every 200 ms; bytes and timer
                 // reset after each report, so the rate covers only the latest window, e.g. 20
@@ -249,8 +249,8 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
                     string tip = null;
                     if (isReportBandWidth)
                     {
-                        var width = writenBytes / span.TotalSeconds / 1024;
-                        tip = string.Format("Writing {0:0.0}%... {1:0.0}KiB/s", 100.0 * partIndex / packageNum, width);
+                        var bandwidth = writtenBytes / span.TotalSeconds / 1024;
+                        tip = string.Format("Writing {0:0.0}%... {1:0.0}KiB/s", 100.0 * partIndex / packageNum, bandwidth);
                     }
                     else
                     {
@@ -259,7 +259,7 @@ namespace Brivono.RCPlus.Devices.EssVersion2.Messaging
                     // The percentage uses packets finished before this one, so it stays below 100
                     // until the finish message succeeds.
                     context.ReportProgress((int)(10 + 85.0 * partIndex / packageNum), tip);
-                    writenBytes = 0;
+                    writtenBytes = 0;
                     stopwatch.Restart();
                 }
             }
