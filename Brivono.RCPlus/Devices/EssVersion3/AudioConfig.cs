@@ -194,13 +194,13 @@ namespace Brivono.RCPlus.Devices.EssVersion3
             buffer[offset++] = (byte)(ThrottleResponseSpeedFactor == null ? 0 : 1);
             buffer[offset++] = ThrottleResponseSpeedFactor != null ? ThrottleResponseSpeedFactor.Value : (byte)0;
 
-            var responseSpeedPresent = ThrottleResponseSpeedFactor ?? 100;
+            var responseSpeedFactor = ThrottleResponseSpeedFactor ?? 100;
 
             // The derived speed is stored alongside the factor. The ThrottleResponseSpeed property
             // is not used here. Instead, the speed is recomputed from the factor each time.
-            ushort result = CalAccelerateArray((ushort)responseSpeedPresent);
+            ushort acceleration = CalAccelerateArray((ushort)responseSpeedFactor);
 
-            offset += formatter.FormatUInt16(buffer, offset, result);
+            offset += formatter.FormatUInt16(buffer, offset, acceleration);
             #endregion
 
             #region Set Offset 232 - 255
