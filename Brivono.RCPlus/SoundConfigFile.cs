@@ -195,7 +195,7 @@ namespace Brivono.RCPlus
 
         private static object ParseValue(SoundConfigKeys key, string text)
         {
-            CultureInfo c = CultureInfo.InvariantCulture;
+            CultureInfo culture = CultureInfo.InvariantCulture;
             switch (key)
             {
                 case SoundConfigKeys.BrakeVolume:
@@ -203,7 +203,7 @@ namespace Brivono.RCPlus
                 case SoundConfigKeys.CustomVolume:
                 case SoundConfigKeys.ThrottleResponseSpeedFactor:
                     if (text.Length == 0 || string.Equals(text, "null", StringComparison.OrdinalIgnoreCase)) return null;
-                    return byte.Parse(text, c);
+                    return byte.Parse(text, culture);
                 case SoundConfigKeys.BrakeMode:
                 case SoundConfigKeys.BrakeInCondition1Percent:
                 case SoundConfigKeys.BrakeInCondition2Percent:
@@ -212,9 +212,9 @@ namespace Brivono.RCPlus
                 case SoundConfigKeys.GearboxShiftNumber:
                 case SoundConfigKeys.GearboxShiftUpSpeedPercent:
                 case SoundConfigKeys.GearboxShiftFinishSpeedPercent:
-                    return byte.Parse(text, c);
+                    return byte.Parse(text, culture);
                 case SoundConfigKeys.EngineAutoOffDelay:
-                    return int.Parse(text, c);
+                    return int.Parse(text, culture);
                 case SoundConfigKeys.TurboEnable:
                 case SoundConfigKeys.CustomAudioTriggerReversed:
                 case SoundConfigKeys.CustomAudioLoopEnabled:
@@ -225,13 +225,13 @@ namespace Brivono.RCPlus
                     return bool.Parse(text);
                 case SoundConfigKeys.CustomAudioTriggerThreshold:
                 case SoundConfigKeys.ThrottleResponseSpeed:
-                    return float.Parse(text, c);
+                    return float.Parse(text, culture);
                 case SoundConfigKeys.EngineTorqueList:
-                    return Array.ConvertAll(SplitList(text), s => short.Parse(s, c));
+                    return Array.ConvertAll(SplitList(text), s => short.Parse(s, culture));
                 case SoundConfigKeys.EngineSpeedList:
-                    return Array.ConvertAll(SplitList(text), s => ushort.Parse(s, c));
+                    return Array.ConvertAll(SplitList(text), s => ushort.Parse(s, culture));
                 default:
-                    return ushort.Parse(text, c);
+                    return ushort.Parse(text, culture);
             }
         }
 
