@@ -102,8 +102,6 @@ namespace Brivono.RCPlus.Devices.EssVersion2
             // The same formatter is used for the version word and every field, so reading and
             // writing share one byte order.
             formatter = new BitFormatter(false);
-            dicReadHandlers = null;
-            dicWriteHandlers = null;
             dicReadHandlers = new Dictionary<DeviceConfigVersion, ReadHandler>();
             dicReadHandlers.Add(DeviceConfigVersion._v1, Read_v1);
             dicWriteHandlers = new Dictionary<DeviceConfigVersion, WriteHandler>();
