@@ -13,10 +13,10 @@ namespace Brivono.RCPlus
         /// </summary>
         private static readonly DeviceModel[] Products =
         {
-            new DeviceModel(FirmwareId.EssPro, "ess.vehicle.pro", ProtocalVersion.Version1, RCPlus.DeviceType.Series1, VehicleTypes.Car),
-            new DeviceModel(FirmwareId.EssOne, "ess.vehicle.one", ProtocalVersion.Version1, RCPlus.DeviceType.Series2, VehicleTypes.Car),
-            new DeviceModel(FirmwareId.EssOneX, "ess.vehicle.onex", ProtocalVersion.Version2, RCPlus.DeviceType.Series3, VehicleTypes.Car),
-            new DeviceModel(FirmwareId.EssPro2, "ess.vehicle.pro2", ProtocalVersion.Version3, RCPlus.DeviceType.Series3, VehicleTypes.Car),
+            new DeviceModel(FirmwareId.EssPro, "ess.vehicle.pro", ProtocalVersion.Version1, DeviceType.Series1, VehicleTypes.Car),
+            new DeviceModel(FirmwareId.EssOne, "ess.vehicle.one", ProtocalVersion.Version1, DeviceType.Series2, VehicleTypes.Car),
+            new DeviceModel(FirmwareId.EssOneX, "ess.vehicle.onex", ProtocalVersion.Version2, DeviceType.Series3, VehicleTypes.Car),
+            new DeviceModel(FirmwareId.EssPro2, "ess.vehicle.pro2", ProtocalVersion.Version3, DeviceType.Series3, VehicleTypes.Car),
         };
 
         private DeviceModel(FirmwareId productId, string modelName, ProtocalVersion protocalVersion, DeviceType series, VehicleTypes vehicleType)

@@ -199,8 +199,8 @@ namespace Brivono.RCPlus.Devices
             AudioType[] supportedTypes = null;
             switch (model.Series)
             {
-                case RCPlus.DeviceType.Series1:
-                case RCPlus.DeviceType.Series2:
+                case DeviceType.Series1:
+                case DeviceType.Series2:
                     supportedTypes = new AudioType[]
                     {
                         AudioType.WsaeF,
@@ -209,7 +209,7 @@ namespace Brivono.RCPlus.Devices
                         AudioType.Ring
                     };
                     break;
-                case RCPlus.DeviceType.Series3:
+                case DeviceType.Series3:
                     if (model.VehicleType == VehicleTypes.Car)
                     {
                         supportedTypes = new AudioType[]
@@ -230,7 +230,7 @@ namespace Brivono.RCPlus.Devices
                         };
                     }
                     break;
-                case RCPlus.DeviceType.Motorcycle:
+                case DeviceType.Motorcycle:
                     if (model.VehicleType == VehicleTypes.Car)
                     {
                         supportedTypes = new AudioType[]
