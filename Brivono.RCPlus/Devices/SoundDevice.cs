@@ -69,22 +69,22 @@ namespace Brivono.RCPlus.Devices
         {
             // The response types have to be registered before ReadDeviceInfo is called, because
             // that call and the later version checks parse these replies.
-            BaseProtocal prtocalVersion1 = protocal.BaseProtocal;
-            prtocalVersion1.SetMessageType(MessageIds.ReadFirmwareInfoResp, typeof(ReadFirmwareInfoResponseMessage));
-            prtocalVersion1.SetMessageType(MessageIds.GetWorkingProgramResp, typeof(GetWorkingProgramResponseMessage));
+            BaseProtocal baseProtocal = protocal.BaseProtocal;
+            baseProtocal.SetMessageType(MessageIds.ReadFirmwareInfoResp, typeof(ReadFirmwareInfoResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.GetWorkingProgramResp, typeof(GetWorkingProgramResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.RunToApplication, typeof(RunToApplicationResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.RunToApplication, typeof(RunToApplicationResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.RunToBootLoader, typeof(RunToBootLoaderResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.RunToBootLoader, typeof(RunToBootLoaderResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.ReadHardwareInfoResp, typeof(ReadHardwareInfoResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.ReadHardwareInfoResp, typeof(ReadHardwareInfoResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.ReadDeviceInfoResp, typeof(ReadDeviceInfoResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.ReadDeviceInfoResp, typeof(ReadDeviceInfoResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.SetBaudRateResp, typeof(SetBaudRateResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.SetBaudRateResp, typeof(SetBaudRateResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.MultiWriteResp, typeof(MultiWriteResponseMessage));
-            prtocalVersion1.SetMessageType(MessageIds.MultiReadResp, typeof(MultiReadResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.MultiWriteResp, typeof(MultiWriteResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.MultiReadResp, typeof(MultiReadResponseMessage));
 
             DeviceInfo deviceInfo = null;
             try
