@@ -37,7 +37,7 @@ namespace Brivono.RCPlus.Devices
         /// Second channel over the same Protocal. Firmware, config, bootloader, storage and
         /// device-info calls in this class go through it.
         /// </summary>
-        internal readonly Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions protocal2;
+        internal readonly Brivono.RCPlus.Devices.EssVersion1.Messaging.Version1Actions version1Actions;
 
         // 设备配置。
         protected readonly IDeviceConfig config;
@@ -46,8 +46,8 @@ namespace Brivono.RCPlus.Devices
         protected readonly Vehicle[] vehicles;
         // Flash 空间信息。
         protected readonly IDeviceFlashInfo flashInfo;
-        // 设备类型。
-        protected readonly ProtocalVersion deviceType;
+        // 协议版本。
+        protected readonly ProtocalVersion protocalVersion;
 
         #endregion // Fields
 
@@ -69,22 +69,22 @@ namespace Brivono.RCPlus.Devices
         {
             // The response types have to be registered before ReadDeviceInfo is called, because
             // that call and the later version checks parse these replies.
-            BaseProtocal prtocalVersion1 = protocal.BaseProtocal;
-            prtocalVersion1.SetMessageType(MessageIds.ReadFirmwareInfoResp, typeof(ReadFirmwareInfoResponseMessage));
-            prtocalVersion1.SetMessageType(MessageIds.GetWorkingProgramResp, typeof(GetWorkingProgramResponseMessage));
+            BaseProtocal baseProtocal = protocal.BaseProtocal;
+            baseProtocal.SetMessageType(MessageIds.ReadFirmwareInfoResp, typeof(ReadFirmwareInfoResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.GetWorkingProgramResp, typeof(GetWorkingProgramResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.RunToApplication, typeof(RunToApplicationResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.RunToApplication, typeof(RunToApplicationResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.RunToBootLoader, typeof(RunToBootLoaderResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.RunToBootLoader, typeof(RunToBootLoaderResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.ReadHardwareInfoResp, typeof(ReadHardwareInfoResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.ReadHardwareInfoResp, typeof(ReadHardwareInfoResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.ReadDeviceInfoResp, typeof(ReadDeviceInfoResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.ReadDeviceInfoResp, typeof(ReadDeviceInfoResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.SetBaudRateResp, typeof(SetBaudRateResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.SetBaudRateResp, typeof(SetBaudRateResponseMessage));
 
-            prtocalVersion1.SetMessageType(MessageIds.MultiWriteResp, typeof(MultiWriteResponseMessage));
-            prtocalVersion1.SetMessageType(MessageIds.MultiReadResp, typeof(MultiReadResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.MultiWriteResp, typeof(MultiWriteResponseMessage));
+            baseProtocal.SetMessageType(MessageIds.MultiReadResp, typeof(MultiReadResponseMessage));
 
             DeviceInfo deviceInfo = null;
             try
@@ -106,9 +106,9 @@ namespace Brivono.RCPlus.Devices
                 deviceInfo == null ? null : deviceInfo.VehicleType, deviceInfo == null ? null : deviceInfo.DefaultLanguage);
 
             DeviceBase result = null;
-            // For a DeviceType other than Version1 to Version3, no case matches and null is
+            // For a ProtocalVersion other than Version1 to Version3, no case matches and null is
             // returned, so callers must check the result.
-            switch (model.DeviceType)
+            switch (model.ProtocalVersion)
             {
                 case ProtocalVersion.Version1:
                     // The version-specific protocol update runs before the multi read/write probe,
@@ -137,9 +137,9 @@ namespace Brivono.RCPlus.Devices
         /// Applies the same version-specific protocol update as Create, without probing multi
         /// read/write or building a device. An unknown version leaves the protocol unchanged.
         /// </summary>
-        public static void UpdateProtocal(ProtocalVersion deviceType, Protocal protocal)
+        public static void UpdateProtocal(ProtocalVersion protocalVersion, Protocal protocal)
         {
-            switch (deviceType)
+            switch (protocalVersion)
             {
                 case ProtocalVersion.Version1:
                     SoundDeviceV1.UpdateProtocal(protocal);
@@ -159,11 +159,11 @@ namespace Brivono.RCPlus.Devices
             // Version2 and Version3 share the EssVersion2 write path, which also takes the
             // vehicle, custom id, config file and model. Every other version uses the EssVersion1
             // path, which takes only the license and sound data.
-            if (modelInfo.DeviceType == ProtocalVersion.Version2)
+            if (modelInfo.ProtocalVersion == ProtocalVersion.Version2)
             {
                 Brivono.RCPlus.Devices.EssVersion2.Messaging.WriteAudioAction.Execute(protocal, context, licenseData, vehicleId, customId, resourceData, configFile, modelInfo);
             }
-            else if (modelInfo.DeviceType == ProtocalVersion.Version3)
+            else if (modelInfo.ProtocalVersion == ProtocalVersion.Version3)
             {
                 Brivono.RCPlus.Devices.EssVersion2.Messaging.WriteAudioAction.Execute(protocal, context, licenseData, vehicleId, customId, resourceData, configFile, modelInfo);
             }
@@ -177,13 +177,13 @@ namespace Brivono.RCPlus.Devices
         /// Only Version2 and Version3 are formatted. Other versions do nothing. A failed format
         /// throws to the caller.
         /// </summary>
-        public static void FormatFlash(ProtocalVersion deviceType, Protocal protocal)
+        public static void FormatFlash(ProtocalVersion protocalVersion, Protocal protocal)
         {
-            if (deviceType == ProtocalVersion.Version2)
+            if (protocalVersion == ProtocalVersion.Version2)
             {
                 FlashFormatAction.Execute(protocal);
             }
-            else if(deviceType == ProtocalVersion.Version3)
+            else if(protocalVersion == ProtocalVersion.Version3)
             { 
                 FlashFormatAction.Execute(protocal);
             }
@@ -199,8 +199,8 @@ namespace Brivono.RCPlus.Devices
             AudioType[] supportedTypes = null;
             switch (model.Series)
             {
-                case RCPlus.DeviceType.Series1:
-                case RCPlus.DeviceType.Series2:
+                case DeviceType.Series1:
+                case DeviceType.Series2:
                     supportedTypes = new AudioType[]
                     {
                         AudioType.WsaeF,
@@ -209,7 +209,7 @@ namespace Brivono.RCPlus.Devices
                         AudioType.Ring
                     };
                     break;
-                case RCPlus.DeviceType.Series3:
+                case DeviceType.Series3:
                     if (model.VehicleType == VehicleTypes.Car)
                     {
                         supportedTypes = new AudioType[]
@@ -230,7 +230,7 @@ namespace Brivono.RCPlus.Devices
                         };
                     }
                     break;
-                case RCPlus.DeviceType.Motorcycle:
+                case DeviceType.Motorcycle:
                     if (model.VehicleType == VehicleTypes.Car)
                     {
                         supportedTypes = new AudioType[]
@@ -262,11 +262,11 @@ namespace Brivono.RCPlus.Devices
         /// <summary>
         /// 声音系统控制器的构造方法。
         /// </summary>
-        /// <param name="deviceType">设备类型。</param>
+        /// <param name="protocalVersion">协议版本。</param>
         /// <param name="protocal">协议对象。</param>
         /// <param name="systemInfo">设备系统信息。</param>
         /// <param name="deviceInfo">设备信息。</param>
-        internal SoundDevice(ProtocalVersion deviceType,
+        internal SoundDevice(ProtocalVersion protocalVersion,
             Protocal protocal, DeviceSystemInfo systemInfo, 
             DeviceInfo deviceInfo, DeviceModel model)
             : base(protocal.EndPoint)
@@ -275,10 +275,10 @@ namespace Brivono.RCPlus.Devices
             // every vehicle's audio config, so building an instance can be slow.
             log.Debug("SoundEngineDevice: 开始连接设备...");
 
-            this.deviceType = deviceType;
+            this.protocalVersion = protocalVersion;
             this.protocal = protocal;
-            // Must be created before RefreshFirmwareInfo, which reads through protocal2.
-            this.protocal2 = new Version1Actions(protocal);
+            // Must be created before RefreshFirmwareInfo, which reads through version1Actions.
+            this.version1Actions = new Version1Actions(protocal);
 
             string friendlyName = "";
 
@@ -379,11 +379,11 @@ namespace Brivono.RCPlus.Devices
 
         #region Properties
 
-        public ProtocalVersion DeviceType
+        public ProtocalVersion ProtocalVersion
         {
             get
             {
-                return deviceType;
+                return protocalVersion;
             }
         }
 
@@ -418,7 +418,7 @@ namespace Brivono.RCPlus.Devices
                 else
                 {
                     // 1.1 获取设备固件参数。
-                    firmwareInfo = protocal2.GetFirmwareInfo();
+                    firmwareInfo = version1Actions.GetFirmwareInfo();
                     log.DebugFormat("SoundEngineDevice: 固件版本 {0}...", firmwareInfo.FirmwareVersion);
                 }
             }
@@ -459,7 +459,7 @@ namespace Brivono.RCPlus.Devices
         /// </summary>
         private void RunToBootLoader()
         {
-            protocal2.RunToBootLoader();
+            version1Actions.RunToBootLoader();
             // Waits 10 seconds for the device to switch modes and re-enumerate, which blocks the
             // calling thread.
             System.Threading.Thread.Sleep(10 * 1000);
@@ -470,7 +470,7 @@ namespace Brivono.RCPlus.Devices
         /// </summary>
         private void RunToApplication()
         {
-            protocal2.RunToApplication();
+            version1Actions.RunToApplication();
             System.Threading.Thread.Sleep(10 * 1000);
         }
 
@@ -523,37 +523,37 @@ namespace Brivono.RCPlus.Devices
 
         public ushort GetThrottlePosition(byte channelId)
         {
-            return protocal2.GetThrottlePosition(channelId);
+            return version1Actions.GetThrottlePosition(channelId);
         }
         public void SetStorageWriteProtected(bool writeProtected)
         {
-            protocal2.SetStorageWriteProtected(writeProtected);
+            version1Actions.SetStorageWriteProtected(writeProtected);
         }
 
         public bool GetStorageWriteProtected()
         {
-            return protocal2.GetStorageWriteProtected();
+            return version1Actions.GetStorageWriteProtected();
         }
 
         public HardwareInfo GetHardwareInfo()
         {
-            return protocal2.GetHardwareInfo();
+            return version1Actions.GetHardwareInfo();
         }
 
         public void WriteDeviceInfo(DeviceInfo information)
         {
-            protocal2.WriteDeviceInfo(information);
+            version1Actions.WriteDeviceInfo(information);
         }
 
         public static DeviceInfo ReadDeviceInfo(Protocal protocal)
         {
             if (protocal.BaseDevice is DiskDriveDevice)
             {
-                DiskDrive dd = (protocal.BaseDevice as DiskDriveDevice).Drive;
+                DiskDrive drive = (protocal.BaseDevice as DiskDriveDevice).Drive;
 
                 // Without a mounted logical disk there is no path to device.xml, so no info is
                 // returned.
-                if (dd.LogicalDisk == null || dd.LogicalDisk.Length < 1)
+                if (drive.LogicalDisk == null || drive.LogicalDisk.Length < 1)
                 {
                     return null;
                 }
@@ -563,7 +563,7 @@ namespace Brivono.RCPlus.Devices
                 {
                     // Reads device.xml from the root of the first logical disk of the drive. A
                     // missing or invalid file gives null.
-                    deviceInfo = DeviceInfo.FromXml(System.IO.Path.Combine(dd.LogicalDisk[0] + @"\", "device.xml"));
+                    deviceInfo = DeviceInfo.FromXml(System.IO.Path.Combine(drive.LogicalDisk[0] + @"\", "device.xml"));
                 }
                 catch (Exception)
                 {
