@@ -28,14 +28,14 @@ namespace Brivono.RCPlus.UI
             // When the browser opens an image address, the body's first child is the img element.
             // Its layout size sets the bitmap size.
             var content = browser.Document.Body.FirstChild;
-            var hidden = (IHTMLElementRenderFixed)(mshtml.IHTMLImgElement)content.DomElement;
+            var renderer = (IHTMLElementRenderFixed)(mshtml.IHTMLImgElement)content.DomElement;
             var bitmap = new Bitmap(content.OffsetRectangle.Width, content.OffsetRectangle.Height);
             using (var graphics = Graphics.FromImage(bitmap))
             {
                 var hdc = graphics.GetHdc();
                 try
                 {
-                    hidden.DrawToDC(hdc);
+                    renderer.DrawToDC(hdc);
                 }
                 finally
                 {
