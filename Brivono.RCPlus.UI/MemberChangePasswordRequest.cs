@@ -44,16 +44,16 @@ namespace Brivono.RCPlus.UI
 
             if (response is CustomResponse)
             {
-                CustomResponse response0 = response as CustomResponse;
-                if (response0.Code != ResponseCode.SUCCESS)
+                CustomResponse customResponse = response as CustomResponse;
+                if (customResponse.Code != ResponseCode.SUCCESS)
                 {
-                    throw new RequestException(response0.Code, response0.Message, response0.RedirectUri);
+                    throw new RequestException(customResponse.Code, customResponse.Message, customResponse.RedirectUri);
                 }
             }
             else if (response is PhpcmsResponse)
             {
-                PhpcmsResponse response0 = response as PhpcmsResponse;
-                if (response0.Message.Contains("操作成功") || response0.Message.Contains("The operation completed successfully"))
+                PhpcmsResponse phpcmsResponse = response as PhpcmsResponse;
+                if (phpcmsResponse.Message.Contains("操作成功") || phpcmsResponse.Message.Contains("The operation completed successfully"))
                 {
                     return null;
                 }

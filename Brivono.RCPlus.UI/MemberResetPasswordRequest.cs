@@ -34,23 +34,23 @@ namespace Brivono.RCPlus.UI
             dicPostData.Add("code", code);
             dicPostData.Add("dosubmit", "Submit");
 
-            var o = base.Request(ProcessHtml, WebsiteUrls.Default.ApiUrl_MemberResetPassword, dicPostData, PostlHeaders);
-            if (o == null)
+            var result = base.Request(ProcessHtml, WebsiteUrls.Default.ApiUrl_MemberResetPassword, dicPostData, PostlHeaders);
+            if (result == null)
             {
                 throw new Exception("Response error. Please retry later.");
             }
 
-            if (o is CustomResponse)
+            if (result is CustomResponse)
             {
-                CustomResponse response = o as CustomResponse;
+                CustomResponse response = result as CustomResponse;
                 if (response.Code != ResponseCode.SUCCESS)
                 {
                     throw new RequestException(response.Code, response.Message, response.RedirectUri);
                 }
             }
-            else if (o is PhpcmsResponse)
+            else if (result is PhpcmsResponse)
             {
-                PhpcmsResponse response = o as PhpcmsResponse;
+                PhpcmsResponse response = result as PhpcmsResponse;
                 if (response.Message.Contains("操作成功") || response.Message.Contains("The operation completed successfully"))
                 {
                     return null;
