@@ -34,28 +34,28 @@ namespace Brivono.RCPlus.UI
         private void runBrowserThread(Uri url, string targetFrameName, byte[] postData, string additionalHeaders)
         {
             var loop = browserLoop = new ApplicationContext();
-            var th = new Thread(() =>
+            var thread = new Thread(() =>
             {
-                var br = new WebBrowser();
-                br.DocumentCompleted += browser_DocumentCompleted;
-                br.Navigate(url, targetFrameName, postData, additionalHeaders);
+                var browser = new WebBrowser();
+                browser.DocumentCompleted += browser_DocumentCompleted;
+                browser.Navigate(url, targetFrameName, postData, additionalHeaders);
                 Application.Run(loop);
-                br.Dispose();
+                browser.Dispose();
             });
-            th.SetApartmentState(ApartmentState.STA);
-            th.Start();
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
         }
 
         private void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            var br = sender as WebBrowser;
+            var browser = sender as WebBrowser;
             // DocumentCompleted also fires for frames inside the page. Only the event whose Url
             // matches the browser's own runs the callback.
-            if (br.Url == e.Url)
+            if (browser.Url == e.Url)
             {
                 try
                 {
-                    requestResult = callback(br);
+                    requestResult = callback(browser);
                 }
                 catch (Exception ex)
                 {
