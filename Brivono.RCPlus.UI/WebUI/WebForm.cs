@@ -24,8 +24,8 @@ namespace Brivono.RCPlus.UI.WebUI
 		public virtual void Initialize()
 		{
             HtmlDocument document = browser.Document;
-			HtmlElement e = document.GetElementById("rcx");
-			if (e == null)
+			HtmlElement container = document.GetElementById("rcx");
+			if (container == null)
 			{
 				return;
 			}
@@ -34,7 +34,7 @@ namespace Brivono.RCPlus.UI.WebUI
 			script.SetAttribute("type", "text/javascript");
 			script.SetAttribute("src", "/index.php?m=member&c=index&a=information");
 			script.SetAttribute("charset", "utf-8");
-			e.AppendChild(script);
+			container.AppendChild(script);
 
             document.InvokeScript("rcx_updateMemberInfo");
 		}
