@@ -27,8 +27,8 @@ namespace Brivono.RCPlus.UI
             this.browser = browser;
             browser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(browser_DocumentCompleted);
 
-            string p = "<button url=\"(?<url>[^\"]+)\" checked=\"(?<checked>[^\"]+)\">(?<title>[^<]+)</button>";
-            regexCommandItem = new Regex(p, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            string pattern = "<button url=\"(?<url>[^\"]+)\" checked=\"(?<checked>[^\"]+)\">(?<title>[^<]+)</button>";
+            regexCommandItem = new Regex(pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
             DownloadManager.Default.DownloadProgressChanged += new EventHandler<DownloadJobProgressChangedEventArgs>(Default_DownloadProgressChanged);
             DownloadManager.Default.DownloadCompleted += new EventHandler<DownloadJobCompletedEventArgs>(Default_DownloadCompleted);
