@@ -119,7 +119,7 @@ namespace Brivono.RCPlus.UI
         public static MemberInfo FromXml(XmlElement elemData)
         {
             var defaultTimeValue = new DateTime(1970, 1, 1);
-            var memberInformation = new MemberInfo()
+            return new MemberInfo()
             {
                 UserId = elemData.GetValueByInnerTextInt32("UserId", null, -1),
                 UserName = elemData.GetValueByInnerText("UserName", null, ""),
@@ -141,7 +141,6 @@ namespace Brivono.RCPlus.UI
                 Points = elemData.GetValueByInnerTextInt32("Points", null, 0),
                 Email = elemData.GetValueByInnerText("Email", null, ""),
             };
-            return memberInformation;
         }
 
         /// <summary>
