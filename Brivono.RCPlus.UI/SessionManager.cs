@@ -61,8 +61,7 @@ namespace Brivono.RCPlus.UI
         {
             try
             {
-                MemberInfo logonInfo = (new MemberAccountInformationRequest(url).Request());
-                LoadUserData(logonInfo);
+                LoadUserData(new MemberAccountInformationRequest(url).Request());
                 return logonInformation != null;
             }
             catch (Exception)
@@ -175,8 +174,7 @@ namespace Brivono.RCPlus.UI
 
                 // After the login request, the account request confirms the session and fills in
                 // the member. Any failure clears the member and is rethrown to the caller.
-                MemberInfo logonInfo = (new MemberAccountInformationRequest().Request());
-                LoadUserData(logonInfo);
+                LoadUserData(new MemberAccountInformationRequest().Request());
                 return;
             }
             catch (Exception ex)
@@ -222,8 +220,7 @@ namespace Brivono.RCPlus.UI
             {
                 (new MemberLogoutRequest()).Request();
 
-                MemberInfo logonInfo = (new MemberAccountInformationRequest().Request());
-                LoadUserData(logonInfo);
+                LoadUserData(new MemberAccountInformationRequest().Request());
                 return;
             }
             catch (Exception)
