@@ -263,7 +263,7 @@ namespace Brivono.RCPlus.Devices.EssVersion1.Messaging
                     throw lastError;
                 }
 
-                if (buffer[0] == 41)
+                if (buffer[0] == (byte)MessageIds.ERROR_CMD)
                 {
                     int nack = (buffer[1] * 256) + buffer[2];
                     throw new Exception("Transmission error: " + nack);
