@@ -175,9 +175,9 @@ namespace Brivono.RCPlus
                             int tick = Environment.TickCount;
                             while (true)
                             {
-                                int num = s.Read(buffer, 0, buffer.Length);
-                                if (num < 1) break;
-                                ms.Write(buffer, 0, num);
+                                int read = s.Read(buffer, 0, buffer.Length);
+                                if (read < 1) break;
+                                ms.Write(buffer, 0, read);
                                 // Progress is reported at most about every 300 ms, with no final
                                 // report when the stream ends; exceptions thrown by the handler
                                 // are swallowed so the download continues.

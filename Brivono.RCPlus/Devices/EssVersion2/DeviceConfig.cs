@@ -143,15 +143,15 @@ namespace Brivono.RCPlus.Devices.EssVersion2
         /// </summary>
         public byte[] ToBytes(DeviceConfigVersion version)
         {
-            byte[] array = new byte[512];
+            byte[] buffer = new byte[512];
             int offset = 0;
-            formatter.FormatUInt32(array, offset, (uint)version);
+            formatter.FormatUInt32(buffer, offset, (uint)version);
             if (!dicWriteHandlers.ContainsKey(version))
             {
                 throw new NotSupportedException("不支持的配置版本：" + version);
             }
-            dicWriteHandlers[version](this, array, ref offset);
-            return array;
+            dicWriteHandlers[version](this, buffer, ref offset);
+            return buffer;
         }
 
         /// <summary>
